@@ -1,0 +1,39 @@
+using UnityEngine;
+
+public class DropItemEffect : MonoBehaviour
+{
+	[SerializeField]
+	private Projector _projector;
+
+	private int _currentRound;
+
+	[SerializeField]
+	private GameObject[] _effects = new GameObject[3];
+
+	public void SetRemainingRounds(int rounds)
+	{
+		_currentRound = Mathf.Clamp(rounds, 0, _effects.Length - 1);
+		for (int i = 0; i < _effects.Length; i++)
+		{
+			_effects[i].SetActive(i == _currentRound);
+		}
+	}
+
+	public void SetVisible(bool on)
+	{
+		_projector.enabled = on;
+		_effects[_currentRound].SetActive(on);
+		MeshRenderer[] componentsInChildren = GetComponentsInChildren<MeshRenderer>();
+		MeshRenderer[] array = componentsInChildren;
+		foreach (MeshRenderer meshRenderer in array)
+		{
+			meshRenderer.enabled = on;
+		}
+	}
+
+	public void Start()
+	{
+		_currentRound = Mathf.Max(0, _effects.Length - 1);
+		SetRemainingRounds(_currentRound);
+	}
+}
