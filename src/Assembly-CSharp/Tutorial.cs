@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Component = UnityEngine.Component;
 
 /// <summary>
 /// Interactive tutorial for first time players.
@@ -107,7 +108,7 @@ public class Tutorial : MonoBehaviour
 		// Start the game
 		GamePrefs.SetSelectedWizard(1, 0, teclisSetup);
 		GamePrefs.SetSelectedWizard(1, 1, brightSetup);
-		GamePrefs.SetSelectedWizard(1, 2, null);
+		GamePrefs.SetSelectedWizard(1, 2, (WizardSetup)null);
 
 		Game.Start();
 		while (Game.IsLoading)
@@ -1747,8 +1748,8 @@ public class Tutorial : MonoBehaviour
 		wizardSetup0.Save();
 
 		GamePrefs.SetSelectedWizard(1, 0, wizardSetup0);
-		GamePrefs.SetSelectedWizard(1, 1, null);
-		GamePrefs.SetSelectedWizard(1, 2, null);
+		GamePrefs.SetSelectedWizard(1, 1, (WizardSetup)null);
+		GamePrefs.SetSelectedWizard(1, 2, (WizardSetup)null);
 
 		// Setup mode to campaign
 		GamePrefs.SelectedGameMode = GameMode.Campaign;

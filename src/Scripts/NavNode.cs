@@ -220,7 +220,7 @@ partial class NavNode
 	
 	public bool IsArenaTrigger
 	{
-		get { return this.Arena != null && this.Arena.State == ArenaState.Inactive && this.Arena.IsTriggerNode(this); }
+		get { return this.Arena != null && this.Arena.State == Arena.ArenaState.Idle && this.Arena.IsTriggerNode(this); }
 	}
 	
 	public Arena Arena { get; set; }

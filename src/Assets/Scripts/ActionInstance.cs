@@ -217,7 +217,7 @@ public partial class ActionInstance : ObjectInstance
 		get
 		{
 			string id;
-            if (Data.Lore == Lore.None)
+            if (Data.Lore == LoresOfMagic.None)
             {   //Creature
 		        id = string.Format("ABILITY_{0}", Data.ID);
             }
@@ -1206,7 +1206,7 @@ public partial class ActionInstance : ObjectInstance
 
 		if (duration != 0 && IsValidTarget(target, Data.EffectInstanceTargets))
 		{
-			ActionEffectInstance inst = effect.CreateInstance(this, target, strength, duration, direction.ToRotation().eulerAngles + Vector3.up * 90);
+			ActionEffectInstance inst = effect.CreateInstance(this, target, strength, duration, direction.ToRotation().eulerAngles + Vector3.up * 90, false);
 			if (inst == null)
 			{
 				effect.Destroy();
@@ -1538,6 +1538,75 @@ public partial class ActionInstance : ObjectInstance
 		}
 
 		return targets;
+	}
+	#endregion
+
+	#region Perform
+	/// <summary>
+	/// Performs the action: pays its cost, rolls the die (a 1 fumbles, a 6 is unstoppable), starts its cooldown,
+	/// animates the owner and applies the effects; ends when the perform has completed.
+	/// </summary>
+	public IEnumerator Perform(ActionPerformData performData)
+	{
+		if (performData == null || performData.OriginTarget == null || Owner == null || State != ActionState.Ready || Owner.State == UnitState.Killed)
+		{
+			yield break;
+		}
+
+		performData.Action = this;
+		if (performData.StartNode == null) performData.StartNode = Owner.Node;
+		if (performData.FromNode == null) performData.FromNode = Owner.Node;
+
+		// Pay the cost in the action's currency
+		if (Player != null && !Player.UseCurrency(Cost, Data.CostCurrency))
+		{
+			yield break;
+		}
+
+		// Roll the die: it selects the effect (fumble, normal, unstoppable) and adds to the strength
+		performData.SetDice(Data.EffectRequiresDieRoll ? Dice.D6() : 0);
+		performData.SetTarget(performData.OriginTarget);
+
+		// Start the cooldown, counted in the owner's turns (a round is two turns)
+		int cooldown = performData.Effect != null && performData.Effect.OverrideCooldownTime ? performData.Effect.CooldownTime : Data.CooldownTime;
+		if (cooldown > 0 && GameController.Current != null)
+		{
+			_readyInTurn = GameController.Current.CurrentTurn + 2 * cooldown;
+		}
+
+		ActivePerformData = performData;
+		State = ActionState.Performing;
+		if (Owner.Animator != null)
+		{
+			Owner.OnPerformingAction(performData, () => StartPerform(performData));
+		}
+		else
+		{
+			Owner.ActiveAction = this;
+			StartPerform(performData);
+		}
+
+		// OnPerformComplete clears the active perform data
+		while (ActivePerformData == performData)
+		{
+			yield return null;
+		}
+	}
+
+	/// <summary>
+	/// The lowest die roll with which the action hits the creature, and the damage range of the hitting rolls.
+	/// </summary>
+	public int GetHitDice(CreatureInstance target, out int minDamage, out int maxDamage)
+	{
+		return GUIUtil.GetHitDice(this, target, out minDamage, out maxDamage);
+	}
+
+	/// <summary>
+	/// Whether the action can be performed now, is ready but not affordable, or is cooling down.
+	/// </summary>
+	public ActionStatus GetStatus()
+	{
+		return GUIUtil.GetStatus(this);
 	}
 	#endregion
 }

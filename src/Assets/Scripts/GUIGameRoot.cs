@@ -361,7 +361,7 @@ public class GUIGameRoot : MonoBehaviour
         for (var i = PowerList.Items.Count - 1; i >= 0; i--)
         {
             var powerOrb = PowerList.Items[i] as GUIBitListItem;
-            if (powerOrb == null || !powerOrb.Data)
+            if (powerOrb == null || !(bool)powerOrb.Data)
                 continue;
 
             if (powerOrb.OnObject != null)
@@ -546,7 +546,7 @@ public class GUIGameRoot : MonoBehaviour
             yield break;
         }
 
-        cataclysmCard.RefreshTransform(refreshPosition: true);
+        cataclysmCard.RefreshTransform(force: true);
 
         iTween.PunchScale(
             cataclysmCard.gameObject.gameObject,
@@ -1071,7 +1071,7 @@ public class GUIGameRoot : MonoBehaviour
 	public IEnumerator Start()
 	{
 		GameController.Current.GUI = this;
-		CardPerforming.RefreshTransform(refreshPosition: true);
+		CardPerforming.RefreshTransform(force: true);
 		CardPerforming.SetGameObjectActive(false);
 
 		HideDialog();

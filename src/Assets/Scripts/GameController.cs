@@ -685,7 +685,7 @@ public partial class GameController : MonoBehaviour
 
 	public bool PerformAction(CreatureInstance creature, ActionInstance action, NavNode fromNode, NavNode target, NavNode terminationTarget = null)
 	{
-		if (creature.State != UnitState.Idle || action.State != UnitState.Idle)
+		if (creature.State != UnitState.Idle || action.State != ActionState.Ready)
 			return false;
 
 		if (action.Data.HasTerminationTarget && terminationTarget == null)
@@ -3084,5 +3084,46 @@ public partial class GameController : MonoBehaviour
 		}
 
 		Current = null;
+	}
+
+	// Selects the target of the selected action: the node when the action can target it from where the selected
+	// creature would act; for null, the own node of a local action, else the current target while it stays valid,
+	// else the nearest creature it can target (weakest first on equal distance), else another object it can target.
+	public void SuggestTarget(NavNode node)
+	{
+		if (_selectedAction == null || _selectedCreature == null)
+			return;
+
+		NavNode fromNode = SelectedMoveNode ?? _selectedCreature.Node;
+		List<NavNode> targets = _selectedAction.GetTargetNodes(fromNode);
+
+		NavNode target;
+		if (node != null)
+		{
+			if (!targets.Contains(node))
+				return;
+			target = node;
+		}
+		else if (_selectedAction.Data.Targeting == ActionTargeting.Local && targets.Contains(fromNode))
+		{
+			target = fromNode;
+		}
+		else if (SelectedActionNode != null && targets.Contains(SelectedActionNode))
+		{
+			target = SelectedActionNode;
+		}
+		else
+		{
+			target = targets.Where(n => n.Unit != null || n.ArcaneFulcrum != null)
+				.OrderBy(n => n.Creature != null ? 0 : 1)
+				.ThenBy(n => n.DistanceTo(fromNode))
+				.ThenBy(n => n.Creature != null ? n.Creature.Hitpoints : int.MaxValue)
+				.FirstOrDefault();
+		}
+
+		if (target != SelectedActionNode)
+			_selectedActionTerminationNode = null;
+
+		SelectedActionNode = target;
 	}
 }

@@ -125,7 +125,7 @@ public class AIAugmentAction : AIAction
 
     private bool CanPerformAction()
     {
-        if (Healer.State != CreatureState.Normal || Healer.Hitpoints == 0)
+        if (Healer.State != UnitState.Idle || Healer.Hitpoints == 0)
             return false;
 
         if (Healer.Player.Power < Cost)

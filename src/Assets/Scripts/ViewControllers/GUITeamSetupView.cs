@@ -89,7 +89,7 @@ public class GUITeamSetupView : MonoBehaviour
                 bool succeed = selectedWizards > 1;
                 if (succeed)
                 {
-                    GamePrefs.SetSelectedWizard(1, _selectedCharacterSlot, null);
+                    GamePrefs.SetSelectedWizard(1, _selectedCharacterSlot, (CreatureData)null);
                     RefreshSelectedWizard();
                 }
                 else

@@ -1,4 +1,4 @@
-[UnityEngine.Serializable]
+[System.Serializable]
 public class AnimationEventAction
 {
     //--------------------------------------------------------------------------
@@ -74,6 +74,15 @@ public class AnimationEventAction
 
 	public bool UseRenderer = true;
 
+	// Used by AnimationCallbackEvent (an animation callback's event effects)
+	public UnityEngine.Transform Bone;
+
+	public int LayerIndex;
+
+	public bool MustMatchStateName;
+
+	public string PropertyName;
+
 	#endregion // Members
 
 
@@ -89,6 +98,27 @@ public class AnimationEventAction
 	public UnityEngine.Material Material
 	{
 		get { return MaterialResource != null ? MaterialResource.Asset as UnityEngine.Material : null; }
+	}
+
+	// The names AnimationCallbackEvent reads an event effect by
+	public ActionType EventType
+	{
+		get { return Type; }
+	}
+
+	public bool Toggle
+	{
+		get { return BoolValue; }
+	}
+
+	public UnityEngine.GameObject EventGameObject
+	{
+		get { return ActionObject; }
+	}
+
+	public UnityEngine.Material EventMaterial
+	{
+		get { return Material; }
 	}
 
 	#endregion // Properties

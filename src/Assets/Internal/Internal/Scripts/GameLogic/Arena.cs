@@ -921,4 +921,74 @@ public partial class Arena : MonoBehaviour {
 		Completed = 2,
 		Activating = 3,
 	}
+
+	// Spawns the AI player's creatures of this arena (its spawns for the game mode), one after the other, each
+	// walking in from its spawn node; ends when all of them stand in the arena.
+	private IEnumerator SpawnAI(AIPlayerInstance player) {
+		GameController controller = GameController.Current;
+		GameInstance game = GameInstance.Current;
+		if(controller == null || game == null)
+			yield break;
+
+		this._occupiedNodes = new List<NavNode>();
+		int tier = controller.Tier;
+		int[] enemyWizardIds = game.Players.Where(p => p != player).SelectMany(p => p.Wizards).Select(w => w.Data.ID).ToArray();
+		List<Coroutine> spawning = new List<Coroutine>();
+
+		foreach(SpawnInfo spawn in this.Spawns) {
+			if(!spawn.IsValidPlayer(player.ID))
+				continue;
+
+			CreatureData data = spawn.GetUniqueCreature(enemyWizardIds);
+			NavNode spawnNode = spawn.GetSpawnNode();
+			NavNode walkNode = spawn.GetWalkToNode();
+			if(data == null || spawnNode == null)
+				continue;
+
+			if(spawnNode.Unit != null || this._occupiedNodes.Contains(spawnNode) ||
+				(walkNode != null && (walkNode.Unit != null || this._occupiedNodes.Contains(walkNode))))
+				this.ReplaceSpawnNode(ref spawnNode, ref walkNode);
+
+			CreatureInstance creature = controller.SpawnCreature(data, spawnNode, player);
+			if(creature == null)
+				continue;
+
+			creature.SpawnID = spawn.ID;
+			if(data.Type == CreatureType.Wizard) {
+				WizardSetup setup = spawn.CreateWizardSetup(data) ?? spawn.CreateWizardSetup(tier);
+				if(setup == null && this.Level.AISetup != null && this.Level.AISetup.Wizard == data)
+					setup = this.Level.AISetup.CreateWizardSetup(tier);
+				if(setup != null) {
+					foreach(SpellCard spell in setup.SpellCards)
+						creature.AddAction(spell);
+					foreach(ActionCard item in setup.ItemCards)
+						creature.AddAction(item);
+				}
+			} else {
+				List<CreatureAbility> abilities = spawn.GetCreatureAbilities(tier);
+				if(abilities != null) {
+					foreach(CreatureAbility ability in abilities)
+						creature.AddAbility(ability);
+				}
+			}
+
+			if(spawn.Rotation != Vector3.zero)
+				creature.transform.rotation = Quaternion.Euler(spawn.Rotation);
+
+			game.Add(creature);
+			this._occupiedNodes.Add(walkNode ?? spawnNode);
+
+			if(ArenaCreatureSpawned != null)
+				ArenaCreatureSpawned.Invoke(this, creature);
+
+			spawning.Add(this.StartCoroutine(this.OnCreatureSpawned(creature, spawnNode, walkNode, spawn)));
+			if(!this.SkipSpawnWait && spawn.WaitTime > 0f)
+				yield return new WaitForSeconds(spawn.WaitTime);
+		}
+
+		foreach(Coroutine routine in spawning)
+			yield return routine;
+
+		this.RotateWizards();
+	}
 }

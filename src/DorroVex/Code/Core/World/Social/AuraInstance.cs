@@ -92,7 +92,7 @@ public class AuraInstance : ObjectInstance
         creature.LastEffectFrom = this;
         foreach (var effect in Data.Effects)
         {
-            if (effect.ApplyType == LongRunningEffectApplyType.Once && _appliedToCreatures.Contains(creature))
+            if (effect.ApplyType == EffectActionApplyType.Single && _appliedToCreatures.Contains(creature))
                 continue;
 
             effect.Apply(args);

@@ -12,7 +12,7 @@ public class AnimationCallbackEvent
 
 	public string CallbackName;
 
-	public List<AnimationEventEffect> EventEffects;
+	public List<AnimationEventAction> EventEffects;
 
 	#endregion // Members
 
@@ -61,14 +61,14 @@ public class AnimationCallbackEvent
 		}
 	}
 
-	private IEnumerator ExecuteEventEffect(AnimationEventEffect eventEffect)
+	private IEnumerator ExecuteEventEffect(AnimationEventAction eventEffect)
 	{
 		if (eventEffect.Delay > 0f)
 			yield return new WaitForSeconds(eventEffect.Delay);
 
 		switch (eventEffect.EventType)
 		{
-			case AnimationEventEffect.AnimationEventType.Visibility:
+			case AnimationEventAction.ActionType.Visibility:
 				{
 					if (eventEffect.EventGameObject == null)
 					{
@@ -80,7 +80,7 @@ public class AnimationCallbackEvent
 					break;
 				}
 
-			case AnimationEventEffect.AnimationEventType.Instantiation:
+			case AnimationEventAction.ActionType.Instantiation:
 				{
 					if (eventEffect.EventGameObject == null)
 					{
@@ -104,7 +104,7 @@ public class AnimationCallbackEvent
 					break;
 				}
 
-			case AnimationEventEffect.AnimationEventType.MaterialPropertyChange:
+			case AnimationEventAction.ActionType.MaterialPropertyChange:
 				{
 					var time = 0f;
 					var startValue = eventEffect.EventMaterial.GetFloat(eventEffect.PropertyName);
@@ -125,7 +125,7 @@ public class AnimationCallbackEvent
 					break;
 				}
 
-			case AnimationEventEffect.AnimationEventType.SendMessage:
+			case AnimationEventAction.ActionType.SendMessage:
 				{
 					if (eventEffect.EventGameObject != null)
 						eventEffect.EventGameObject.SendMessage(eventEffect.StringValue);

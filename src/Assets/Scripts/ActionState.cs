@@ -1,0 +1,9 @@
+/// <summary>
+/// The state of an action instance.
+/// </summary>
+public enum ActionState
+{
+	Ready,
+	Cooldown,
+	Performing,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The kinds of specific commands.
+/// </summary>
+public enum SpecificCommandType
+{
+	EndRound,
+	ChangeWindDirection,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The kinds of inventory items.
+/// </summary>
+public enum InventoryItemType
+{
+	Card,
+	ContainerItem,
+	PlunderPack,
+}

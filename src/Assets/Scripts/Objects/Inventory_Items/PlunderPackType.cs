@@ -1,0 +1,8 @@
+/// <summary>
+/// The kinds of plunder packs.
+/// </summary>
+public enum PlunderPackType
+{
+	Normal,
+	Gold,
+}

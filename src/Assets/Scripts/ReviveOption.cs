@@ -1,0 +1,9 @@
+/// <summary>
+/// How many hitpoints a revived wizard gets.
+/// </summary>
+public enum ReviveOption
+{
+	OneHitpoint,
+	HalfHitpoints,
+	FullHitpoints,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// How a heal works.
+/// </summary>
+public enum EffectActionHealType
+{
+	Normal,
+	Max,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// What a reactivate effect reactivates.
+/// </summary>
+public enum EffectActionReactivateType
+{
+	Spell,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What a dispel removes.
+/// </summary>
+public enum EffectActionDispelType
+{
+	Augment,
+	Hex,
+	SummonSpell,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The kind of an aura (AuraType.ToActionType gives the matching ActionType).
+/// </summary>
+public enum AuraType
+{
+	Harm,
+	Hex,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of a creature ability.
+/// </summary>
+public enum CreatureAbilityType
+{
+	Unknown,
+	Default,
+	Generic,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The kinds of level objects.
+/// </summary>
+public enum LevelObjectType
+{
+	PlunderPack,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// The kinds of AI behaviors (AIGraph nodes).
+/// </summary>
+public enum AIBehaviorType
+{
+	Behavior,
+	Attack,
+	Move,
+	Augment,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Whose creatures an AI condition counts.
+/// </summary>
+public enum AIPlayerCompare
+{
+	Player,
+	Enemy,
+	PlayerAndEnemy,
+}

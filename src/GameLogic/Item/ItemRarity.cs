@@ -1,0 +1,9 @@
+/// <summary>
+/// The rarity of a container item.
+/// </summary>
+public enum ItemRarity
+{
+	Common,
+	Legendary,
+	Mythic,
+}

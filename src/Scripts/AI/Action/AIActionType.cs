@@ -1,0 +1,10 @@
+/// <summary>
+/// The kinds of AI actions.
+/// </summary>
+public enum AIActionType
+{
+	None,
+	Attack,
+	Augment,
+	Move,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How an AI creature moves.
+/// </summary>
+public enum AICreatureMode
+{
+	Aggressive,
+	Passive,
+	Neutral,
+}

@@ -1,0 +1,148 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A list widget: shows a data list with one TUIListItem for each entry.
+/// </summary>
+public class TUIList : MonoBehaviour
+{
+    #region Attributes
+
+    /// <summary>
+    /// The list's item objects in display order (children of Table; a prefab given here is replaced by a clone under
+    /// Table). The first entries show the data, the rest are kept inactive for later use; when the data needs more,
+    /// the first one is cloned (give at least one item or prefab here).
+    /// </summary>
+    public List<TUIListItem> ItemTemplates = new List<TUIListItem>();
+
+    /// <summary>
+    /// Whether inactive items are left out of the layout.
+    /// </summary>
+    public bool HideInactive = true;
+
+    [SerializeField]
+    private Transform _table;
+
+    private int _count;
+
+    #endregion
+
+    #region Properties
+
+    /// <summary>
+    /// The object the items are placed under (and that holds the TUIGrid or UITable laying them out).
+    /// </summary>
+    public Transform Table
+    {
+        get { return _table != null ? _table : transform; }
+    }
+
+    /// <summary>
+    /// The items showing the current data, in display order.
+    /// </summary>
+    public List<TUIListItem> Items
+    {
+        get
+        {
+            List<TUIListItem> items = new List<TUIListItem>();
+            for (int i = 0; i < _count && i < ItemTemplates.Count; i++)
+            {
+                if (ItemTemplates[i] != null)
+                    items.Add(ItemTemplates[i]);
+            }
+            return items;
+        }
+    }
+
+    /// <summary>
+    /// True while UpdateList is filling the items.
+    /// </summary>
+    public bool IsUpdatingItemList { get; private set; }
+
+    #endregion
+
+    #region Methods
+
+    /// <summary>
+    /// Shows the given data: one active item for each entry (its Data set to the entry), the other items inactive.
+    /// </summary>
+    public void UpdateList(IEnumerable data)
+    {
+        IsUpdatingItemList = true;
+        ItemTemplates.RemoveAll(item => item == null);
+        for (int i = 0; i < ItemTemplates.Count; i++)
+        {
+            if (ItemTemplates[i].transform.parent != Table)
+                ItemTemplates[i] = Clone(ItemTemplates[i]);
+        }
+
+        int count = 0;
+        if (data != null)
+        {
+            foreach (object entry in data)
+            {
+                TUIListItem item = count < ItemTemplates.Count ? ItemTemplates[count] : CreateItem();
+                if (item == null)
+                    break;
+
+                item.gameObject.SetActive(true);
+                item.Data = entry;
+                count++;
+            }
+        }
+
+        _count = count;
+        for (int i = count; i < ItemTemplates.Count; i++)
+            ItemTemplates[i].gameObject.SetActive(false);
+
+        IsUpdatingItemList = false;
+        UpdateLayout();
+    }
+
+    /// <summary>
+    /// Lays out the items (with the TUIGrid or UITable of Table) and tells each item.
+    /// </summary>
+    public virtual void UpdateLayout()
+    {
+        TUIGrid grid = Table.GetComponent<TUIGrid>();
+        if (grid != null)
+            grid.Reposition();
+        else
+        {
+            UITable table = Table.GetComponent<UITable>();
+            if (table != null)
+                table.Reposition();
+        }
+
+        foreach (TUIListItem item in Items)
+            item.OnLayoutChanged();
+    }
+
+    private TUIListItem CreateItem()
+    {
+        if (ItemTemplates.Count == 0)
+        {
+            Debug.LogError(string.Format("TUIList {0}: no item template to create items from!", name));
+            return null;
+        }
+
+        TUIListItem item = Clone(ItemTemplates[0]);
+        ItemTemplates.Add(item);
+        return item;
+    }
+
+    private TUIListItem Clone(TUIListItem template)
+    {
+        GameObject go = Instantiate(template.gameObject) as GameObject;
+        go.name = template.gameObject.name;
+        go.transform.parent = Table;
+        go.transform.localPosition = Vector3.zero;
+        go.transform.localRotation = Quaternion.identity;
+        go.transform.localScale = Vector3.one;
+        go.SetActive(false);
+        return go.GetComponent<TUIListItem>();
+    }
+
+    #endregion
+}

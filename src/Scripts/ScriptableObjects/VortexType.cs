@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of a vortex.
+/// </summary>
+public enum VortexType
+{
+	Harm,
+	Augment,
+	Hex,
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// The state of a CreatureAnimator.
+/// </summary>
+public enum CreatureAnimatorState
+{
+	Idle,
+	Action,
+	Die,
+	Spawn,
+	Heal,
+}

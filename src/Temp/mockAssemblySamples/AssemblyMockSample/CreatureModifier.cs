@@ -1,0 +1,38 @@
+/// <summary>
+/// The modifiers of a creature. Not flags: CreatureInstance keeps them in a long mask by BitMask() (1 << value).
+/// </summary>
+public enum CreatureModifier
+{
+	Flying,
+	Terror,
+	ImmunityToDamage,
+	CloakOfShadow,
+	TakeAdditionalDamage,
+	TakeReducedDamage,
+	Retaliation,
+	EnemyToughnessOverride,
+	FlamingWeapon,
+	Regeneration,
+	Banish,
+	Return,
+	RandomMovement,
+	NoAction,
+	Frenzy,
+	MoveDamage,
+	ElevationSickness,
+	ImmunityToHex,
+	Pierce,
+	FallOver,
+	NoFumbleAction,
+	NoUnstoppableAction,
+	ImmunityToTerror,
+	ImmunityToPierce,
+	SpellcasterDamageMod,
+	GhostSightSpellcasters,
+	MeleeRetribution,
+	SpellStrengthMultiplyMod,
+	SpellStrengthMod,
+	SpellLeeching,
+	DieRollMod,
+	EnemyDieRollMod,
+}

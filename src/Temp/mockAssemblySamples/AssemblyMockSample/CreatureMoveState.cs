@@ -1,0 +1,9 @@
+/// <summary>
+/// The movement state of a creature.
+/// </summary>
+public enum CreatureMoveState
+{
+	Idle,
+	Moving,
+	Stopping,
+}

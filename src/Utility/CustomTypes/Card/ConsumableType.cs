@@ -1,0 +1,8 @@
+/// <summary>
+/// What a consumable card gives.
+/// </summary>
+public enum ConsumableType
+{
+	Gold,
+	Warpstone,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Who a passive action targets.
+/// </summary>
+public enum PassiveActionTarget
+{
+	Self,
+}

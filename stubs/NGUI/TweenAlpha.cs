@@ -1,0 +1,36 @@
+// Stand-in for TweenAlpha (NGUI): fades the alpha of the widget or panel on the object.
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+	UIRect mRect;
+
+	UIRect rect
+	{
+		get
+		{
+			if (mRect == null) mRect = GetComponent<UIRect>();
+			if (mRect == null) mRect = GetComponentInChildren<UIRect>();
+			return mRect;
+		}
+	}
+
+	public float value
+	{
+		get { return rect != null ? rect.alpha : 1f; }
+		set { if (rect != null) rect.alpha = value; }
+	}
+
+	protected override void OnUpdate(float factor, bool isFinished) { value = factor >= 1f ? to : Mathf.Lerp(from, to, factor); }
+
+	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
+	{
+		TweenAlpha comp = Begin<TweenAlpha>(go, duration);
+		comp.from = comp.value;
+		comp.to = alpha;
+		comp.FinishIfInstant();
+		return comp;
+	}
+}

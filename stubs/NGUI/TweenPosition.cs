@@ -1,0 +1,26 @@
+// Stand-in for TweenPosition (NGUI): moves the object's local (or world) position.
+using UnityEngine;
+
+public class TweenPosition : UITweener
+{
+	public Vector3 from;
+	public Vector3 to;
+	public bool worldSpace;
+
+	public Vector3 value
+	{
+		get { return worldSpace ? transform.position : transform.localPosition; }
+		set { if (worldSpace) transform.position = value; else transform.localPosition = value; }
+	}
+
+	protected override void OnUpdate(float factor, bool isFinished) { value = factor >= 1f ? to : Vector3.Lerp(from, to, factor); }
+
+	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
+	{
+		TweenPosition comp = Begin<TweenPosition>(go, duration);
+		comp.from = comp.value;
+		comp.to = pos;
+		comp.FinishIfInstant();
+		return comp;
+	}
+}

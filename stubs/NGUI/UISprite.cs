@@ -1,0 +1,8 @@
+// Stand-in for UISprite (NGUI): a widget showing an atlas sprite by name, optionally flipped.
+public class UISprite : UIWidget
+{
+	public enum Flip { Nothing, Horizontally, Vertically, Both }
+
+	public string spriteName = "";
+	public Flip flip = Flip.Nothing;
+}
