@@ -19,7 +19,7 @@ namespace UnityEngine
 	///   DontDestroyOnLoad, then calls the builder; additive loads keep what is there; async loads complete over the next frame.
 	///   An unknown name logs an error and loads nothing.</item>
 	/// <item><c>QuitRequested</c>: set by Application.Quit; the host's loop ends on it.</item>
-	/// <item><c>Reset()</c>: destroys every object; clears coroutines, invokes, DontDestroyOnLoad, the Resources cache;
+	/// <item><c>Reset()</c>: destroys every object; clears coroutines, invokes, DontDestroyOnLoad, the Resources cache, keys held;
 	///   Time back to 0 (timeScale 1, frameCount 0); QuitRequested false. Keeps the scenes and persistentDataPath.</item>
 	/// </list>
 	/// </summary>
@@ -113,6 +113,8 @@ namespace UnityEngine
 			AssetMode = Suspend = 0;
 			_frame = 0;
 			Resources.ClearCache();
+			PlayerPrefs.Forget();
+			Input.Clear();
 			Time.Reset();
 			QuitRequested = _quitSent = false;
 		}
@@ -179,13 +181,13 @@ namespace UnityEngine
 					foreach (var c in g._components.ToArray())
 						if (!c._destroyed) DestroyComponent(c);
 				foreach (var g in all) { g._destroyed = true; _keep.Remove(g); }
-				go.transform._parent?._children.Remove(go.transform);
+				go.transform._parent?._children.RemoveAll(t => ReferenceEquals(t, go.transform));
 			}
 			else if (obj is Transform) Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
 			else if (obj is Component comp)
 			{
 				DestroyComponent(comp);
-				comp._go?._components.Remove(comp);
+				comp._go?._components.RemoveAll(c => ReferenceEquals(c, comp));
 			}
 			else obj._destroyed = true;
 		}

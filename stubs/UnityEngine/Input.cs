@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		public static void Press(KeyCode key = KeyCode.Mouse0) { _queued.Add(key); }
 
+		internal static void Clear() { _queued.Clear(); _held.Clear(); _up.Clear(); }
+
 		internal static void NextFrame()
 		{
 			_up = _held;

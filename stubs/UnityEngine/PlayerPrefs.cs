@@ -25,6 +25,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Drops the values held in memory (Engine.Reset); the file stays the store.</summary>
+		internal static void Forget() { _values = null; }
+
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }

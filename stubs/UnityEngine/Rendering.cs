@@ -25,7 +25,7 @@ namespace UnityEngine
 		{
 			if (_instanced) return;
 			_instanced = true;
-			if (_shared.Length == 0) _shared = new[] { new Material((Shader)null) };
+			_shared = _shared.Length == 0 ? new[] { new Material((Shader)null) } : (Material[])_shared.Clone();
 			for (int i = 0; i < _shared.Length; i++)
 				if (_shared[i] != null) _shared[i] = new Material(_shared[i]) { name = _shared[i].name + " (Instance)" };
 		}

@@ -79,7 +79,8 @@ namespace UnityEngine
 				if (kv.Value.EndsWith(".json", StringComparison.OrdinalIgnoreCase) && !_cache.ContainsKey(kv.Key))
 				{
 					var t = PeekType(kv.Value);
-					if (t == null || !(typeof(T).IsAssignableFrom(t) || typeof(T).IsSubclassOf(t) || (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)) && typeof(Component).IsAssignableFrom(typeof(T))))
+					bool prefab = t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
+					if (t == null || !(typeof(T).IsAssignableFrom(t) || prefab && (typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T) == typeof(GameObject))))
 						continue;
 				}
 				if (Load(kv.Key, typeof(T)) is T asset) result.Add(asset);
@@ -274,6 +275,7 @@ namespace UnityEngine
 			if (t == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
 			if (t.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(t, v.GetString(), true) : Enum.ToObject(t, v.GetInt64());
 			if (t == typeof(bool)) return v.GetBoolean();
+			if (t == typeof(float) || t == typeof(double)) return System.Convert.ChangeType(v.GetDouble(), t);
 			if (t.IsPrimitive) return System.Convert.ChangeType(v.GetDecimal(), t);
 			if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{

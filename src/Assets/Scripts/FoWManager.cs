@@ -101,7 +101,8 @@ public class FoWManager : MonoBehaviour
 		if (_tiles.Count == 0)
 			Initialize();
 
-		NavNode node = NavGrid.Instance != null ? NavGrid.Instance.GetNode(position) : null;
+		NavGrid grid = NavGrid.Instance;
+		NavNode node = grid != null && grid.NodesXCount > 0 && grid.NodesYCount > 0 ? grid.GetNode(position) : null;
 		if (node == null)
 		{
 			float best = float.MaxValue;
