@@ -10,23 +10,14 @@ namespace UnityEngine
 		string _state = "";
 		float _stateStart;
 
-		public float speed { get; set; } = 1f;
-
 		public void SetFloat(string name, float value) { _params[name] = value; }
 		public float GetFloat(string name) { return _params.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-		public void SetBool(string name, bool value) { _params[name] = value; }
-		public bool GetBool(string name) { return _params.TryGetValue(name, out var v) && v is bool b && b; }
-		public void SetInteger(string name, int value) { _params[name] = value; }
-		public void SetTrigger(string name) { _params[name] = true; }
-		public void ResetTrigger(string name) { _params.Remove(name); }
-		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { _state = stateName; _stateStart = Time.time; }
-		public void CrossFade(string stateName, float transitionDuration, int layer = -1) { Play(stateName); }
-		public bool IsInTransition(int layerIndex) { return false; }
+		public void Play(string stateName) { _state = stateName; _stateStart = Time.time; }
 
-		/// <summary>The state last played; its normalizedTime counts seconds since then (clips have no length here).</summary>
+		/// <summary>The state last played (no controller asset: nothing plays by itself); normalizedTime counts seconds since then.</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo(_state, (Time.time - _stateStart) * speed);
+			return new AnimatorStateInfo(_state, Time.time - _stateStart);
 		}
 	}
 

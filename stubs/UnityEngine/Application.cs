@@ -23,7 +23,7 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name) { Engine.LoadLevel(name, true); }
 		public static AsyncOperation LoadLevelAsync(string name) { return Engine.Pending(new AsyncOperation { Completion = () => Engine.LoadLevel(name, false) }); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.Pending(new AsyncOperation { Completion = () => Engine.LoadLevel(name, true) }); }
-		public static void Quit() { Engine.QuitRequested = true; }
+		public static void Quit() { Engine.RequestQuit(); }
 		/// <summary>Nothing is rendered, so no picture is written.</summary>
 		public static void CaptureScreenshot(string filename, int superSize = 0) { }
 	}
@@ -58,8 +58,10 @@ namespace UnityEngine
 
 		static string Line(Exception e)
 		{
-			var frame = new System.Diagnostics.StackTrace(e, true).GetFrame(0);
-			string at = frame?.GetMethod() == null ? "" : " at " + frame.GetMethod().DeclaringType?.Name + "." + frame.GetMethod().Name;
+			var frames = new System.Diagnostics.StackTrace(e, true).GetFrames();
+			var frame = Array.Find(frames, f => f.GetMethod()?.DeclaringType?.Assembly != typeof(object).Assembly) ?? (frames.Length > 0 ? frames[0] : null);
+			var m = frame?.GetMethod();
+			string at = m == null ? "" : " at " + m.DeclaringType?.Name + "." + m.Name + (frame.GetFileName() == null ? "" : " (" + Path.GetFileName(frame.GetFileName()) + ":" + frame.GetFileLineNumber() + ")");
 			return e.GetType().Name + ": " + e.Message.Replace('\n', ' ') + at;
 		}
 	}

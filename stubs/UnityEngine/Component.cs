@@ -29,7 +29,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return _go.renderer; } }
 		public Collider collider { get { return _go.collider; } }
 		public Camera camera { get { return _go.camera; } }
-		public Rigidbody rigidbody { get { return _go.rigidbody; } }
 	}
 
 	public class Behaviour : Component

@@ -39,7 +39,7 @@ namespace UnityEngine
 		static readonly List<AsyncOperation> _pending = new List<AsyncOperation>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> _methods = new Dictionary<(Type, string), MethodInfo[]>();
 		static int _frame;
-		static bool _quitSent;
+		static bool _quitSent, _inStep;
 
 		/// <summary>&gt; 0 while asset objects (Resources) are built: they get no messages and are not in the scene.</summary>
 		internal static int AssetMode;
@@ -59,17 +59,25 @@ namespace UnityEngine
 
 		public static void Step()
 		{
+			_inStep = true;
+			try { Frame(); }
+			finally { _inStep = false; }
+		}
+
+		static void Frame()
+		{
 			_frame++;
 			Input.NextFrame();
 			foreach (var op in _pending.ToArray()) { _pending.Remove(op); op.Completion?.Invoke(); op.isDone = true; }
 
-			for (bool again = true; again; )
+			for (int pass = 0, started = 1; started > 0 && pass < 10; pass++)
 			{
-				again = false;
+				started = 0;
 				foreach (var mb in _behaviours.ToArray())
 					if (!mb._started && mb.isActiveAndEnabled)
 					{
-						mb._started = again = true;
+						mb._started = true;
+						started++;
 						if (CallMessageResult(mb, "Start") is IEnumerator routine) mb.StartCoroutine(routine);
 					}
 			}
@@ -83,11 +91,7 @@ namespace UnityEngine
 			foreach (var mb in _behaviours.ToArray()) if (mb._started && mb.isActiveAndEnabled) CallMessage(mb, "LateUpdate", null, false);
 			ResumeCoroutines(true);
 
-			if (QuitRequested && !_quitSent)
-			{
-				_quitSent = true;
-				foreach (var mb in _behaviours.ToArray()) if (!mb._destroyed) CallMessage(mb, "OnApplicationQuit", null, false);
-			}
+			SendQuit();
 
 			for (bool again = true; again; )
 			{
@@ -134,6 +138,20 @@ namespace UnityEngine
 				Application.loadedLevelName = name;
 			}
 			builder();
+		}
+
+		/// <summary>OnApplicationQuit to every behaviour once: at the end of the frame, or at once when asked between frames.</summary>
+		internal static void RequestQuit()
+		{
+			QuitRequested = true;
+			if (!_inStep) SendQuit();
+		}
+
+		static void SendQuit()
+		{
+			if (!QuitRequested || _quitSent) return;
+			_quitSent = true;
+			foreach (var mb in _behaviours.ToArray()) if (!mb._destroyed) CallMessage(mb, "OnApplicationQuit", null, false);
 		}
 
 		internal static AsyncOperation Pending(AsyncOperation op) { _pending.Add(op); return op; }

@@ -10,7 +10,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
 		public Transform transform { get { return collider?.transform; } }
-		public Rigidbody rigidbody { get { return collider?.GetComponentInParent<Rigidbody>(); } }
 	}
 
 	public static class Physics

@@ -65,8 +65,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		T Get<T>(int id, T fallback) { return _props.TryGetValue(id, out var v) && v is T t ? t : fallback; }
 		static int Id(string name) { return Shader.PropertyToID(name); }
@@ -81,13 +79,12 @@ namespace UnityEngine
 		public void SetFloat(int id, float value) { _props[id] = value; }
 		public Vector4 GetVector(int id) { return Get(id, new Vector4()); }
 		public Vector4 GetVector(string name) { return GetVector(Id(name)); }
-		public void SetVector(string name, Vector4 value) { _props[Id(name)] = value; }
 		public void SetMatrix(int id, Matrix4x4 value) { _props[id] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(Id(name), null); }
 		public void SetTexture(string name, Texture value) { _props[Id(name)] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(Id(name + "_ST.offset"), Vector2.zero); }
 		public void SetTextureOffset(string name, Vector2 value) { _props[Id(name + "_ST.offset")] = value; }
-		public Vector2 GetTextureScale(string name) { return Get(Id(name + "_ST.scale"), Vector2.one); }
+		public Vector2 GetTextureScale(string name) { return Get(Id(name + "_ST.scale"), new Vector2(1f, 1f)); }
 		public void SetTextureScale(string name, Vector2 value) { _props[Id(name + "_ST.scale")] = value; }
 	}
 
@@ -162,8 +159,6 @@ namespace UnityEngine
 		}
 		public float fieldOfView { get; set; } = 60f;
 		public float aspect { get; set; } = Screen.width / (float)Screen.height;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public int cullingMask { get; set; } = -1;
@@ -186,7 +181,7 @@ namespace UnityEngine
 			if (Math.Abs(h) < 1e-6f) h = 1e-6f;
 			return new Vector3(local.x / (h * aspect) * 0.5f + 0.5f, local.y / h * 0.5f + 0.5f, local.z);
 		}
-		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
+		Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
 		public Ray ViewportPointToRay(Vector3 v)
 		{
 			var far = ViewportToWorldPoint(new Vector3(v.x, v.y, 1f));
@@ -200,12 +195,6 @@ namespace UnityEngine
 		public Material material { get; set; }
 		public float orthographicSize { get; set; } = 10f;
 		public bool orthographic { get; set; }
-	}
-
-	public class Light : Behaviour
-	{
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
 	}
 
 	public static class RenderSettings

@@ -58,11 +58,11 @@ namespace UnityEngine
 			var type = systemTypeInstance ?? typeof(Object);
 			var key = Key(path);
 			if (Index.TryGetValue(key, out var file)) return Pick(LoadFile(key, file, type == typeof(Sprite)), type);
-			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) return Pick(Placeholder(key, type), type);
+			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) return Pick(Placeholder(key, path, type), type);
 			if (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(TextAsset) || type.IsAbstract) return null;
 			if (!_cache.TryGetValue(key + "#" + type.Name, out var blank))
 			{
-				blank = type == typeof(Shader) ? Shader.Find(Path.GetFileName(key)) : (Object)Activator.CreateInstance(type, true);
+				blank = (Object)Activator.CreateInstance(type, true);
 				blank.name = Path.GetFileName(path);
 				_cache[key + "#" + type.Name] = blank;
 			}
@@ -99,12 +99,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		static Object Placeholder(string key, Type type)
+		static Object Placeholder(string key, string path, Type type)
 		{
 			if (!_cache.TryGetValue(key, out var asset))
 			{
 				Engine.AssetMode++;
-				try { asset = new GameObject(Path.GetFileName(key)); }
+				try { asset = new GameObject(Path.GetFileName(path.TrimEnd('/'))); }
 				finally { Engine.AssetMode--; }
 				_cache[key] = asset;
 			}

@@ -68,10 +68,6 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) localRotation = _localRotation * q;
 			else rotation = q * rotation;
 		}
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
 
 		public Transform parent { get { return _parent; } set { SetParent(value, true); } }
 		public void SetParent(Transform p, bool worldPositionStays = true)
@@ -91,7 +87,6 @@ namespace UnityEngine
 		public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount { get { return _children.Count; } }
 		public Transform GetChild(int index) { return _children[index]; }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 
 		/// <summary>Finds a child by name, or a descendant by path "a/b/c"; inactive children too.</summary>
 		public Transform Find(string name)
