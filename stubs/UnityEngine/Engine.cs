@@ -11,7 +11,7 @@ namespace UnityEngine
 	/// <list type="bullet">
 	/// <item><c>FrameTime</c>: the fixed step of one frame (unscaled); game time advances <c>FrameTime * Time.timeScale</c>.</item>
 	/// <item><c>Step()</c>: runs one frame: pending async loads complete, Start for behaviours not yet started
-	///   (an <c>IEnumerator Start()</c> runs as a coroutine), Update, due Invokes, coroutines (null, WaitForSeconds, nested
+	///   (an <c>IEnumerator Start()</c> runs as a coroutine), trigger enter/exit messages (see Physics), Update, due Invokes, coroutines (null, WaitForSeconds, nested
 	///   IEnumerator/Coroutine, AsyncOperation), LateUpdate, WaitForEndOfFrame coroutines, OnApplicationQuit once after
 	///   Application.Quit, pending Destroys; then Time advances (time, realtimeSinceStartup, frameCount).</item>
 	/// <item><c>RunUntil(done, maxFrames)</c>: steps until done() or the limit; returns the frames run. <c>RunFrames(n)</c>.</item>
@@ -81,6 +81,7 @@ namespace UnityEngine
 						if (CallMessageResult(mb, "Start") is IEnumerator routine) mb.StartCoroutine(routine);
 					}
 			}
+			Physics.UpdateTriggers();
 			foreach (var mb in _behaviours.ToArray()) if (mb._started && mb.isActiveAndEnabled) CallMessage(mb, "Update", null, false);
 
 			foreach (var inv in _invokes.ToArray())

@@ -54,7 +54,7 @@ namespace UnityEngine
 			Attach(c);
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponent(rt);
 			if (c is MonoBehaviour mb) Engine.Sync(mb);
 			return c;
 		}

@@ -1,5 +1,6 @@
-// Stand-in for Unity physics queries (Unity engine): colliders, rays against them, layers and masks.
+// Stand-in for Unity physics (Unity engine): colliders, rays against them, trigger enter/exit messages, layers and masks.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,6 +30,43 @@ namespace UnityEngine
 			}
 			return found;
 		}
+		static Dictionary<(int, int), (Collider a, Collider b)> _touching = new Dictionary<(int, int), (Collider, Collider)>();
+
+		/// <summary>Once a frame (before Update): OnTriggerEnter/OnTriggerExit(Collider other) to the objects of trigger colliders and of
+		/// the colliders whose world bounds start or stop overlapping them, when one of the two has a Rigidbody (not the same one).
+		/// As in Unity, a destroyed or disabled collider gets no exit.</summary>
+		internal static void UpdateTriggers()
+		{
+			var now = new Dictionary<(int, int), (Collider, Collider)>();
+			var all = new List<(Collider c, Bounds b, Rigidbody rb)>();
+			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
+				if (c.enabled) all.Add((c, c.bounds, c.GetComponentInParent<Rigidbody>()));
+			foreach (var t in all)
+			{
+				if (!t.c.isTrigger) continue;
+				foreach (var o in all)
+				{
+					if (ReferenceEquals(o.c, t.c) || o.c.isTrigger && o.c.GetInstanceID() < t.c.GetInstanceID()) continue;
+					if (t.rb == null && o.rb == null || ReferenceEquals(t.rb, o.rb) || !t.b.Intersects(o.b)) continue;
+					int i = t.c.GetInstanceID(), j = o.c.GetInstanceID();
+					now[(Math.Min(i, j), Math.Max(i, j))] = (t.c, o.c);
+				}
+			}
+			var before = _touching;
+			_touching = now;
+			foreach (var kv in now) if (!before.ContainsKey(kv.Key)) Send("OnTriggerEnter", kv.Value.Item1, kv.Value.Item2);
+			foreach (var kv in before)
+				if (!now.ContainsKey(kv.Key) && Live(kv.Value.a) && Live(kv.Value.b)) Send("OnTriggerExit", kv.Value.a, kv.Value.b);
+		}
+
+		static bool Live(Collider c) { return c && c.enabled && c.gameObject.activeInHierarchy; }
+
+		static void Send(string message, Collider a, Collider b)
+		{
+			foreach (var (to, other) in new[] { (a, b), (b, a) })
+				if (to) foreach (var c in to.gameObject._components.ToArray()) if (c is MonoBehaviour && !c._destroyed) Engine.CallMessage(c, message, other, true);
+		}
+
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
 		{
 			return Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask);

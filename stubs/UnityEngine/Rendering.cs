@@ -11,7 +11,21 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 		public bool useLightProbes { get; set; }
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(transform.lossyScale, Vector3.one)); } }
+		/// <summary>World bounds of the mesh of this object's MeshFilter (empty at the position without one).</summary>
+		public Bounds bounds
+		{
+			get
+			{
+				var b = new Bounds(transform.position, Vector3.zero);
+				var mesh = GetComponent<MeshFilter>()?.sharedMesh ?? (this as SkinnedMeshRenderer)?.sharedMesh;
+				if (mesh != null && mesh.vertices.Length > 0)
+				{
+					b = new Bounds(transform.TransformPoint(mesh.vertices[0]), Vector3.zero);
+					foreach (var v in mesh.vertices) b.Encapsulate(transform.TransformPoint(v));
+				}
+				return b;
+			}
+		}
 		public Material sharedMaterial { get { return _shared.Length > 0 ? _shared[0] : null; } set { _shared = new[] { value }; } }
 		public Material[] sharedMaterials { get { return (Material[])_shared.Clone(); } set { _shared = (Material[])value.Clone(); } }
 		/// <summary>As Unity: the first read gives this renderer its own copies of the shared materials.</summary>

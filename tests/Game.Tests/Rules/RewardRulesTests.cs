@@ -1,0 +1,63 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Daily rewards (J3), plunder packs (J17) and drop rates: GameVars' tables as the game reads them.
+	public class RewardRulesTests : RulesFixture
+	{
+		[Fact]
+		public void DailyRewardPaysTheDaysGoldAndKeepsTheLastDayPastTheWeek()
+		{
+			var inventory = new PlayerInventory();
+			int[] expected = { 100, 100, 100, 100, 200, 200, 300, 300 };
+			for (int day = 1; day <= 8; day++)
+			{
+				int before = inventory.Gold;
+				inventory.AddReward(GameVars.GetDailyReward(day));
+				Assert.Equal(expected[day - 1], inventory.Gold - before);
+			}
+			Assert.Null(GameVars.GetDailyReward(0));
+		}
+
+		[Fact]
+		public void OpenedPlunderPacksPayTheirGoldIntoTheInventory()
+		{
+			var inventory = Load();
+			Random.seed = 7;
+			var gold = PlunderPack.Get(PlunderPackType.Gold);
+			var card = Assert.IsType<ConsumableCard>(Assert.Single(gold.Items));
+			Assert.Equal(ConsumableType.Gold, card.ConsumableType);
+			Assert.InRange(card.Amount, 10, 30);
+
+			var pack = PlunderPack.Get(PlunderPackType.Normal);
+			Assert.Equal(PlunderPack.DEFAULT_SIZE + 1, pack.Items.Count);
+			var packGold = pack.Items.OfType<ConsumableCard>().Last();
+			Assert.InRange(packGold.Amount, 4, 10);
+
+			int goldBefore = inventory.Gold, cardsBefore = inventory.Cards.Count;
+			int expectedGold = pack.Items.OfType<ConsumableCard>().Where(c => c.ConsumableType == ConsumableType.Gold).Sum(c => c.Amount);
+			Assert.True(inventory.AddPack(pack));
+			Assert.Equal(goldBefore + expectedGold, inventory.Gold);
+			Assert.Equal(cardsBefore + pack.Items.Count(i => !(i is ConsumableCard)), inventory.Cards.Count);
+			Assert.All(inventory.Cards, c => Assert.False(c.IsLoot)); // outside a battle nothing is loot
+		}
+
+		[Fact]
+		public void FulcrumDropIsGuaranteedWithinItsMaximumAndWarpstoneAmountIsUsedOnce()
+		{
+			DropItem.Init();
+			int calls = 0;
+			while (!DropItem.IncrementArcaneFulcrumDrop())
+				calls++;
+			Assert.InRange(calls, 0, DropItem.MaxArcaneFulcrum - 1);
+			Assert.Equal(0, DropItem.ArcaneFulcrumIndex);
+
+			DropItem.NextWarpstoneAmount = 5;
+			Assert.Equal(5, DropItem.GetWarpstoneAmount());
+			for (int i = 0; i < 20; i++)
+				Assert.InRange(DropItem.GetWarpstoneAmount(), 1, 3);
+		}
+	}
+}
