@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+[RequireComponent(typeof(UISprite))]
 public class UISpriteAnimation : MonoBehaviour
 {
 	[SerializeField] protected int mFPS = 30;

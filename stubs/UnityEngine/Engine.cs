@@ -255,7 +255,9 @@ namespace UnityEngine
 				}
 			if (pick == null) pick = Array.Find(methods, m => m.GetParameters().Length == 0);
 			if (pick == null) return false;
-			Invoke(target, pick, pick.GetParameters().Length == 1 ? new[] { arg } : null);
+			// A message handler that returns IEnumerator runs as a coroutine, as in Unity.
+			if (Invoke(target, pick, pick.GetParameters().Length == 1 ? new[] { arg } : null) is IEnumerator routine && target is MonoBehaviour mb)
+				mb.StartCoroutine(routine);
 			return true;
 		}
 
@@ -302,6 +304,8 @@ namespace UnityEngine
 				bool moved;
 				try { moved = top.MoveNext(); }
 				catch (Exception e) { Debug.LogException(e); co.Stack.Clear(); co.Done = true; return; }
+				// Stopped by its own step (StopAllCoroutines/StopCoroutine on its owner): it ends there.
+				if (co.Done) return;
 				if (!moved) { co.Stack.Pop(); continue; }
 				var y = top.Current;
 				if (y is IEnumerator nested) { co.Stack.Push(nested); continue; }

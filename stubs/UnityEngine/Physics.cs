@@ -41,10 +41,11 @@ namespace UnityEngine
 			var all = new List<(Collider c, Bounds b, Rigidbody rb)>();
 			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
 				if (c.enabled) all.Add((c, c.bounds, c.GetComponentInParent<Rigidbody>()));
+			var withBody = all.FindAll(e => e.rb != null); // a pair needs a rigidbody: a trigger without one looks at these only
 			foreach (var t in all)
 			{
 				if (!t.c.isTrigger) continue;
-				foreach (var o in all)
+				foreach (var o in t.rb == null ? withBody : all)
 				{
 					if (ReferenceEquals(o.c, t.c) || o.c.isTrigger && o.c.GetInstanceID() < t.c.GetInstanceID()) continue;
 					if (t.rb == null && o.rb == null || ReferenceEquals(t.rb, o.rb) || !t.b.Intersects(o.b)) continue;

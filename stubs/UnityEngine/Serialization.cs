@@ -83,6 +83,7 @@ namespace UnityEngine
 			{
 				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
 				var map = new Dictionary<object, object>();
+				(original as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 				CopyFields(original, copy, map, 0);
 				copy._name = original.name + "(Clone)";
 				if (copy is ISerializationCallbackReceiver r) r.OnAfterDeserialize();

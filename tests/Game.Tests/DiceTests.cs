@@ -2,7 +2,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Game.Tests
+namespace GameTests
 {
 	public class DiceTests
 	{

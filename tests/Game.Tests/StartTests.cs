@@ -3,17 +3,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
 	public class StartTests
 	{
-		// The game's static class Game, hidden here by this namespace Game.Tests.
-		static readonly System.Type TheGame = typeof(Savegame).Assembly.GetType("Game");
-
-		static object Get(string property) { return TheGame.GetProperty(property).GetValue(null); }
-		static void Call(string method, params object[] args) { TheGame.GetMethod(method).Invoke(null, args); }
-		static PlayerInventory Inventory { get { return (PlayerInventory)Get("Inventory"); } }
-
 		static string FreshSaveFolder()
 		{
 			var path = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
@@ -72,18 +65,26 @@ namespace Game.Tests
 		{
 			BehindTheCheck();
 
-			Call("Init", true);
-			Call("Load", true, false);
-			Engine.RunUntil(() => Tutorial.IsActive && GameInstance.Current != null && GameController.Current != null, 3000);
+			Game.Init(true);
+			Game.Load(true, false);
+			// The tutorial's first step waits for the player's tap once its battle is set up.
+			// (Tutorial.IsInitialized is static: it is checked with the battle this test starts.)
+			Engine.RunUntil(() => GameInstance.Current != null && Arena.IsActive && GameController.Current.Player2.Creatures.Count == 6 && Tutorial.IsInitialized, 3000);
 
-			Assert.True((bool)Get("IsInitialized"));
+			Assert.True(Game.IsInitialized);
 			Assert.True(Tutorial.IsActive);
-			Assert.False(Inventory.HasCompletedTutorial);
-			Assert.NotNull(Inventory.GetWizard(133));
+			Assert.False(Game.Inventory.HasCompletedTutorial);
+			Assert.NotNull(Game.Inventory.GetWizard(133));
 			Assert.Equal(GameMode.Tutorial, GameInstance.Current.GameMode);
 			Assert.Equal(GameResources.GetLevel(197).SceneName, Application.loadedLevelName);
-			Assert.Same(GameResources.GetLevel(197), LevelInstance.Current.Data);
-			Assert.True(IOFile.Exists("game.save"));
+			Assert.Equal(197, LevelInstance.Current.Data.ID);
+			Assert.Equal(GameState.Running, GameInstance.Current.State);
+			Assert.Equal(Arena.ArenaState.Active, LevelInstance.Current.Arenas.Single(a => a.ID == 1).State);
+			Assert.Equal(new[] { 43, 44 }, GameController.Current.Player1.Creatures.Select(c => c.SpawnID).OrderBy(id => id));
+			Assert.Equal(new[] { 133, 191 }, GameController.Current.Player1.Creatures.Select(c => c.Data.ID).OrderBy(id => id));
+			Assert.Equal(Enumerable.Range(45, 6), GameController.Current.Player2.Creatures.Select(c => c.SpawnID).OrderBy(id => id));
+			Assert.NotNull(GameController.Current.GUI);
+			Assert.True(IOFile.Exists(Game.SAVE_FILE));
 		}
 
 		[Fact]
@@ -94,20 +95,23 @@ namespace Game.Tests
 			inventory.LoadDefault();
 			inventory.HasCompletedTutorial = true;
 			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
-			Assert.True(IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, campaigns, null))));
+			Assert.True(IOFile.Write(Game.SAVE_FILE, new IOSavegame(new Savegame(inventory, campaigns, null))));
 
-			Call("Init", true);
-			Call("Load", true, false);
-			Engine.RunUntil(() => Object.FindObjectOfType<GUIFrontend>() != null && !(bool)Get("IsLoading"), 3000);
+			Game.Init(true);
+			Game.Load(true, false);
+			Engine.RunUntil(() => Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 3000);
 			Engine.RunFrames(30);
 
 			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
 			Assert.NotNull(Object.FindObjectOfType<GUIFrontend>());
 			Assert.NotNull(Object.FindObjectOfType<GUIPlayView>());
+			// The play view lists the scenarios of the owned campaigns.
+			var listed = Object.FindObjectsOfType<GUIChapterListItem>().Where(c => c.gameObject.activeInHierarchy).Select(c => c.Scenario);
+			Assert.Equal(Game.Campaigns.SelectMany(c => c.Scenarios), listed);
 			Assert.False(Tutorial.IsActive);
 			Assert.Null(GameInstance.Current);
-			Assert.True(Inventory.HasCompletedTutorial);
-			Assert.Equal(new[] { 195, 196 }, ((System.Collections.Generic.List<CampaignInstance>)Get("Campaigns")).Select(c => c.Data.ID).OrderBy(id => id));
+			Assert.True(Game.Inventory.HasCompletedTutorial);
+			Assert.Equal(new[] { 195, 196 }, Game.Campaigns.Select(c => c.Data.ID).OrderBy(id => id));
 		}
 	}
 }

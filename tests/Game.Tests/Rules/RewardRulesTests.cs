@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
 	// Daily rewards (J3), plunder packs (J17) and drop rates: GameVars' tables as the game reads them.
 	public class RewardRulesTests : RulesFixture

@@ -1,8 +1,9 @@
 using System.Linq;
 using GameAnalyticsSDK;
+using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
 	// The game's side of the services (J27, J28): achievements reported through Social, audio settings.
 	public class ServiceRulesTests : RulesFixture
@@ -22,6 +23,24 @@ namespace Game.Tests
 			Tutorial.Init();
 			inventory.AddReward(warpstones);
 			Assert.Equal(1, reported());
+		}
+
+		[Fact]
+		public void SavedSoundSettingsMuteTheirFabricGroupsAtLaunchAndWhenChanged()
+		{
+			Audio.SoundFXEnabled = false; // chosen in an earlier run: only the pref, no audio scene yet
+			Audio.Init();
+			Engine.RunUntil(() => Fabric.FabricManager.Instance != null, 10);
+			Engine.RunFrames(2);
+			System.Func<string, bool> muted = group => Fabric.FabricManager.Instance.transform.FindChild("Master/" + group).GetComponent<Fabric.Component>().Mute;
+			Assert.True(muted("Sfx") && muted("Gui") && muted("Voice"));
+			Assert.False(muted("Music"));
+
+			Audio.MusicEnabled = false;
+			Audio.SoundFXEnabled = true;
+			Assert.True(muted("Music"));
+			Assert.False(muted("Sfx") || muted("Gui") || muted("Voice"));
+			Assert.Equal(0, PlayerPrefs.GetInt("Music", 1));
 		}
 	}
 }

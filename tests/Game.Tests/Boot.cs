@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace GameTests
+{
+	/// <summary>
+	/// Behind the licence check: the host's scenes and the engine's frame loop, then what SplashScreen calls
+	/// once the check has passed (Game.Init, Game.Load). The game's statics live for the whole test run, as
+	/// they do for one run of the game; each test starts from a clean scene and a fresh save folder.
+	/// </summary>
+	static class Boot
+	{
+		public static string Fresh()
+		{
+			Engine.Reset();
+			var folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			Application.persistentDataPath = folder;
+			Scenes.RegisterAll();
+			Game.Init(true);
+			Engine.RunUntil(() => Game.IsInitialized, 600);
+			return folder;
+		}
+
+		/// <summary>A new player: Game.Load creates the save and starts the tutorial.</summary>
+		public static void NewGame()
+		{
+			Fresh();
+			Game.Load(true, false);
+			Engine.RunUntil(() => Tutorial.IsActive && GameInstance.Current != null && GameController.Current != null, 3000);
+		}
+
+		/// <summary>A player past the tutorial: Game.Load opens the main menu ("GUI-Frontend").</summary>
+		public static void MainMenu(Action<PlayerInventory> setup = null)
+		{
+			Fresh();
+			var inventory = new PlayerInventory();
+			inventory.LoadDefault();
+			inventory.HasCompletedTutorial = true;
+			if (setup != null)
+				setup(inventory);
+			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
+			IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, campaigns, null)));
+			Game.Load(true, false);
+			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 3000);
+			Engine.RunFrames(30);
+		}
+
+		/// <summary>
+		/// A campaign battle as a player starts it: the main menu, the first campaign's first scenario picked in
+		/// the play view (its chapter toggle), BTN_Play; runs until the battle is running with player 1 to move
+		/// (the win conditions shown, input enabled).
+		/// </summary>
+		public static void Battle(Action<PlayerInventory> setup = null)
+		{
+			MainMenu(setup);
+			if (GUIInfoBox.IsVisible)
+			{
+				// The menu's first-time artefacts message: Next, then Close, as the player would.
+				GUIInfoBox.Instance.BTN_Ok();
+				GUIInfoBox.Instance.BTN_No();
+			}
+			var playView = UnityEngine.Object.FindObjectOfType<GUIPlayView>();
+			Engine.RunUntil(() => playView.IsStarted, 600);
+			var scenario = global::Game.Campaigns.OrderBy(c => c.Data.ID).First().Scenarios.First();
+			var chapter = UnityEngine.Object.FindObjectsOfType<GUIChapterListItem>().First(i => i.Scenario == scenario);
+			var toggle = chapter.GetComponent<UIToggle>();
+			toggle.value = true;
+			UIToggle.current = toggle;
+			playView.OnChapterToggled();
+			UIToggle.current = null;
+			playView.BTN_Play();
+			Engine.RunUntil(() => GameController.Current != null && GameController.Current.State == GameState.Running &&
+				GameInstance.Current.CurrentPlayerID == 1 && GameController.Current.InputEnabled && !global::Game.IsLoading, 6000);
+		}
+
+		/// <summary>The creatures of the local player (player 1) in the running battle.</summary>
+		public static System.Collections.Generic.List<CreatureInstance> MyCreatures
+		{
+			get { return GameInstance.Current.GetCreatures(GameInstance.Current.Player1); }
+		}
+
+		/// <summary>A tap on a node, as the tap recogniser hands it to GameController.OnTap; runs until the commands it started are done.</summary>
+		public static void Tap(NavNode node)
+		{
+			GameController.Current.OnTap(new TapGesture { Selection = node.gameObject, Position = ScreenPoint(node) });
+			Settle();
+		}
+
+		/// <summary>Where the finger is: the middle of the screen (the stand-in camera cannot project a node), clear of the HUD.</summary>
+		public static Vector2 ScreenPoint(NavNode node)
+		{
+			return new Vector2(Screen.width / 2f, Screen.height / 2f);
+		}
+
+		/// <summary>Runs frames until the battle's command queue is empty.</summary>
+		public static void Settle()
+		{
+			Engine.RunUntil(() => GameInstance.Current == null || !GameInstance.Current.IsCommandsRunning, 6000);
+			Engine.RunFrames(2);
+		}
+	}
+}
