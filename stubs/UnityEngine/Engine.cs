@@ -122,6 +122,7 @@ namespace UnityEngine
 			Input.Clear();
 			Time.Reset();
 			QuitRequested = _quitSent = false;
+			Application.loadedLevelName = "";
 		}
 
 		// ---- scenes ----
@@ -306,7 +307,7 @@ namespace UnityEngine
 				catch (Exception e) { Debug.LogException(e); co.Stack.Clear(); co.Done = true; return; }
 				// Stopped by its own step (StopAllCoroutines/StopCoroutine on its owner): it ends there.
 				if (co.Done) return;
-				if (!moved) { co.Stack.Pop(); continue; }
+				if (!moved) { if (co.Stack.Count > 0) co.Stack.Pop(); continue; }
 				var y = top.Current;
 				if (y is IEnumerator nested) { co.Stack.Push(nested); continue; }
 				co.Waiting = y;

@@ -18,7 +18,7 @@ namespace UnityEngine
 	/// <c>.txt/.xml/.bytes</c>: TextAsset. <c>.png</c>: a blank Texture2D (or Sprite) named after the file. A GameObject or
 	/// component path without a file gives a blank placeholder GameObject holding that component (Placeholders.Fill); any other
 	/// art type a blank of that type; data (ScriptableObject, TextAsset) without a file is null. The same path gives the same
-	/// object until UnloadUnusedAssets.
+	/// object: every loaded asset stays in use (it may be referenced by live objects), so UnloadUnusedAssets keeps them.
 	/// </summary>
 	public static class Resources
 	{
@@ -90,7 +90,7 @@ namespace UnityEngine
 
 		public static ResourceRequest LoadAsync(string path) { return (ResourceRequest)Engine.Pending(new ResourceRequest { asset = Load(path) }); }
 
-		public static AsyncOperation UnloadUnusedAssets() { ClearCache(); return Engine.Pending(new AsyncOperation()); }
+		public static AsyncOperation UnloadUnusedAssets() { return Engine.Pending(new AsyncOperation()); }
 
 		static Object Pick(Object asset, Type type)
 		{

@@ -56,6 +56,7 @@ namespace GameTests
 		public static void Battle(Action<PlayerInventory> setup = null)
 		{
 			MainMenu(setup);
+			UnityEngine.Random.seed = 1; // the same dice and AI choices in every run
 			if (GUIInfoBox.IsVisible)
 			{
 				// The menu's first-time artefacts message: Next, then Close, as the player would.
@@ -85,14 +86,14 @@ namespace GameTests
 		/// <summary>A tap on a node, as the tap recogniser hands it to GameController.OnTap; runs until the commands it started are done.</summary>
 		public static void Tap(NavNode node)
 		{
-			GameController.Current.OnTap(new TapGesture { Selection = node.gameObject, Position = ScreenPoint(node) });
+			GameController.Current.OnTap(new TapGesture { Selection = node.gameObject, Position = Finger });
 			Settle();
 		}
 
 		/// <summary>Where the finger is: the middle of the screen (the stand-in camera cannot project a node), clear of the HUD.</summary>
-		public static Vector2 ScreenPoint(NavNode node)
+		public static Vector2 Finger
 		{
-			return new Vector2(Screen.width / 2f, Screen.height / 2f);
+			get { return new Vector2(Screen.width / 2f, Screen.height / 2f); }
 		}
 
 		/// <summary>Runs frames until the battle's command queue is empty.</summary>

@@ -2177,7 +2177,7 @@ public partial class GameController : MonoBehaviour
 
 			scenario.Campaign.UnlockNextScenario();
 
-			Game.Inventory.Gold += _game.Winner.Stats.TotalGoldBonus;
+			Game.Inventory.Gold += _game.Winner.Stats.TotalGoldBonus - _game.Winner.Stats.TotalKillBonusGold;
 			Game.Inventory.ValidateLoot();
 			SendAnalyticsData(_game.Winner.Stats);
 			HighlightWinConditions();

@@ -59,5 +59,19 @@ namespace GameTests
 			for (int i = 0; i < 20; i++)
 				Assert.InRange(DropItem.GetWarpstoneAmount(), 1, 3);
 		}
+
+		[Fact]
+		public void GoldPackDropsMoreOftenWhileThePlayerHasNoArtefact()
+		{
+			var inventory = Load();
+			System.Func<float> goldPackShare = () =>
+			{
+				Random.seed = 11;
+				return Enumerable.Range(0, 4000).Count(i => DropItem.GetDropItem().ID == 36) / 4000f;
+			};
+			Assert.InRange(goldPackShare(), 0.08f, 0.12f); // 4 % + 6 % boost
+			inventory.AddContainerItem(GameResources.GetContainerItems()[0].Create());
+			Assert.InRange(goldPackShare(), 0.025f, 0.055f); // 4 %
+		}
 	}
 }

@@ -15,6 +15,7 @@ namespace GameTests
 			Application.persistentDataPath = Folder;
 			Scenes.RegisterAll();
 			Application.LoadLevel("GUI-Blank"); // Engine.Reset keeps loadedLevelName: nothing of the last test's level is loaded
+			CampaignScenarioInstance.Current = null; // as at a start: no scenario picked yet
 			Game.Init(true);
 			Engine.RunFrames(2);
 		}

@@ -1,0 +1,401 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GameAnalyticsSDK;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace GameTests
+{
+	/// <summary>
+	/// The jobs of the front end (J1, J3-J8, J22-J28), behind the licence check: the main menu the host builds,
+	/// its views' BTN_/TGL_ handlers called as a click on the wired button does (UIButton/UIToggle.current set).
+	/// A test fails when the game logged an exception on the way (the stand-in catches them in Update and coroutines).
+	/// </summary>
+	public class FrontendJobTests : IDisposable
+	{
+		readonly StringWriter _console = new StringWriter();
+		readonly TextWriter _error = Console.Error;
+		readonly ITestOutputHelper _out;
+
+		public FrontendJobTests(ITestOutputHelper output)
+		{
+			_out = output;
+			Console.SetError(_console);
+		}
+
+		public void Dispose()
+		{
+			Console.SetError(_error);
+			_out.WriteLine(_console.ToString());
+			Assert.DoesNotContain("Exception: ", _console.ToString());
+		}
+
+		static T View<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+		/// <summary>A tap on a tab of the main menu; runs until the view shown has started.</summary>
+		static T OpenTab<T>(string tab) where T : MonoBehaviour
+		{
+			var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == "Toggle - " + tab);
+			toggle.value = true;
+			Engine.RunFrames(10);
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>What a click does: the handler runs with UIButton.current set to the clicked object's button.</summary>
+		static void Click(Component clicked, Action handler)
+		{
+			UIButton.current = clicked.GetComponent<UIButton>();
+			Assert.NotNull(UIButton.current);
+			try { handler(); }
+			finally { UIButton.current = null; }
+			Engine.RunFrames(5);
+		}
+
+		/// <summary>What a toggle does: its value set, then the wired handler with UIToggle.current set.</summary>
+		static void Toggle(Component item, Action handler)
+		{
+			var toggle = item.GetComponent<UIToggle>();
+			toggle.value = true;
+			UIToggle.current = toggle;
+			try { handler(); }
+			finally { UIToggle.current = null; }
+			Engine.RunFrames(5);
+		}
+
+		static string InfoBoxTitle
+		{
+			get { return GUIInfoBox.IsVisible ? GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(true).First(l => l.name == "_titleLabel").text : null; }
+		}
+
+		static string Label(Component view, string field)
+		{
+			return view.GetComponentsInChildren<UILabel>(true).First(l => l.name == field).text;
+		}
+
+		static void WriteSave(PlayerInventory inventory)
+		{
+			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
+			Assert.True(IOFile.Write(Game.SAVE_FILE, new IOSavegame(new Savegame(inventory, campaigns, null))));
+		}
+
+		static PlayerInventory Saved { get { return new PlayerInventory(IOFile.Read<IOSavegame>(Game.SAVE_FILE).Inventory); } }
+
+		[Fact]
+		public void J1_BootInitialisesTheServicesOnceAndASecondInitIsANoOp()
+		{
+			Boot.Fresh();
+
+			Assert.True(Game.IsInitialized);
+			Assert.True(Social.localUser.authenticated);
+			Assert.True(Achievements.IsInitialized);
+			Assert.NotNull(Store.GetProduct("wizard_72"));
+			Assert.NotNull(GameVars.GetDailyReward(1));
+
+			Screen.sleepTimeout = SleepTimeout.SystemSetting;
+			Game.Init(true);
+			Game.Init(false);
+			Engine.RunFrames(5);
+			Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
+		}
+
+		[Fact]
+		public void J3_DailyRewardIsPaidOnTheNextDayAndResetAfterAGap()
+		{
+			Boot.Fresh();
+			var inventory = new PlayerInventory();
+			inventory.LoadDefault();
+			inventory.HasCompletedTutorial = true;
+			inventory.HasReceivedIAPBonus = true;
+			inventory.DailyRewardDay = 1;
+			WriteSave(inventory);
+			var yesterday = DateTime.UtcNow.AddDays(-1);
+			PlayerPrefs.SetInt("bonusReward104", 1);
+			PlayerPrefs.SetString("dailyDate", string.Format("{0}-{1}-{2}", yesterday.Day, yesterday.Month, yesterday.Year));
+			PlayerPrefs.SetInt("days", 1);
+
+			Game.Load(true, false);
+			Engine.RunUntil(() => GUIDailyRewardPopup.IsVisible, 600);
+			Assert.True(GUIDailyRewardPopup.IsVisible);
+			Assert.Equal(400 + 100, Game.Inventory.Gold);
+			GUIDailyRewardPopup.Instance.BTN_Collect();
+			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 600);
+
+			Assert.Equal(2, Game.Inventory.DailyRewardDay);
+			Assert.Equal(2, Saved.DailyRewardDay);
+			Assert.Equal(500, Saved.Gold);
+			Assert.Equal(2, PlayerPrefs.GetInt("days"));
+
+			// A gap of more than a day starts the week again: no reward, day 0.
+			var before = DateTime.UtcNow.AddDays(-3);
+			PlayerPrefs.SetString("dailyDate", string.Format("{0}-{1}-{2}", before.Day, before.Month, before.Year));
+			Game.Load(true, false);
+			Engine.RunFrames(60);
+			Assert.False(GUIDailyRewardPopup.IsVisible);
+			Assert.Equal(0, Game.Inventory.DailyRewardDay);
+			Assert.Equal(0, Saved.DailyRewardDay);
+			Assert.Equal(500, Game.Inventory.Gold);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<GUIFrontend>());
+		}
+
+		[Fact]
+		public void J4_MainMenuDropsTheLootOfAnUnfinishedBattle()
+		{
+			var scrolls = GameResources.GetScrolls();
+			Boot.MainMenu(inventory =>
+			{
+				inventory.AddScroll(scrolls[0]);
+				inventory.AddScroll(scrolls[1]);
+				inventory.GetScroll(scrolls[1].ID).IsLoot = true;
+			});
+
+			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
+			Assert.True(View<GUIPlayView>().IsStarted);
+			Assert.True(Game.Inventory.HasScroll(scrolls[0]));
+			Assert.False(Game.Inventory.HasScroll(scrolls[1]));
+		}
+
+		[Fact]
+		public void J5_AChapterToggledInThePlayViewBecomesTheCurrentScenario()
+		{
+			Boot.MainMenu();
+			var view = View<GUIPlayView>();
+			var scenario = Game.GetCampaign(195).Scenarios[1];
+			Assert.NotSame(scenario, CampaignScenarioInstance.Current);
+
+			var chapter = UnityEngine.Object.FindObjectsOfType<GUIChapterListItem>().First(c => c.Scenario == scenario);
+			Toggle(chapter, view.OnChapterToggled);
+
+			Assert.Same(scenario, CampaignScenarioInstance.Current);
+			Assert.True(chapter.GetComponent<UIToggle>().value);
+			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_playButton").gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void J6_ACampaignForSaleIsAnsweredUnpaidAndOneWithoutAProductIsClaimed()
+		{
+			Boot.MainMenu(inventory => inventory.RemoveCampaign(196));
+			var view = View<GUIPlayView>();
+			Assert.Null(Game.GetCampaign(196));
+
+			var act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 198);
+			Toggle(act, view.OnActToggled);
+			view.BTN_Buy();
+			Engine.RunFrames(2);
+			Assert.True(GUIConfirmPurhcasePopup.IsVisible);
+			GUIConfirmPurhcasePopup.Current.BTN_Buy();
+			Engine.RunFrames(5);
+			Assert.False(Game.Inventory.HasCampaign(198));
+			Assert.Equal(Localization.Get("SHOP_PURCHASE_FAILED_HEADER"), InfoBoxTitle);
+
+			act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 196);
+			Toggle(act, view.OnActToggled);
+			view.BTN_Buy();
+			GUIConfirmPurhcasePopup.Current.BTN_Buy();
+			Engine.RunFrames(10);
+			Assert.True(Game.Inventory.HasCampaign(196));
+			Assert.NotNull(Game.GetCampaign(196));
+			Assert.True(Saved.HasCampaign(196));
+		}
+
+		[Fact]
+		public void J7_TeamSetupPutsAWizardInASlotAndAScrollInItsItemSlotButKeepsTheLastWizard()
+		{
+			var scroll = GameResources.GetScrolls()[0];
+			Boot.MainMenu(inventory => { inventory.AddWizard(133); inventory.AddScroll(scroll); });
+			var view = OpenTab<GUITeamSetupView>("Team Setup");
+			Func<int, GUICharacterListItem> item = id => view.GetCharacterItem(id);
+
+			view.BTN_Slot1();
+			Click(item(133), view.BTN_CharacterItem);
+			Assert.Equal(133, GamePrefs.GetSelectedWizard(1, 1).ID);
+			Assert.Equal(191, GamePrefs.GetSelectedWizard(1, 0).ID);
+
+			var emptySlot = view.GetComponentsInChildren<GUICard>().First(c => c.Data == null && c.IsInDeck);
+			Click(emptySlot, view.BTN_SelectCard);
+			var overlay = view.GetComponentsInChildren<Transform>(true).First(t => t.name == "_itemSelectionOverlay").gameObject;
+			Assert.True(overlay.activeSelf);
+			var scrollCard = overlay.GetComponentsInChildren<GUIScroll>().First(s => s.Scroll != null && s.Scroll.Action.ID == scroll.ID).Card;
+			Click(scrollCard, view.BTN_SelectScroll);
+			Assert.False(overlay.activeSelf);
+			Assert.Equal(scroll.ID, WizardSetup.Load(GameResources.GetWizard(133)).ItemCards.First(c => c != null).Action.ID);
+			Assert.True(IOFile.Exists("wizard_133.setup"));
+
+			// Deselecting: 133 leaves slot 1; 191, then the last wizard, stays.
+			Click(item(133), view.BTN_CharacterItem);
+			Assert.Null(GamePrefs.GetSelectedWizard(1, 1));
+			view.BTN_Slot0();
+			Click(item(191), view.BTN_CharacterItem);
+			Assert.Equal(191, GamePrefs.GetSelectedWizard(1, 0).ID);
+			Assert.True(item(191).GetComponent<UIToggle>().value);
+		}
+
+		[Fact]
+		public void J8_WizardsBrowserShowsAWizardForSaleAndClaimsIt()
+		{
+			Boot.MainMenu(inventory => inventory.UnlockedAssets.Add(133));
+			var view = OpenTab<GUIWizardsAndSpellsView>("My Collection");
+			var wizard = GameResources.GetWizard(133);
+
+			Toggle(view.GetCharacterListItem(133), view.TGL_CharacterItemChanged);
+			Assert.Equal(wizard.Name, Label(view, "_nameLabel"));
+			Assert.Equal(wizard.StartHitpoints.ToString(), Label(view, "_hitpointsValueLabel"));
+			Assert.Equal(Localization.Get("LABEL_CLAIM"), Label(view, "_buyLabel"));
+			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+
+			view.BTN_BuyWizard();
+			GUIConfirmPurhcasePopup.Current.BTN_Buy();
+			Engine.RunFrames(10);
+			Assert.True(Game.Inventory.HasWizard(133));
+			Assert.True(Saved.HasWizard(133));
+			Assert.False(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void J22_CraftingTurnsScrollsIntoAMagicItemAndRefusesWithoutScrolls()
+		{
+			var scroll = GameResources.GetScrolls().First(s => s.ID != 189);
+			var container = GameResources.GetContainerItems()[0];
+			Boot.MainMenu(inventory => inventory.AddContainerItem(container.Create()));
+			var view = OpenTab<GUICraftingView>("Crafting");
+			var card = view.GetComponentsInChildren<GUIContainerCard>().Single();
+
+			card.BTN_Select();
+			Assert.Equal(Localization.Get("LABEL_NO_SCROLLS"), InfoBoxTitle);
+			GUIInfoBox.Instance.BTN_Ok();
+
+			Game.Inventory.AddScroll(scroll);
+			Game.Inventory.AddScroll(scroll);
+			card.BTN_Select();
+			Assert.Equal("1/2", Label(view, "_numberOfScrollsLabel"));
+			view.BTN_AddScroll();
+			view.BTN_AddScroll();
+			Assert.Equal("2/2", Label(view, "_numberOfScrollsLabel"));
+			view.BTN_Craft();
+			Engine.RunFrames(150);
+
+			var item = Game.Inventory.MagicItemCards.Single();
+			Assert.Equal(scroll.ID, item.Action.ID);
+			Assert.Same(item, Game.Inventory.ContainerItems.Single().MagicItem);
+			Assert.False(Game.Inventory.HasScroll(scroll));
+			Assert.Single(Saved.MagicItemCards);
+		}
+
+		[Fact]
+		public void J23_ScrollsViewListsEveryScrollWithTheOwnedCount()
+		{
+			var scroll = GameResources.GetScrolls()[2];
+			Boot.MainMenu(inventory => { inventory.AddScroll(scroll); inventory.AddScroll(scroll); });
+			var view = OpenTab<GUIScrollsView>("Scrolls");
+
+			var items = view.GetComponentsInChildren<GUIScroll>();
+			Assert.Equal(GameResources.GetScrolls().Count, items.Length);
+			Assert.Equal(scroll.ID, items[0].Scroll.Action.ID);
+			Assert.Equal(2, items[0].AvailableCount);
+			Assert.All(items.Skip(1), s => Assert.Equal(0, s.AvailableCount));
+		}
+
+		[Fact]
+		public void J24_MagicItemsViewListsTheCraftedItemsOfTheSelectedWizardsLore()
+		{
+			Boot.MainMenu(inventory =>
+			{
+				foreach (var id in new[] { 221, 229 }) // Aqshy (Fire, Ea's lore), Azur
+				{
+					var container = GameResources.GetContainerItem(id).Create();
+					inventory.AddContainerItem(container);
+					inventory.AddCard(container.Craft(GameResources.GetScrolls()[0], 3));
+				}
+			});
+			var collection = OpenTab<GUIWizardsAndSpellsView>("My Collection");
+			Toggle(collection.GetCharacterListItem(191), collection.TGL_CharacterItemChanged);
+			var view = OpenTab<GUIMagicItemsView>("Magic Items");
+
+			var card = view.GetComponentsInChildren<GUICard>().Single();
+			Assert.Same(Game.Inventory.ContainerItems.Single(c => c.Data.ID == 221).MagicItem, card.Card);
+		}
+
+		[Fact]
+		public void J25_CharacterSlotsShowTheSelectedWizards()
+		{
+			Boot.MainMenu(inventory =>
+			{
+				inventory.AddWizard(133);
+				GamePrefs.SetSelectedWizard(1, 2, GameResources.GetWizard(133));
+			});
+			var icons = View<GUIPlayView>().GetComponentsInChildren<GUICharacterSlot>().Select(s => s.GetComponentsInChildren<UI2DSprite>(true).First(i => i.name == "_characterImage")).ToList();
+			Assert.Equal(new[] { true, false, true }, icons.Select(i => i.enabled));
+			Assert.Equal(GameResources.GetWizard(133).StatusIcon.name, icons[2].sprite2D.name);
+
+			var view = OpenTab<GUITeamSetupView>("Team Setup");
+			var models = view.GetComponentsInChildren<GUICharacter3DSlot>().Select(s => s.GetComponentsInChildren<Transform>().Single(t => t.parent == s.transform && t.name.EndsWith("(Clone)")).name);
+			Assert.Equal(new[] { "Frontend(Clone)", "Ghost(Clone)", "Frontend(Clone)" }, models);
+		}
+
+		[Fact]
+		public void J26_LaunchRemovesUnpaidProductsAndRestoreReportsSuccess()
+		{
+			Boot.MainMenu(inventory => { inventory.AddWizard(72); inventory.AddCampaign(198); });
+			Engine.RunFrames(10);
+
+			Assert.False(Game.Inventory.HasWizard(72));
+			Assert.False(Game.Inventory.HasCampaign(198));
+			Assert.Null(Game.GetCampaign(198));
+			Assert.False(Saved.HasWizard(72));
+			Assert.True(Game.Inventory.HasWizard(191));
+
+			var options = OpenTab<GUIOptionsView>("Options");
+			options.BTN_RestorePurchases();
+			Engine.RunFrames(5);
+			Assert.Equal(Localization.Get("SHOP_RESTORE_TRANSACTIONS_SUCCESS_HEADER"), InfoBoxTitle);
+			Assert.False(Game.Inventory.HasWizard(72));
+		}
+
+		[Fact]
+		public void J27_FirstRunOptionsSetTheAudioAndTheOptionsViewShowsTheVersionAndExits()
+		{
+			Boot.Fresh();
+			var inventory = new PlayerInventory();
+			inventory.LoadDefault();
+			inventory.HasCompletedTutorial = true;
+			WriteSave(inventory);
+			// Behind the licence check and the fade: SplashScreen's OnFadeOutComplete.
+			var splash = new GameObject("Splash");
+			splash.SetActive(false);
+			typeof(SplashScreen).GetMethod("OnFadeOutComplete", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash.AddComponent<SplashScreen>(), null);
+			Assert.True(GUIOptions.IsVisible);
+
+			GUIOptions.Instance.GetComponentsInChildren<UIToggle>(true).First(t => t.name == "_musicToggle").value = false;
+			GUIOptions.Instance.BTN_Close();
+			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 600);
+
+			Assert.False(Audio.MusicEnabled);
+			Assert.True(Audio.SoundFXEnabled);
+			Assert.Equal(1, PlayerPrefs.GetInt("OPTIONS_SET_CLOUD"));
+			var view = OpenTab<GUIOptionsView>("Options");
+			Assert.Equal(BuildInfo.Version, Label(view, "_versionLabel"));
+
+			view.BTN_Exit();
+			Assert.Equal(Localization.Get("LABEL_EXIT_DESKTOP_HEADER"), InfoBoxTitle);
+			GUIInfoBox.Instance.BTN_Yes();
+			Assert.True(Engine.QuitRequested);
+		}
+
+		[Fact]
+		public void J28_WatchingTheCreditsToTheEndReportsItsAchievement()
+		{
+			Boot.MainMenu();
+			GameAnalytics.Events.Clear();
+			var view = OpenTab<GUIOptionsView>("Options");
+
+			view.BTN_Credits();
+			var credits = UnityEngine.Object.FindObjectOfType<GUICredits>();
+			while (credits.isActiveAndEnabled)
+				credits.BTN_Next();
+
+			Assert.Contains("Design:Achievement:Unlocked:WatchCredits", GameAnalytics.Events);
+		}
+	}
+}
