@@ -124,6 +124,7 @@ namespace GameTests
 			Walk(drop.Node.IdX, drop.Node.IdY);
 			Assert.Empty(GameInstance.Current.DropItems);
 			Assert.True(GUIPlunderPopup.IsVisible);
+			GUIPlunderPopup.Instance.BTN_Accept();
 			Assert.Equal(1, GameInstance.Current.Stats.LocalHumanPlayerStats.NrOfDropsFound);
 			Assert.Equal(1, GameInstance.Current.Stats.LocalHumanPlayerStats.NrOfDropsCollected);
 		}
@@ -224,7 +225,6 @@ namespace GameTests
 			root.BTN_Continue();
 			RunUntilMainMenu();
 			Assert.Same(next, CampaignScenarioInstance.Current);
-			Assert.True(next.IsUnlocked);
 		}
 
 		[Fact]

@@ -23,6 +23,12 @@ namespace GameTests
 		static void EndTurnAndWaitForTheAI()
 		{
 			Hud.BTN_EndTurn();
+			WaitForTheAI();
+		}
+
+		/// <summary>Runs the AI's turn until player 1 is to move again.</summary>
+		static void WaitForTheAI()
+		{
 			Engine.RunUntil(() => TheGame.CurrentPlayerID == 1 && Controller.InputEnabled, 6000);
 			Boot.Settle();
 		}
@@ -191,6 +197,8 @@ namespace GameTests
 			ai.PowerChanged += (player, value) => lowestAIPower = Mathf.Min(lowestAIPower, player.Power);
 			var enemies = TheGame.GetCreatures(ai);
 			var places = enemies.Select(c => c.Node).ToList();
+			var performed = new System.Collections.Generic.List<ActionInstance>();
+			TheGame.CreaturePerformingAction += (game, creature, data) => performed.Add(data.Action);
 			IOFile.Delete("game.save");
 
 			Hud.BTN_EndTurn();
@@ -200,13 +208,15 @@ namespace GameTests
 			Assert.NotEqual(wind, TheGame.CurrentWindDirection);
 			Assert.Same(AIGraph.Active, ai.AiGraph);
 
-			EndTurnAndWaitForTheAI();
+			WaitForTheAI();
 			Assert.Same(TheGame.Player1, TheGame.CurrentPlayer);
 			Assert.Equal(3, TheGame.CurrentTurn);
 			Assert.Contains(enemies, c => c.Node != places[enemies.IndexOf(c)]);
 			Assert.True(lowestAIPower < ai.MaxPower);
 			Assert.Equal(ai.MaxPower, ai.Power);
-			Assert.Contains(enemies.SelectMany(c => c.Actions), a => a.State == ActionState.Cooldown);
+			Assert.NotEmpty(performed);
+			Assert.All(performed, a => Assert.Same(ai, a.Owner.Player));
+			Assert.Contains(performed, a => a.Data.CooldownTime > 0 && a.State == ActionState.Cooldown && a.ReadyInTurns > 0);
 			Assert.Same(wizard, Controller.SelectedCreature);
 
 			Engine.RunFrames(5);
