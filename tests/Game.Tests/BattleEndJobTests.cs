@@ -86,7 +86,7 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void J16_WalkingOverASpawnTriggerTriggersItOnce()
+		public void J16_WalkingOverASpawnTriggerBringsItsReinforcementsOnce()
 		{
 			Boot.Battle();
 			var trigger = GameInstance.Current.SpawnTriggers.Single();
@@ -95,11 +95,12 @@ namespace GameTests
 			Walk(15, 2);
 
 			Assert.Equal(1, trigger.TriggerCount);
-			Assert.True(trigger.IsTriggered);
-			Assert.Same(Node(15, 2), trigger.TargetNode);
-			Assert.Equal(Wizard.Speed, trigger.TargetRange);
+			Assert.False(trigger.IsTriggered); // applied: its reinforcements stand around where the wizard stopped
+			var reinforcements = GameInstance.Current.Player2.ActiveCreatures.Where(c => c.TriggerID == trigger.ID).ToList();
+			Assert.Equal(trigger.Groups.Count, reinforcements.Count);
+			Assert.All(reinforcements, c => Assert.InRange(c.Node.DistanceTo(Node(15, 2)), 1, Wizard.Speed));
 
-			Walk(15, 0); // triggered once: not again
+			Assert.False(trigger.Trigger(Wizard, trigger.Nodes)); // triggered once: not again
 			Assert.Equal(1, trigger.TriggerCount);
 		}
 

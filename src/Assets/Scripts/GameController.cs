@@ -811,8 +811,27 @@ public partial class GameController : MonoBehaviour
 
 		foreach (SpawnTrigger trigger in GameInstance.SpawnTriggers)
 		{
-			trigger.Trigger(creature, path);
+			if (trigger.Trigger(creature, path))
+				SpawnReinforcements(trigger);
 		}
+	}
+
+	private void SpawnReinforcements(SpawnTrigger trigger)
+	{
+		List<NavNode> freeNodes = trigger.TargetNode.GetNeighboursInRange(trigger.TargetRange, NavNodeType.Normal).Where(n => n.Unit == null).ToList();
+		foreach (SpawnTrigger.CreatureGroup group in trigger.Groups)
+		{
+			CreatureData creatureData = group.GetCreature();
+			if (creatureData == null || freeNodes.Count == 0)
+				continue;
+
+			NavNode node = freeNodes[UnityEngine.Random.Range(0, freeNodes.Count)];
+			freeNodes.Remove(node);
+			CreatureInstance reinforcement = SpawnCreature(creatureData, node, _game.Player2);
+			if (reinforcement != null)
+				reinforcement.SpawnID = trigger.ID;
+		}
+		trigger.SetApplied();
 	}
 
 	public void Revive(CreatureInstance creature, ReviveOption reviveOption)
