@@ -38,6 +38,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
 		static readonly List<AsyncOperation> _pending = new List<AsyncOperation>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> _methods = new Dictionary<(Type, string), MethodInfo[]>();
+		static readonly Dictionary<(Type, string), MethodInfo> _plain = new Dictionary<(Type, string), MethodInfo>();
 		static int _frame;
 		static bool _quitSent, _inStep;
 
@@ -242,29 +243,35 @@ namespace UnityEngine
 			return _methods[(type, name)] = list.ToArray();
 		}
 
+		/// <summary>The parameterless one of Methods (or null), kept: Update and LateUpdate ask for it for every behaviour every frame.</summary>
+		static MethodInfo Plain(Type type, string name)
+		{
+			if (!_plain.TryGetValue((type, name), out var m)) _plain[(type, name)] = m = Array.Find(Methods(type, name), x => x.GetParameters().Length == 0);
+			return m;
+		}
+
 		/// <summary>Calls the named method (any access) on the target; with hasArg a one-parameter overload gets the value.</summary>
 		internal static bool CallMessage(object target, string name, object arg, bool hasArg)
 		{
-			var methods = Methods(target.GetType(), name);
-			if (methods.Length == 0) return false;
 			MethodInfo pick = null;
 			if (hasArg)
-				foreach (var m in methods)
+				foreach (var m in Methods(target.GetType(), name))
 				{
 					var ps = m.GetParameters();
 					if (ps.Length == 1 && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg))) { pick = m; break; }
 				}
-			if (pick == null) pick = Array.Find(methods, m => m.GetParameters().Length == 0);
+			var args = pick == null ? null : new[] { arg };
+			if (pick == null) pick = Plain(target.GetType(), name);
 			if (pick == null) return false;
 			// A message handler that returns IEnumerator runs as a coroutine, as in Unity.
-			if (Invoke(target, pick, pick.GetParameters().Length == 1 ? new[] { arg } : null) is IEnumerator routine && target is MonoBehaviour mb)
+			if (Invoke(target, pick, args) is IEnumerator routine && target is MonoBehaviour mb)
 				mb.StartCoroutine(routine);
 			return true;
 		}
 
 		static object CallMessageResult(object target, string name)
 		{
-			var m = Array.Find(Methods(target.GetType(), name), x => x.GetParameters().Length == 0);
+			var m = Plain(target.GetType(), name);
 			return m == null ? null : Invoke(target, m, null);
 		}
 

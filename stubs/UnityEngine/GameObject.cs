@@ -28,7 +28,15 @@ namespace UnityEngine
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy
 		{
-			get { return !_destroyed && _activeSelf && (_transform._parent == null || _transform._parent.gameObject.activeInHierarchy); }
+			get
+			{
+				// up the chain until a missing (or destroyed) parent; a loop, not recursion: it runs for every object every frame
+				for (var t = _transform; ; t = t._parent)
+				{
+					if (t._go._destroyed || !t._go._activeSelf) return false;
+					if (t._parent is null || t._parent._destroyed) return true;
+				}
+			}
 		}
 
 		public void SetActive(bool value)

@@ -40,7 +40,7 @@ namespace UnityEngine
 			var now = new Dictionary<(int, int), (Collider, Collider)>();
 			var all = new List<(Collider c, Bounds b, Rigidbody rb)>();
 			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
-				if (c.enabled) all.Add((c, c.bounds, c.GetComponentInParent<Rigidbody>()));
+				if (c.enabled) all.Add((c, c.bounds, BodyOf(c)));
 			var withBody = all.FindAll(e => e.rb != null); // a pair needs a rigidbody: a trigger without one looks at these only
 			foreach (var t in all)
 			{
@@ -58,6 +58,14 @@ namespace UnityEngine
 			foreach (var kv in now) if (!before.ContainsKey(kv.Key)) Send("OnTriggerEnter", kv.Value.Item1, kv.Value.Item2);
 			foreach (var kv in before)
 				if (!now.ContainsKey(kv.Key) && Live(kv.Value.a) && Live(kv.Value.b)) Send("OnTriggerExit", kv.Value.a, kv.Value.b);
+		}
+
+		/// <summary>GetComponentInParent&lt;Rigidbody&gt;() of a collider active in the hierarchy (so its parents are active too).</summary>
+		static Rigidbody BodyOf(Collider c)
+		{
+			for (var t = c.transform; t != null; t = t._parent)
+				foreach (var x in t._go._components) if (x is Rigidbody rb && !rb._destroyed) return rb;
+			return null;
 		}
 
 		static bool Live(Collider c) { return c && c.enabled && c.gameObject.activeInHierarchy; }
@@ -79,15 +87,22 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 
-		/// <summary>World-space bounds of the collider.</summary>
+		Bounds _bounds;
+		Vector3 _boundsCenter, _boundsSize;
+		long _boundsAt = -1;
+
+		/// <summary>World-space bounds of the collider (kept until its box or a transform up its chain changes).</summary>
 		public Bounds bounds
 		{
 			get
 			{
 				LocalBox(out var c, out var s);
-				var b = new Bounds(transform.TransformPoint(c), Vector3.zero);
+				var tr = transform;
+				if (_boundsAt >= 0 && !_destroyed && c.Equals(_boundsCenter) && s.Equals(_boundsSize) && tr.WorldStamp <= _boundsAt) return _bounds;
+				var b = new Bounds(tr.TransformPoint(c), Vector3.zero);
 				for (int i = 0; i < 8; i++)
-					b.Encapsulate(transform.TransformPoint(c + Vector3.Scale(s * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+					b.Encapsulate(tr.TransformPoint(c + Vector3.Scale(s * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+				_bounds = b; _boundsCenter = c; _boundsSize = s; _boundsAt = Transform._changes;
 				return b;
 			}
 		}

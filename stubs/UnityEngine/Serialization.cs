@@ -132,7 +132,7 @@ namespace UnityEngine
 				if (!child._destroyed)
 				{
 					var cc = CloneTree(child.gameObject, map).transform;
-					cc._parent = t;
+					cc._parent = t; cc._changed = ++Transform._changes;
 					t._children.Add(cc);
 				}
 			return go;

@@ -14,15 +14,21 @@ namespace UnityEngine
 
 		internal Transform() { }
 
-		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
-		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value.Normalized(); } }
-		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
+		/// <summary>Change stamps: every local change (position, rotation, scale, parent) takes the next number, so a value
+		/// computed from the world transform (Collider.bounds) stays good while <c>WorldStamp</c> is not above the number it was made at.</summary>
+		internal static long _changes;
+		internal long _changed = ++_changes;
+		internal long WorldStamp { get { long s = 0; for (var t = this; t != null; t = t._parent) s = System.Math.Max(s, t._changed); return s; } }
+
+		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; _changed = ++_changes; } }
+		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value.Normalized(); _changed = ++_changes; } }
+		public Vector3 localScale { get { return _localScale; } set { _localScale = value; _changed = ++_changes; } }
+		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); _changed = ++_changes; } }
 
 		public Vector3 position
 		{
 			get { return _parent == null ? _localPosition : _parent.TransformPoint(_localPosition); }
-			set { _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
+			set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
 		}
 		public Quaternion rotation
 		{
@@ -76,6 +82,7 @@ namespace UnityEngine
 			var pos = position; var rot = rotation; var scale = lossyScale;
 			_parent?._children.Remove(this);
 			_parent = p;
+			_changed = ++_changes;
 			p?._children.Add(this);
 			if (worldPositionStays)
 			{
