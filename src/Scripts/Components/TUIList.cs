@@ -77,21 +77,41 @@ public class TUIList : MonoBehaviour
                 ItemTemplates[i] = Clone(ItemTemplates[i]);
         }
 
+        // An entry keeps the item that showed it before (callers hold on to an entry's item); a new entry takes an
+        // item that never showed one, else a spare item of plain data (rebuilt on each refresh) or of a destroyed
+        // object, or a new one: the item of a live scene object (a creature's action) stays its own. Items of entries
+        // no longer shown stay inactive after the rest.
         int count = 0;
+        List<object> entries = new List<object>();
         if (data != null)
         {
             foreach (object entry in data)
-            {
-                TUIListItem item = count < ItemTemplates.Count ? ItemTemplates[count] : CreateItem();
-                if (item == null)
-                    break;
+                entries.Add(entry);
+        }
+        List<TUIListItem> spare = new List<TUIListItem>(ItemTemplates);
+        List<TUIListItem> kept = new List<TUIListItem>();
+        foreach (object entry in entries)
+        {
+            TUIListItem item = spare.Find(i => i.Data != null && Equals(i.Data, entry));
+            spare.Remove(item);
+            kept.Add(item);
+        }
+        List<TUIListItem> shown = new List<TUIListItem>();
+        foreach (object entry in entries)
+        {
+            TUIListItem item = kept[count] ?? spare.Find(i => i.Data == null) ?? spare.Find(i => !(i.Data is Object) || (Object)i.Data == null) ?? CreateItem();
+            if (item == null)
+                break;
 
-                item.gameObject.SetActive(true);
-                item.Data = entry;
-                count++;
-            }
+            spare.Remove(item);
+            shown.Add(item);
+            item.gameObject.SetActive(true);
+            item.Data = entry;
+            count++;
         }
 
+        shown.AddRange(spare);
+        ItemTemplates = shown;
         _count = count;
         for (int i = count; i < ItemTemplates.Count; i++)
             ItemTemplates[i].gameObject.SetActive(false);
