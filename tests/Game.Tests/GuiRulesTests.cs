@@ -171,7 +171,7 @@ namespace GameTests
 			var view = OpenTab<GUITeamSetupView>("Team Setup");
 			var list = view.GetComponentsInChildren<GUICardList>(true).Single();
 			Func<int?[]> shown = () => list.Items.Cast<GUICard>().Select(c => c.Card == null ? (int?)null : c.ActionData.ID).ToArray();
-			Assert.Equal(new int?[] { 26, 49, null, null }, shown()); // Ea's lore, then its two item slots
+			Assert.Equal(new int?[] { 26, 30, 49, null, null }, shown()); // Ea's lore, then its two item slots
 			var ea = list.Items.ToList();
 
 			Tap((GUICard)ea[0]);
@@ -182,14 +182,14 @@ namespace GameTests
 			Assert.Null(list.SelectedCard);
 			Assert.False(((GUICard)ea[0]).IsSelected);
 			Assert.Equal(new int?[] { 142, 155, 174, 175, 177, null, null }, shown()); // Tarien's
-			Assert.Subset(list.Items.ToHashSet(), ea.ToHashSet()); // Ea's four items reused, three more made
+			Assert.Subset(list.Items.ToHashSet(), ea.ToHashSet()); // Ea's five items reused, two more made
 			Assert.Equal(7, list.ItemTemplates.Count);
 
 			view.BTN_Slot0();
-			Assert.Equal(new int?[] { 26, 49, null, null }, shown());
+			Assert.Equal(new int?[] { 26, 30, 49, null, null }, shown());
 			Assert.Equal(7, list.ItemTemplates.Count);
-			Assert.Equal(3, list.ItemTemplates.Count(t => !t.gameObject.activeSelf));
-			Assert.Equal(4, list.GetCards().Count);
+			Assert.Equal(2, list.ItemTemplates.Count(t => !t.gameObject.activeSelf));
+			Assert.Equal(5, list.GetCards().Count);
 		}
 
 		[Fact]

@@ -74,6 +74,7 @@ public class GUIFrontend : MonoBehaviour
 
     public void OnDestroy()
     {
+        Game.InventoryChanged -= OnInventoryChanged;
         Game.Inventory.ContainerItemAdded -= OnContainerItemAdded;
     }
     #endregion

@@ -77,10 +77,10 @@ public class TUIList : MonoBehaviour
                 ItemTemplates[i] = Clone(ItemTemplates[i]);
         }
 
-        // An entry keeps the item that showed it before (callers hold on to an entry's item); a new entry takes an
-        // item that never showed one, else a spare item of plain data (rebuilt on each refresh) or of a destroyed
-        // object, or a new one: the item of a live scene object (a creature's action) stays its own. Items of entries
-        // no longer shown stay inactive after the rest.
+        // An entry keeps the item that showed it before (callers hold on to an entry's item); a new entry takes the
+        // item at its place if that one is free, else an item that never showed one, else a spare item of plain data
+        // (rebuilt on each refresh) or of a destroyed object, or a new one: the item of a live scene object (a
+        // creature's action) stays its own. Items of entries no longer shown stay inactive after the rest.
         int count = 0;
         List<object> entries = new List<object>();
         if (data != null)
@@ -99,7 +99,9 @@ public class TUIList : MonoBehaviour
         List<TUIListItem> shown = new List<TUIListItem>();
         foreach (object entry in entries)
         {
-            TUIListItem item = kept[count] ?? spare.Find(i => i.Data == null) ?? spare.Find(i => !(i.Data is Object) || (Object)i.Data == null) ?? CreateItem();
+            System.Predicate<TUIListItem> free = i => !(i.Data is Object) || (Object)i.Data == null;
+            TUIListItem place = count < ItemTemplates.Count && spare.Contains(ItemTemplates[count]) && free(ItemTemplates[count]) ? ItemTemplates[count] : null;
+            TUIListItem item = kept[count] ?? place ?? spare.Find(i => i.Data == null) ?? spare.Find(free) ?? CreateItem();
             if (item == null)
                 break;
 

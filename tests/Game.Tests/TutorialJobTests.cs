@@ -1,0 +1,358 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+	/// <summary>
+	/// J29, the tutorial, played as a new player plays it: its texts (GUINotifier) are read, "tap to continue" is a key
+	/// press (Input.Press), and what its finger (GUIFingerAnimation) points at is tapped on the object itself: cards
+	/// (NGUI's OnPress), buttons (their GUIGameRoot handler, UIButton.current set), nodes (a TapGesture to OnTap).
+	/// </summary>
+	public class TutorialJobTests
+	{
+		static GameController Controller { get { return GameController.Current; } }
+		static GUIGameRoot Gui { get { return GameController.Current.GUI; } }
+		static NavNode Node(int x, int y) { return LevelInstance.Current.NavGrid.GetNode(x, y); }
+		static CreatureInstance Spawned(int spawnID) { return GameInstance.Current.Creatures.First(c => c.SpawnID == spawnID); }
+		static GUICard Card(int actionID) { return Gui.CardList.Items.OfType<GUICard>().First(c => c.ActionData != null && c.ActionData.ID == actionID); }
+
+		static string Notice
+		{
+			get { return GUINotifier.IsVisible ? GUINotifier.Instance.GetComponentInChildren<UILabel>(true).text : null; }
+		}
+
+		/// <summary>Runs until the tutorial shows its text number n (Tutorial.GetTextPart1, or GetTextPart2 with "TUTORIAL_TEXT_").</summary>
+		static void Says(int n, string key = "TUTORIAL_")
+		{
+			var text = Localization.Get(key + n);
+			Engine.RunUntil(() => Notice == text, 3000);
+			Assert.Equal(text, Notice);
+		}
+
+		/// <summary>Taps the screen while the text stays (its "press any key") until the tutorial shows text n.</summary>
+		static void Continue(int n)
+		{
+			var text = Localization.Get("TUTORIAL_" + n);
+			for (int i = 0; i < 100 && Notice != text; i++)
+			{
+				var shown = Notice;
+				if (Engine.RunUntil(() => Notice != shown, 15) == 15)
+					Input.Press();
+			}
+			Says(n);
+		}
+
+		/// <summary>Runs until the tutorial's finger points at the object (what it asks the player to tap next).</summary>
+		static void Finger(Component target)
+		{
+			Engine.RunUntil(() => GUIFingerAnimation.IsVisible && GUIFingerAnimation.Instance.Target == target, 600);
+			Assert.Same(target, GUIFingerAnimation.Instance.Target);
+		}
+
+		/// <summary>Until the battle's commands are done (cards, buttons and taps are ignored while they run).</summary>
+		static void Settle() { Engine.RunUntil(() => GameInstance.Current == null || !GameInstance.Current.IsCommandsRunning, 3000); }
+
+		static void Tap(GUICard card, bool hold = false)
+		{
+			Assert.True(card.collider.enabled, card.name + " is not tappable");
+			Settle();
+			card.OnPress(true);
+			Engine.RunUntil(() => !hold || card.IsInspected, 100);
+			card.OnPress(false);
+			Engine.RunFrames(2);
+		}
+
+		static void Click(UIButton button, Action handler)
+		{
+			Assert.True(button.enabled, button.name + " is disabled");
+			Settle();
+			UIButton.current = button;
+			handler();
+			UIButton.current = null;
+			Engine.RunFrames(2);
+		}
+
+		/// <summary>Clicks the button until the condition holds (a scrub through creatures or targets).</summary>
+		static void ClickUntil(UIButton button, Action handler, Func<bool> done)
+		{
+			for (int i = 0; i < 10 && !done(); i++)
+				Click(button, handler);
+			Assert.True(done());
+		}
+
+		/// <summary>A tap on the node, as the recogniser hands it to GameController.OnTap (it hits only nodes whose collider is on).</summary>
+		static void Tap(NavNode node)
+		{
+			Finger(node);
+			Assert.True(node.collider.enabled, node.name + " is not tappable");
+			Settle();
+			Controller.OnTap(new TapGesture { Selection = node.gameObject });
+			Engine.RunFrames(2);
+		}
+
+		static void Ok(UIButton ok) { Finger(ok); Click(ok, Gui.BTN_OnOkButtonClicked); }
+
+		/// <summary>Picks the card the finger shows, then confirms; a spell with one target picks it itself (the finger skips its node).</summary>
+		static void Cast(int actionID, NavNode target = null)
+		{
+			var actionOK = Gui.ActionOKButton;
+			Finger(Card(actionID));
+			Tap(Card(actionID));
+			Engine.RunUntil(() => GUIFingerAnimation.Instance.Target == actionOK || (target != null && GUIFingerAnimation.Instance.Target == target), 600);
+			if (target != null && GUIFingerAnimation.Instance.Target == target)
+				Tap(target);
+			Ok(actionOK);
+		}
+
+		[Fact]
+		public void J29_TutorialPart1_FromANewSave_RunsItsStepsUntilEaFallsToTheKeeper()
+		{
+			// The one roll the tutorial leaves to chance (the binding of step 7, a fumble on a 1) comes from a fixed seed.
+			UnityEngine.Random.seed = 29;
+			Boot.NewGame();
+			Says(0);
+			Assert.Equal(197, LevelInstance.Current.Data.ID);
+			Assert.Equal(GameMode.Tutorial, GameInstance.Current.GameMode);
+			Assert.Equal(Arena.ArenaState.Active, GameInstance.Current.Arenas.First(a => a.ID == 1).State);
+			CreatureInstance teclis = Spawned(43), bright = Spawned(44), cygor0 = Spawned(47), ghorgon = Spawned(48), keeper = Spawned(50);
+			Assert.Equal(new[] { 133, 191 }, Controller.Player1.Creatures.Select(c => c.Data.ID));
+			Assert.Equal(6, Controller.Player2.Creatures.Count);
+			var player = GameInstance.Current.Player1;
+
+			// Step 1: Tarien's Arcane Unforging on the Cygor (3 of the 7 power the tutorial gives).
+			Continue(1);
+			Cast(177, cygor0.Node);
+			Says(2);
+			Assert.Equal(4, player.Power);
+			// Step 2: Ea, picked with the wizard widget's next button, moves to the arcane fulcrum.
+			Continue(200);
+			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == bright);
+			var fulcrum = GameInstance.Current.ArcaneFulcrums[0].Node;
+			Tap(fulcrum);
+			Ok(Gui.OKButton);
+			Says(4);
+			Says(201);
+			Assert.Same(fulcrum, bright.Node);
+			// Step 4: the fireball card held (inspected), its parts explained, then cast on the Cygor picked with the target button.
+			Continue(5);
+			Finger(Card(26));
+			Tap(Card(26), hold: true);
+			foreach (var n in new[] { 6, 7, 8, 9, 10, 11, 202, 12, 203, 14 })
+				Continue(n);
+			Tap(Card(26));
+			Says(15);
+			Tap(Card(26));
+			Says(16);
+			ClickUntil(Gui.InspectedCreatureWidget.NextButton, Gui.BTN_NextTarget, () => Controller.SelectedActionNode == cygor0.Node);
+			Says(17);
+			Ok(Gui.ActionOKButton);
+			Says(18);
+			Says(204);
+			// Step 5: Tarien moves and casts Apotheosis on Ea; step 6: Searing Doom on the Keeper; step 7: the Ghorgon bound.
+			Continue(19);
+			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == teclis);
+			Says(20);
+			Tap(Node(12, 22));
+			Says(21);
+			Cast(155, bright.Node);
+			Says(22);
+			Continue(23);
+			Finger(Card(49));
+			Tap(Card(49));
+			ClickUntil(Gui.InspectedCreatureWidget.PreviousButton, Gui.BTN_PreviousTarget, () => Controller.SelectedActionNode == keeper.Node);
+			Ok(Gui.ActionOKButton);
+			Says(24);
+			Continue(25);
+			Cast(189);
+			// Step 8: end of turn; the tutorial moves a Cygor and hurls it at Ea. Step 9: the bound Ghorgon moves and feeds.
+			Says(26);
+			Assert.Same(Node(12, 22), teclis.Node);
+			Assert.Same(player, ghorgon.Player);
+			Finger(Gui.EndTurnButton);
+			Click(Gui.EndTurnButton, Gui.BTN_EndTurn);
+			Says(27);
+			Continue(28);
+			ClickUntil(Gui.WizardWidget.PreviousButton, Gui.BTN_PreviousCreature, () => Controller.SelectedCreature == ghorgon);
+			Says(29);
+			Tap(Node(9, 16));
+			Ok(Gui.OKButton);
+			Cast(4);
+			Assert.Same(Node(9, 16), ghorgon.Node);
+			// Step 11: Ea's fireball; step 12: she picks up the warpstone; step 13: Urannon's Thunderbolt on the Keeper.
+			Says(30);
+			Continue(31);
+			ClickUntil(Gui.WizardWidget.PreviousButton, Gui.BTN_PreviousCreature, () => Controller.SelectedCreature == bright);
+			Cast(26);
+			Says(33);
+			Continue(205);
+			var warpstones = global::Game.Inventory.Warpstones;
+			Tap(Node(6, 20));
+			Ok(Gui.OKButton);
+			Says(206);
+			Assert.Same(Node(6, 20), bright.Node);
+			Assert.Equal(warpstones + 2, global::Game.Inventory.Warpstones);
+			Continue(35);
+			Cast(34, keeper.Node);
+			Says(36);
+			// Step 14-15: the Keeper selected, its card held for its info box, closed with its X.
+			Continue(37);
+			Tap(keeper.Node);
+			Assert.Same(keeper, Controller.SelectedCreature);
+			Continue(39);
+			Continue(40);
+			Finger(Gui.InspectedCreatureWidget.ImageTexture);
+			Gui.InspectedCreatureWidget.OnTooltip(true);
+			Says(41);
+			Assert.True(GUIInfoBox.IsVisible);
+			Finger(GUIInfoBox.Instance.CloseXButton);
+			Click(GUIInfoBox.Instance.CloseXButton, GUIInfoBox.Instance.BTN_Close);
+			// Step 17: Tarien walks onto the plunder pack and swaps its Gaze of Mork into his first scroll slot.
+			Says(207);
+			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == teclis);
+			Tap(Node(12, 24));
+			Ok(Gui.OKButton);
+			Says(208);
+			Continue(209);
+			Finger(GUIPlunderPopup.Scrolls[0]);
+			Tap(GUIPlunderPopup.Scrolls[0]);
+			Finger(GUIPlunderPopup.Cards[1]);
+			Tap(GUIPlunderPopup.Cards[1]);
+			Finger(GUIPlunderPopup.AcceptButtonIngame);
+			Click(GUIPlunderPopup.AcceptButtonIngame, GUIPlunderPopup.Instance.BTN_Accept);
+			Assert.Contains(teclis.Actions, a => a.IsScroll && a.Data.ID == 87);
+			// Step 18-20: end of turn; the Keeper lashes, closes in and strikes Ea (Tutorial.cs: "so that ward will trigger").
+			Says(43);
+			Finger(Gui.EndTurnButton);
+			Click(Gui.EndTurnButton, Gui.BTN_EndTurn);
+			Says(44);
+			Continue(46);
+			// Step 22 asks to heal Ea, but no ward exists in this build: the Keeper's strike (a 5) has killed her.
+			Continue(47);
+			Finger(Gui.HealCreatureButton);
+			Assert.Equal(UnitState.Killed, bright.State);
+			Click(Gui.HealCreatureButton, Gui.BTN_HealSelectedCreature);
+			Engine.RunFrames(300);
+			Assert.Equal(0, bright.Hitpoints);
+			Assert.Equal(Localization.Get("TUTORIAL_47"), Notice);
+			Assert.True(Tutorial.IsActive);
+			Assert.Equal(1, global::Game.Inventory.TutorialStep);
+			Assert.False(global::Game.Inventory.HasCompletedTutorial);
+		}
+
+		/// <summary>Closes the info box with its OK button once it shows (a tutorial page of part 2).</summary>
+		static void InfoOk()
+		{
+			Engine.RunUntil(() => GUIInfoBox.IsVisible, 600);
+			Assert.True(GUIInfoBox.IsVisible);
+			Click(GUIInfoBox.Instance.OkButton, GUIInfoBox.Instance.BTN_Ok);
+		}
+
+		static void Says2(int n) { Says(n, "TUTORIAL_TEXT_"); }
+
+		static void Toggle(string name)
+		{
+			var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == name);
+			Finger(toggle);
+			UIToggle.current = toggle;
+			toggle.value = true;
+			UIToggle.current = null;
+			Engine.RunFrames(2);
+		}
+
+		[Fact]
+		public void J29_TutorialPart2_AfterPart1_RunsUntilItAsksToBuyALockedWizard()
+		{
+			// Part 1 ends saving TutorialStep 2; a player who leaves then comes back starts at part 2.
+			Boot.Fresh();
+			var inventory = new PlayerInventory();
+			inventory.LoadTutorialPart1();
+			inventory.RemoveWizard(133);
+			inventory.TutorialStep = 2;
+			IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList(), null)));
+			global::Game.Load(true, false);
+			Engine.RunUntil(() => Tutorial.IsInitialized && UnityEngine.Object.FindObjectOfType<GUIPlayView>() != null, 3000);
+			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
+			Assert.Equal(195, CampaignInstance.Current.Data.ID);
+
+			// Step 1: the currencies, then My Collection.
+			InfoOk();
+			Says2(52);
+			Toggle("Toggle - My Collection");
+			var view = UnityEngine.Object.FindObjectOfType<GUIWizardsAndSpellsView>();
+			// Step 2: an unowned spell of Ea bought with gold.
+			Says2(53);
+			var spell = view.GetCard(30);
+			Finger(spell);
+			UIButton.current = spell.GetComponent<UIButton>();
+			view.BTN_SelectCard();
+			UIButton.current = null;
+			Finger(GUIConfirmPurhcasePopup.BuyButton);
+			var gold = global::Game.Inventory.Gold;
+			Click(GUIConfirmPurhcasePopup.BuyButton, GUIConfirmPurhcasePopup.Current.BTN_Buy);
+			Assert.True(global::Game.Inventory.HasSpell(30));
+			Assert.True(global::Game.Inventory.Gold < gold);
+			// Step 3: a plunder pack bought with gold.
+			InfoOk();
+			InfoOk();
+			Says2(57);
+			var packButton = UnityEngine.Object.FindObjectsOfType<GUIButtonShopPurchase>().First(b => b.Type == ShopPurchaseType.PlunderPack);
+			Finger(packButton);
+			packButton.BTN_Purchase();
+			Engine.RunUntil(() => GUIConsumablePurchasePopup.IsVisible, 100);
+			var one = GUIConsumablePurchasePopup.Instance.GetPurcahseItems().First(i => i.PurchaseOption.Amount == 1);
+			Finger(one.BuyButton);
+			Click(one.BuyButton, GUIConsumablePurchasePopup.Instance.BTN_Buy);
+			Engine.RunUntil(() => GUIPlunderPopup.IsVisible, 300);
+			Assert.True(GUIPlunderPopup.IsVisible);
+			GUIPlunderPopup.Instance.BTN_Accept();
+			// Step 4-5: mail, then the scrolls: Ea's scroll slots filled from the scrolls overlay.
+			InfoOk();
+			InfoOk();
+			var scrollsView = view.GetComponentsInChildren<GUIScrollsView>(true).First(v => v.name == "Tab - Scrolls");
+			Says2(60);
+			var slots = view.GetScrolls();
+			foreach (var (slot, text, scrollID) in new[] { (0, 60, 189), (1, 62, 21) })
+			{
+				Says2(text);
+				var slotCard = slots[slot];
+				Finger(slotCard);
+				UIButton.current = slotCard.GetComponent<UIButton>();
+				view.BTN_SelectCard();
+				UIButton.current = null;
+				Engine.RunUntil(() => scrollsView.gameObject.activeInHierarchy, 100);
+				Says2(text + 1);
+				var scroll = scrollsView.GetScroll(scrollID);
+				Finger(scroll);
+				UIButton.current = scroll.Card.GetComponent<UIButton>();
+				view.BTN_SelectScroll();
+				UIButton.current = null;
+				Engine.RunFrames(2);
+				Assert.Equal(scrollID, view.SelectedWizardSetup.ItemCards[slot].Action.ID);
+			}
+			// Step 9-10: Celestine (wizard 72) picked in My Collection.
+			InfoOk();
+			InfoOk();
+			Says2(66);
+			var celestine = view.GetCharacterListItem(72);
+			Finger(celestine);
+			var toggle = celestine.GetComponent<UIToggle>();
+			UIToggle.current = toggle;
+			toggle.value = true;
+			view.TGL_CharacterItemChanged();
+			UIToggle.current = null;
+			// Step 11 asks to buy her with My Collection's buy button, which shows only for an unlocked wizard
+			// (Inventory.HasUnlocked); nothing unlocks Celestine here, so the tutorial's look-up of the button fails.
+			Says2(67);
+			Assert.Equal(72, view.SelectedWizardSetup.Wizard.ID);
+			Engine.RunFrames(60);
+			Assert.False(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+			Assert.False(global::Game.Inventory.HasUnlocked(view.SelectedWizardSetup.Wizard));
+			Assert.False(global::Game.Inventory.HasWizard(72));
+			Assert.Equal(Localization.Get("TUTORIAL_TEXT_67"), Notice);
+			Assert.Equal(2, global::Game.Inventory.TutorialStep);
+			Assert.False(global::Game.Inventory.HasCompletedTutorial);
+		}
+	}
+}
