@@ -107,7 +107,7 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void J29_TutorialPart1_FromANewSave_RunsItsStepsUntilEaFallsToTheKeeper()
+		public void J29_TutorialPart1_FromANewSave_RunsToItsEndAndOpensPart2()
 		{
 			// The one roll the tutorial leaves to chance (the binding of step 7, a fumble on a 1) comes from a fixed seed.
 			UnityEngine.Random.seed = 29;
@@ -135,7 +135,7 @@ namespace GameTests
 			Says(4);
 			Says(201);
 			Assert.Same(fulcrum, bright.Node);
-			// Step 4: the fireball card held (inspected), its parts explained, then cast on the Cygor picked with the target button.
+			// Step 4: the fireball card held (inspected), its parts explained, then cast on the Cygor picked with the target button (a 6: it falls).
 			Continue(5);
 			Finger(Card(26));
 			Tap(Card(26), hold: true);
@@ -149,6 +149,7 @@ namespace GameTests
 			Says(17);
 			Ok(Gui.ActionOKButton);
 			Says(18);
+			Assert.Equal(UnitState.Killed, cygor0.State);
 			Says(204);
 			// Step 5: Tarien moves and casts Apotheosis on Ea; step 6: Searing Doom on the Keeper; step 7: the Ghorgon bound.
 			Continue(19);
@@ -166,7 +167,7 @@ namespace GameTests
 			Says(24);
 			Continue(25);
 			Cast(189);
-			// Step 8: end of turn; the tutorial moves a Cygor and hurls it at Ea. Step 9: the bound Ghorgon moves and feeds.
+			// Step 8: end of turn; the tutorial moves a Cygor and hurls it at Ea. Step 9-10: the bound Ghorgon moves and devours the other Cygor (Bloodgreed).
 			Says(26);
 			Assert.Same(Node(12, 22), teclis.Node);
 			Assert.Same(player, ghorgon.Player);
@@ -180,13 +181,15 @@ namespace GameTests
 			Ok(Gui.OKButton);
 			Cast(4);
 			Assert.Same(Node(9, 16), ghorgon.Node);
-			// Step 11: Ea's fireball; step 12: she picks up the warpstone; step 13: Urannon's Thunderbolt on the Keeper.
+			// Step 11: Ea's fireball on a Bloodthirster, its splash on the other; step 12: she picks up the warpstone; step 13: Urannon's Thunderbolt on the Keeper.
 			Says(30);
+			Assert.Equal(UnitState.Killed, Spawned(49).State);
 			Continue(31);
 			ClickUntil(Gui.WizardWidget.PreviousButton, Gui.BTN_PreviousCreature, () => Controller.SelectedCreature == bright);
 			Cast(26);
 			Says(33);
 			Continue(205);
+			Assert.All(new[] { 45, 46 }, id => Assert.Equal(UnitState.Killed, Spawned(id).State));
 			var warpstones = global::Game.Inventory.Warpstones;
 			Tap(Node(6, 20));
 			Ok(Gui.OKButton);
@@ -228,17 +231,39 @@ namespace GameTests
 			Click(Gui.EndTurnButton, Gui.BTN_EndTurn);
 			Says(44);
 			Continue(46);
-			// Step 22 asks to heal Ea, but no ward exists in this build: the Keeper's strike (a 5) has killed her.
+			// Step 22: the strike has wounded Ea; a warpstone heals her 2 hitpoints.
 			Continue(47);
+			var wounded = bright.Hitpoints;
+			Assert.InRange(wounded, 1, bright.MaxHitpoints - 2);
 			Finger(Gui.HealCreatureButton);
-			Assert.Equal(UnitState.Killed, bright.State);
 			Click(Gui.HealCreatureButton, Gui.BTN_HealSelectedCreature);
-			Engine.RunFrames(300);
-			Assert.Equal(0, bright.Hitpoints);
-			Assert.Equal(Localization.Get("TUTORIAL_47"), Notice);
+			Assert.Equal(wounded + 2, bright.Hitpoints);
+			// Step 23: Ea steps forward and casts Magma Storm on the Keeper, the arena's last enemy: the arena is won.
+			Says(48);
+			Tap(Node(6, 21));
+			Cast(12);
+			Says(49);
+			Assert.Equal(UnitState.Killed, keeper.State);
+			Assert.Equal(Arena.ArenaState.Completed, GameInstance.Current.Arenas.First(a => a.ID == 1).State);
+			// Out of the arena a tap walks the wizards (no OK): to the warpstone, then to the tile that wins the level.
+			Continue(210);
+			Tap(Node(4, 20));
+			Says(51);
+			Tap(Node(2, 20));
+			Engine.RunUntil(() => GUIInfoBox.IsVisible, 3000);
+			Assert.Same(player, GameInstance.Current.Winner);
+			Assert.Equal(Localization.Get("TUTORIAL_OUTRO_HEADER"), GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(true).First().text);
+			// The outro closed: Tarien and his cards leave, step 2 is saved and part 2 opens the frontend.
+			InfoOk();
+			Engine.RunUntil(() => Tutorial.IsInitialized && UnityEngine.Object.FindObjectOfType<GUIPlayView>() != null, 3000);
+			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
+			Assert.False(global::Game.Inventory.HasWizard(133));
+			Assert.False(global::Game.Inventory.HasSpell(177));
+			var saved = IOFile.Read<IOSavegame>(global::Game.SAVE_FILE).Inventory;
+			Assert.Equal(2, saved.TutorialStep);
+			Assert.Equal(new[] { 191 }, saved.WizardIDs);
+			Assert.False(saved.HasCompletedTutorial);
 			Assert.True(Tutorial.IsActive);
-			Assert.Equal(1, global::Game.Inventory.TutorialStep);
-			Assert.False(global::Game.Inventory.HasCompletedTutorial);
 		}
 
 		/// <summary>Closes the info box with its OK button once it shows (a tutorial page of part 2).</summary>
@@ -343,7 +368,9 @@ namespace GameTests
 			view.TGL_CharacterItemChanged();
 			UIToggle.current = null;
 			// Step 11 asks to buy her with My Collection's buy button, which shows only for an unlocked wizard
-			// (Inventory.HasUnlocked); nothing unlocks Celestine here, so the tutorial's look-up of the button fails.
+			// (Inventory.HasUnlocked). Only a Creature reward unlocks one, and none reaches the tutorial: part 1 plays level 197
+			// without a campaign scenario (no level reward), LoadTutorialPart1/2 clear the unlocks, CheckRewards waits for its end.
+			// So the tutorial's look-up of the button fails (InvalidOperationException, logged) and it stays at step 11.
 			Says2(67);
 			Assert.Equal(72, view.SelectedWizardSetup.Wizard.ID);
 			Engine.RunFrames(60);
