@@ -11,11 +11,6 @@ public class AndroidCheckLVL
 
     private static AndroidCheckLVL _instance;
 
-    private AndroidCheckLVL()
-    {
-        Response = LVLResponse.NotLicensed;
-    }
-
     public static AndroidCheckLVL Instance
     {
         get { return _instance ?? (_instance = new AndroidCheckLVL()); }
@@ -24,7 +19,10 @@ public class AndroidCheckLVL
     public bool IsRunning { get; private set; }
 
     /// <summary>The server's answer: never Licensed, whatever is done.</summary>
-    public LVLResponse Response { get; private set; }
+    public LVLResponse Response
+    {
+        get { return LVLResponse.NotLicensed; }
+    }
 
     public int ResponseCode
     {
@@ -41,7 +39,6 @@ public class AndroidCheckLVL
     private IEnumerator Check()
     {
         yield return null;
-        Response = LVLResponse.NotLicensed;
         IsRunning = false;
     }
 }

@@ -1,32 +1,22 @@
-// Stand-in for Google Play Games (sign-in service plug-in): keeps the configuration it is given; no network.
+// Stand-in for Google Play Games (sign-in service plug-in): no network and no sign-in service here, so there is nothing to configure.
 using GooglePlayGames.BasicApi;
 
 namespace GooglePlayGames
 {
     public class PlayGamesPlatform
     {
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
-        {
-            Configuration = configuration;
-        }
-
-        public static PlayGamesPlatform Instance { get; private set; }
-
-        public static bool IsActive { get; private set; }
-
-        public PlayGamesClientConfiguration Configuration { get; private set; }
+        private static PlayGamesPlatform _instance;
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {
-            Instance = new PlayGamesPlatform(configuration);
+            _instance = new PlayGamesPlatform();
         }
 
         public static PlayGamesPlatform Activate()
         {
-            if (Instance == null)
-                InitializeInstance(new PlayGamesClientConfiguration.Builder().Build());
-            IsActive = true;
-            return Instance;
+            if (_instance == null)
+                _instance = new PlayGamesPlatform();
+            return _instance;
         }
     }
 }
@@ -35,21 +25,16 @@ namespace GooglePlayGames.BasicApi
 {
     public struct PlayGamesClientConfiguration
     {
-        public bool EnableSavedGames { get; private set; }
-
         public class Builder
         {
-            private bool _savedGames;
-
             public Builder EnableSavedGames()
             {
-                _savedGames = true;
                 return this;
             }
 
             public PlayGamesClientConfiguration Build()
             {
-                return new PlayGamesClientConfiguration { EnableSavedGames = _savedGames };
+                return new PlayGamesClientConfiguration();
             }
         }
     }

@@ -6,7 +6,6 @@ public class UIFollowTarget : MonoBehaviour
 	public Transform target;
 	public Camera gameCamera;
 	public Camera uiCamera;
-	public bool disableIfInvisible = true;
 
 	int mIsVisible = -1;
 
@@ -26,13 +25,13 @@ public class UIFollowTarget : MonoBehaviour
 		if (target == null || gameCamera == null || uiCamera == null) return;
 		Vector3 pos = gameCamera.WorldToViewportPoint(target.position);
 		bool visible = pos.z > 0f && pos.x > 0f && pos.x < 1f && pos.y > 0f && pos.y < 1f;
-		if (!disableIfInvisible || visible)
+		if (visible)
 		{
 			transform.position = uiCamera.ViewportToWorldPoint(pos);
 			pos = transform.localPosition;
 			transform.localPosition = new Vector3(Mathf.RoundToInt(pos.x), Mathf.RoundToInt(pos.y), 0f);
 		}
-		if (!disableIfInvisible || mIsVisible == (visible ? 1 : 0)) return;
+		if (mIsVisible == (visible ? 1 : 0)) return;
 		mIsVisible = visible ? 1 : 0;
 		foreach (Transform child in transform)
 			child.gameObject.SetActive(visible);

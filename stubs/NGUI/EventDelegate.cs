@@ -11,12 +11,10 @@ public class EventDelegate
 
 	public MonoBehaviour target;
 	public string methodName = "";
-	public bool oneShot;
 	[NonSerialized] Callback mCallback;
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { mCallback = call; }
-	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
 	/// <summary>Calls the callback, or the target's parameterless method of that name.</summary>
 	public bool Execute()
@@ -29,12 +27,12 @@ public class EventDelegate
 		return true;
 	}
 
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
 	{
 		if (list == null || callback == null) return null;
 		foreach (EventDelegate existing in list)
 			if (existing != null && existing.mCallback == callback) return existing;
-		EventDelegate del = new EventDelegate(callback) { oneShot = oneShot };
+		EventDelegate del = new EventDelegate(callback);
 		list.Add(del);
 		return del;
 	}
@@ -47,9 +45,8 @@ public class EventDelegate
 			EventDelegate del = list[i];
 			if (del == null) { list.RemoveAt(i); continue; }
 			del.Execute();
-			if (i >= list.Count) break;
-			if (list[i] != del) continue;
-			if (del.oneShot) { list.RemoveAt(i); continue; }
+			// A callback may change the list: go on from the entry now at i if this one went.
+			if (i < list.Count && list[i] != del) continue;
 			i++;
 		}
 	}

@@ -1,39 +1,28 @@
-// Stand-in for SpringPosition (NGUI): springs the object to a target position, then disables itself and calls onFinished.
+// Stand-in for SpringPosition (NGUI): springs the object to a local target position, then disables itself.
 using UnityEngine;
 
 public class SpringPosition : MonoBehaviour
 {
-	public delegate void OnFinished();
-
 	public Vector3 target;
 	public float strength = 10f;
-	public bool worldSpace;
 	public bool ignoreTimeScale;
 	/// <summary>NGUI refreshes the scroll bars of the parent scroll view; this stand-in draws no scroll bars.</summary>
 	public bool updateScrollView;
-	public OnFinished onFinished;
 
 	float mThreshold;
-
-	Vector3 position
-	{
-		get { return worldSpace ? transform.position : transform.localPosition; }
-		set { if (worldSpace) transform.position = value; else transform.localPosition = value; }
-	}
 
 	void Update()
 	{
 		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		Vector3 pos = position;
+		Vector3 pos = transform.localPosition;
 		if (mThreshold == 0f) mThreshold = Vector3.Distance(pos, target) * 0.03f;
 		pos = Vector3.Lerp(pos, target, SpringLerp(strength, delta));
 		if (Vector3.Distance(pos, target) <= mThreshold)
 		{
-			position = target;
+			transform.localPosition = target;
 			enabled = false;
-			if (onFinished != null) onFinished();
 		}
-		else position = pos;
+		else transform.localPosition = pos;
 	}
 
 	/// <summary>Share of the remaining distance a spring of this strength covers in deltaTime seconds.</summary>
@@ -49,7 +38,6 @@ public class SpringPosition : MonoBehaviour
 		if (sp == null) sp = go.AddComponent<SpringPosition>();
 		sp.target = pos;
 		sp.strength = strength;
-		sp.onFinished = null;
 		sp.mThreshold = 0f;
 		sp.enabled = true;
 		return sp;

@@ -1,17 +1,12 @@
-// Stand-in for TweenPosition (NGUI): moves the object's local (or world) position.
+// Stand-in for TweenPosition (NGUI): moves the object's local position.
 using UnityEngine;
 
 public class TweenPosition : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool worldSpace;
 
-	public Vector3 value
-	{
-		get { return worldSpace ? transform.position : transform.localPosition; }
-		set { if (worldSpace) transform.position = value; else transform.localPosition = value; }
-	}
+	public Vector3 value { get { return transform.localPosition; } set { transform.localPosition = value; } }
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = factor >= 1f ? to : Vector3.Lerp(from, to, factor); }
 

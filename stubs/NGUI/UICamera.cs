@@ -5,19 +5,16 @@ using UnityEngine;
 public class UICamera : MonoBehaviour
 {
 	public static List<UICamera> list = new List<UICamera>();
-	static UICamera mCurrent;
 
-	/// <summary>The camera sending the current event; outside one, the first UI camera in the scene (the one a click comes through).</summary>
+	/// <summary>The camera sending UI events: the first UI camera in the scene (the one a click comes through).</summary>
 	public static UICamera current
 	{
 		get
 		{
-			if (mCurrent != null) return mCurrent;
 			foreach (UICamera cam in list)
 				if (cam != null) return cam;
 			return null;
 		}
-		set { mCurrent = value; }
 	}
 
 	void Awake() { list.Add(this); }

@@ -3,13 +3,12 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+	public enum Overflow { ShrinkContent, ResizeFreely }
 
 	[SerializeField] protected string mText = "";
 	[SerializeField] protected int mFontSize = 16;
 	public Color effectColor = Color.black;
 	public Overflow overflowMethod = Overflow.ShrinkContent;
-	public int spacingY;
 
 	public string text { get { return mText; } set { mText = value ?? ""; ProcessText(); } }
 	public int fontSize { get { return mFontSize; } set { mFontSize = value; ProcessText(); } }
@@ -34,15 +33,15 @@ public class UILabel : UIWidget
 				}
 				widest = Mathf.Max(widest, len);
 			}
-			return new Vector2(widest * glyph, lines * (mFontSize + spacingY) - spacingY);
+			return new Vector2(widest * glyph, lines * mFontSize);
 		}
 	}
 
 	void ProcessText()
 	{
-		if (overflowMethod != Overflow.ResizeFreely && overflowMethod != Overflow.ResizeHeight) return;
+		if (overflowMethod != Overflow.ResizeFreely) return;
 		Vector2 size = printedSize;
-		if (overflowMethod == Overflow.ResizeFreely) width = Mathf.Max(2, Mathf.CeilToInt(size.x));
+		width = Mathf.Max(2, Mathf.CeilToInt(size.x));
 		height = Mathf.Max(2, Mathf.CeilToInt(size.y));
 	}
 

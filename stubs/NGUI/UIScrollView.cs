@@ -1,38 +1,16 @@
-// Stand-in for UIScrollView (NGUI): content under a clipping panel that drags along its axis, with drag start/finish events.
+// Stand-in for UIScrollView (NGUI): content under a clipping panel that moves sideways (the movement no caller changes), with drag start/finish events.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
 	public delegate void OnDragNotification();
 
-	public Movement movement = Movement.Horizontal;
 	public OnDragNotification onDragStarted;
 	public OnDragNotification onDragFinished;
 
 	UIPanel mPanel;
-	bool mDragging;
 
 	public UIPanel panel { get { if (mPanel == null) mPanel = GetComponent<UIPanel>(); return mPanel; } }
-
-	/// <summary>A press on the content; releasing it after a drag ends the drag.</summary>
-	public void Press(bool pressed)
-	{
-		if (pressed || !mDragging) return;
-		mDragging = false;
-		if (onDragFinished != null) onDragFinished();
-	}
-
-	/// <summary>A drag of the content by delta pixels; the first one starts the drag.</summary>
-	public void Drag(Vector2 delta)
-	{
-		if (!mDragging)
-		{
-			mDragging = true;
-			if (onDragStarted != null) onDragStarted();
-		}
-		MoveRelative(Constrain(new Vector3(delta.x, delta.y, 0f)));
-	}
 
 	/// <summary>Moves the content by relative, keeping the clip region where it is on screen.</summary>
 	public void MoveRelative(Vector3 relative)
@@ -65,10 +43,10 @@ public class UIScrollView : MonoBehaviour
 		return 0f;
 	}
 
+	/// <summary>The part of a move along the scroll view's (horizontal) axis.</summary>
 	internal Vector3 Constrain(Vector3 v)
 	{
-		if (movement == Movement.Horizontal) v.y = 0f;
-		else if (movement == Movement.Vertical) v.x = 0f;
+		v.y = 0f;
 		return v;
 	}
 }

@@ -9,9 +9,7 @@ public class UIToggle : MonoBehaviour
 
 	/// <summary>Toggles sharing a non-zero group are radio buttons: turning one on turns the others off.</summary>
 	public int group;
-	public UIWidget activeSprite;
 	public bool startsActive;
-	public bool optionCanBeNone;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	bool mIsActive = true;
@@ -23,7 +21,7 @@ public class UIToggle : MonoBehaviour
 		set
 		{
 			if (!mStarted) startsActive = value;
-			else if (group == 0 || value || optionCanBeNone) Set(value);
+			else if (group == 0 || value) Set(value);
 		}
 	}
 
@@ -51,7 +49,6 @@ public class UIToggle : MonoBehaviour
 				}
 		}
 		mIsActive = state;
-		if (activeSprite != null) activeSprite.alpha = state ? 1f : 0f;
 		UIToggle previous = current;
 		current = this;
 		EventDelegate.Execute(onChange);

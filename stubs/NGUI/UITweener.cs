@@ -1,20 +1,16 @@
 // Stand-in for UITweener (NGUI): base of the Tween* components; moves a value from 'from' to 'to' over 'duration' seconds.
-using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
-
-	public static UITweener current;
+	public enum Method { Linear, EaseInOut }
+	public enum Style { Once, PingPong }
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
 	public float delay;
 	public float duration = 1f;
 	public bool ignoreTimeScale = true;
-	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	bool mStarted;
 	float mStartTime;
@@ -35,11 +31,7 @@ public abstract class UITweener : MonoBehaviour
 		if (time < mStartTime) return;
 
 		mFactor += amountPerDelta * delta;
-		if (style == Style.Loop)
-		{
-			if (mFactor > 1f) mFactor -= Mathf.FloorToInt(mFactor);
-		}
-		else if (style == Style.PingPong)
+		if (style == Style.PingPong)
 		{
 			if (mFactor > 1f) { mFactor = 1f - (mFactor - Mathf.FloorToInt(mFactor)); mDirection = -mDirection; }
 			else if (mFactor < 0f) { mFactor = -mFactor; mFactor -= Mathf.FloorToInt(mFactor); mDirection = -mDirection; }
@@ -50,10 +42,6 @@ public abstract class UITweener : MonoBehaviour
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
 			enabled = false;
-			UITweener previous = current;
-			current = this;
-			EventDelegate.Execute(onFinished);
-			current = previous;
 		}
 		else Sample(mFactor, false);
 	}
@@ -62,12 +50,7 @@ public abstract class UITweener : MonoBehaviour
 	public void Sample(float factor, bool isFinished)
 	{
 		float val = Mathf.Clamp01(factor);
-		if (val > 0f && val < 1f)
-		{
-			if (method == Method.EaseIn) val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val));
-			else if (method == Method.EaseOut) val = Mathf.Sin(0.5f * Mathf.PI * val);
-			else if (method == Method.EaseInOut) val = val - Mathf.Sin(val * 2f * Mathf.PI) / (2f * Mathf.PI);
-		}
+		if (val > 0f && val < 1f && method == Method.EaseInOut) val = val - Mathf.Sin(val * 2f * Mathf.PI) / (2f * Mathf.PI);
 		OnUpdate(val, isFinished);
 	}
 

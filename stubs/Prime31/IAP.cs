@@ -9,7 +9,6 @@ namespace Prime31
     public class IAPProduct
     {
         public string productId;
-        public string title;
         public string description;
         public string price;
         public string currencySymbol;
@@ -56,12 +55,12 @@ namespace Prime31
             Answer(GoogleIABManager.RaiseBillingSupported);
         }
 
-        /// <summary>Answers with one product per id asked for; the store here knows no titles or prices.</summary>
+        /// <summary>Answers with one product per id asked for; the store here knows no descriptions or prices.</summary>
         public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
         {
             var products = androidSkus.Select(id => new IAPProduct
             {
-                productId = id, title = id, description = "", price = "", currencySymbol = "", currencyCode = ""
+                productId = id, description = "", price = "", currencySymbol = "", currencyCode = ""
             }).ToList();
             Answer(() => completionHandler(products));
         }

@@ -8,24 +8,21 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> _params = new Dictionary<string, object>();
 		string _state = "";
-		float _stateStart;
 
 		public void SetFloat(string name, float value) { _params[name] = value; }
-		public float GetFloat(string name) { return _params.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-		public void Play(string stateName) { _state = stateName; _stateStart = Time.time; }
+		public void Play(string stateName) { _state = stateName; }
 
-		/// <summary>The state last played (no controller asset: nothing plays by itself); normalizedTime counts seconds since then.</summary>
+		/// <summary>The state last played (no controller asset: nothing plays by itself).</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo(_state, Time.time - _stateStart);
+			return new AnimatorStateInfo(_state);
 		}
 	}
 
 	public struct AnimatorStateInfo
 	{
 		readonly string _name;
-		public float normalizedTime { get; }
-		internal AnimatorStateInfo(string name, float time) { _name = name; normalizedTime = time; }
+		internal AnimatorStateInfo(string name) { _name = name; }
 		public bool IsName(string name) { return _name == name || (_name != "" && name.EndsWith("." + _name)); }
 	}
 

@@ -14,7 +14,7 @@ namespace UnityEngine
 			get { Directory.CreateDirectory(_persistentDataPath); return _persistentDataPath; }
 			set { _persistentDataPath = value; }
 		}
-		public static string dataPath { get; set; } = AppContext.BaseDirectory;
+		public static string dataPath { get; } = AppContext.BaseDirectory;
 		public static bool isPlaying { get { return true; } }
 		/// <summary>The last scene loaded alone (not additively).</summary>
 		public static string loadedLevelName { get; internal set; } = "";
@@ -48,13 +48,11 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + Line(exception)); }
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 
 		static string Line(Exception e)
 		{
@@ -78,11 +76,10 @@ namespace UnityEngine
 		public static string deviceModel { get { return "Stand-in PC"; } }
 	}
 
-	/// <summary>No spinner is drawn; the state is kept.</summary>
+	/// <summary>No spinner is drawn.</summary>
 	public static class Handheld
 	{
-		internal static bool ActivityIndicator;
-		public static void StartActivityIndicator() { ActivityIndicator = true; }
-		public static void StopActivityIndicator() { ActivityIndicator = false; }
+		public static void StartActivityIndicator() { }
+		public static void StopActivityIndicator() { }
 	}
 }

@@ -15,7 +15,7 @@ namespace UnityEngine
 	///   IEnumerator/Coroutine, AsyncOperation), LateUpdate, WaitForEndOfFrame coroutines, OnApplicationQuit once after
 	///   Application.Quit, pending Destroys; then Time advances (time, realtimeSinceStartup, frameCount).</item>
 	/// <item><c>RunUntil(done, maxFrames)</c>: steps until done() or the limit; returns the frames run. <c>RunFrames(n)</c>.</item>
-	/// <item><c>RegisterScene(name, builder)</c> / <c>ClearScenes()</c>: Application.LoadLevel(name) destroys every root not kept with
+	/// <item><c>RegisterScene(name, builder)</c>: Application.LoadLevel(name) destroys every root not kept with
 	///   DontDestroyOnLoad, then calls the builder; additive loads keep what is there; async loads complete over the next frame.
 	///   An unknown name logs an error and loads nothing.</item>
 	/// <item><c>QuitRequested</c>: set by Application.Quit; the host's loop ends on it.</item>
@@ -27,7 +27,7 @@ namespace UnityEngine
 	{
 		public const float FrameTime = 1f / 30f;
 
-		public static bool QuitRequested { get; set; }
+		public static bool QuitRequested { get; private set; }
 
 		static readonly List<GameObject> _objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -48,7 +48,6 @@ namespace UnityEngine
 		internal static int Suspend;
 
 		public static void RegisterScene(string name, Action builder) { _scenes[name] = builder; }
-		public static void ClearScenes() { _scenes.Clear(); }
 
 		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Step(); }
 		public static int RunUntil(Func<bool> done, int maxFrames = 10000)
@@ -291,7 +290,7 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
-			var co = new Coroutine { Owner = owner, Root = routine, MethodName = methodName };
+			var co = new Coroutine { Owner = owner, MethodName = methodName };
 			co.Stack.Push(routine);
 			Advance(co);
 			if (!co.Done) _coroutines.Add(co);

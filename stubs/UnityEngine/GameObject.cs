@@ -12,14 +12,13 @@ namespace UnityEngine
 		readonly Transform _transform;
 
 		public GameObject() : this("New Game Object") { }
-		public GameObject(string name, params Type[] components)
+		public GameObject(string name)
 		{
 			_name = name;
 			_isAsset = Engine.AssetMode > 0;
 			_transform = new Transform();
 			Attach(_transform);
 			if (!_isAsset) Engine.Register(this);
-			foreach (var t in components) AddComponent(t);
 		}
 
 		public Transform transform { get { return _transform; } }
@@ -61,8 +60,7 @@ namespace UnityEngine
 			Serializer.SetDefaults(c);
 			Attach(c);
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponent(rt);
+				if (!req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			if (c is MonoBehaviour mb) Engine.Sync(mb);
 			return c;
 		}
@@ -71,11 +69,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (var c in _components) if (!c._destroyed && type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-		public Component GetComponent(string type)
-		{
-			foreach (var c in _components) if (!c._destroyed && c.GetType().Name == type) return c;
 			return null;
 		}
 		public T[] GetComponents<T>() { return Cast<T>(GetComponents(typeof(T))); }
@@ -94,7 +87,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
 		{
 			var l = new List<Component>();
@@ -130,7 +122,6 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		/// <summary>Finds an active object by name, or by path "a/b/c" from a root.</summary>
 		public static GameObject Find(string name)

@@ -18,13 +18,11 @@ namespace UnityEngine
 			return Engine.StartCoroutine(this, routine, null);
 		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutines(this, c => c == routine); }
-		public void StopCoroutine(IEnumerator routine) { if (routine != null) Engine.StopCoroutines(this, c => c.Root == routine); }
 		/// <summary>As in Unity, stops only coroutines started by method name (none here: the game starts them with an IEnumerator).</summary>
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.MethodName == methodName); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
 
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
 	}
 
@@ -34,7 +32,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour Owner;
-		internal IEnumerator Root;
 		internal string MethodName;
 		internal readonly System.Collections.Generic.Stack<IEnumerator> Stack = new System.Collections.Generic.Stack<IEnumerator>();
 		internal object Waiting;
@@ -55,6 +52,5 @@ namespace UnityEngine
 	{
 		internal System.Action Completion;
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
 
 		/// <summary>Destroyed at the end of the current (or next) frame, or after t seconds of game time.</summary>
 		public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Engine.ScheduleDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -52,7 +51,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object { return (T)Serializer.Clone(original, null); }
 
 		public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType(typeof(T)); return all.Length > 0 ? (T)all[0] : null; }
-		public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
 		public static Object[] FindObjectsOfType(Type type)
 		{

@@ -17,7 +17,6 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -243,13 +242,11 @@ namespace UnityEngine
 		}
 
 		public int m_Mask;
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
 
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int mask) { return new LayerMask { m_Mask = mask }; }
 
 		/// <summary>The layer's index, or -1 for an unknown name.</summary>
 		public static int NameToLayer(string layerName) { return Array.IndexOf(Names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? Names[layer] ?? "" : ""; }
 	}
 }

@@ -90,13 +90,10 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { _props[Id(name)] = value; }
 		public float GetFloat(string name) { return Get(Id(name), 0f); }
 		public void SetFloat(string name, float value) { _props[Id(name)] = value; }
-		public void SetFloat(int id, float value) { _props[id] = value; }
 		public Vector4 GetVector(int id) { return Get(id, new Vector4()); }
-		public Vector4 GetVector(string name) { return GetVector(Id(name)); }
 		public void SetMatrix(int id, Matrix4x4 value) { _props[id] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(Id(name), null); }
 		public void SetTexture(string name, Texture value) { _props[Id(name)] = value; }
-		public Vector2 GetTextureOffset(string name) { return Get(Id(name + "_ST.offset"), Vector2.zero); }
 		public void SetTextureOffset(string name, Vector2 value) { _props[Id(name + "_ST.offset")] = value; }
 		public Vector2 GetTextureScale(string name) { return Get(Id(name + "_ST.scale"), new Vector2(1f, 1f)); }
 		public void SetTextureScale(string name, Vector2 value) { _props[Id(name + "_ST.scale")] = value; }
@@ -123,9 +120,7 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
-		Mesh _mesh;
-		public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; } }
-		public Mesh mesh { get { return _mesh ?? (_mesh = new Mesh()); } set { _mesh = value; } }
+		public Mesh sharedMesh { get; set; }
 	}
 
 	public class Texture : Object
@@ -173,25 +168,23 @@ namespace UnityEngine
 		}
 		public float fieldOfView { get; set; } = 60f;
 		public float aspect { get; set; } = Screen.width / (float)Screen.height;
-		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
-		/// <summary>Nothing is drawn; counts the renders asked for.</summary>
-		public void Render() { RenderCount++; }
-		internal int RenderCount;
+		/// <summary>Nothing is drawn.</summary>
+		public void Render() { }
 
-		/// <summary>Viewport (0..1, 0..1, distance) to world through this camera's perspective or orthographic projection.</summary>
+		/// <summary>Viewport (0..1, 0..1, distance) to world through this camera's perspective projection.</summary>
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
-			float h = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * v.z;
+			float h = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * v.z;
 			var local = new Vector3((v.x * 2f - 1f) * h * aspect, (v.y * 2f - 1f) * h, v.z);
 			return transform.position + transform.rotation * local;
 		}
 		public Vector3 WorldToViewportPoint(Vector3 p)
 		{
 			var local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-			float h = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * local.z;
+			float h = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * local.z;
 			if (Math.Abs(h) < 1e-6f) h = 1e-6f;
 			return new Vector3(local.x / (h * aspect) * 0.5f + 0.5f, local.y / h * 0.5f + 0.5f, local.z);
 		}
@@ -199,7 +192,7 @@ namespace UnityEngine
 		public Ray ViewportPointToRay(Vector3 v)
 		{
 			var far = ViewportToWorldPoint(new Vector3(v.x, v.y, 1f));
-			return orthographic ? new Ray(ViewportToWorldPoint(new Vector3(v.x, v.y, 0f)), transform.forward) : new Ray(transform.position, far - transform.position);
+			return new Ray(transform.position, far - transform.position);
 		}
 		public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
 	}
@@ -208,7 +201,6 @@ namespace UnityEngine
 	{
 		public Material material { get; set; }
 		public float orthographicSize { get; set; } = 10f;
-		public bool orthographic { get; set; }
 	}
 
 	public static class RenderSettings

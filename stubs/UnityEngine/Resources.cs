@@ -25,6 +25,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 		static SortedDictionary<string, string> _index;
+		static readonly JsonDocumentOptions JsonOptions = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 
 		static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
@@ -133,7 +134,7 @@ namespace UnityEngine
 				var bytes = File.ReadAllBytes(file);
 				return _cache[key] = new TextAsset(bytes) { name = name };
 			}
-			using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+			using (var doc = JsonDocument.Parse(File.ReadAllText(file), JsonOptions))
 			{
 				var root = doc.RootElement;
 				var type = root.TryGetProperty("$type", out var tn) ? FindType(tn.GetString()) : null;
@@ -170,7 +171,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+				using (var doc = JsonDocument.Parse(File.ReadAllText(file), JsonOptions))
 					return doc.RootElement.TryGetProperty("$type", out var tn) ? FindType(tn.GetString()) : null;
 			}
 			catch (JsonException) { return null; }
@@ -228,7 +229,7 @@ namespace UnityEngine
 		{
 			foreach (var c in go._components)
 				foreach (RequireComponent r in c.GetType().GetCustomAttributes(typeof(RequireComponent), true))
-					if (r.m_Type0 == t || r.m_Type1 == t || r.m_Type2 == t) return true;
+					if (r.m_Type0 == t) return true;
 			return false;
 		}
 
@@ -315,7 +316,6 @@ namespace UnityEngine
 		internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
 		public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-		public byte[] bytes { get { return _bytes; } }
 		public override string ToString() { return text; }
 	}
 }

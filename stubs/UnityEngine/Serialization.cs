@@ -24,12 +24,15 @@ namespace UnityEngine
 			for (var t = type; t != null && !_engineBases.Contains(t); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (t.Namespace == "UnityEngine" && t.Assembly == typeof(Object).Assembly) { list.Add(f); continue; }
+					if (IsEngine(t)) { list.Add(f); continue; }
 					if (f.IsInitOnly || f.IsNotSerialized || !IsSerializable(f.FieldType)) continue;
 					if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) list.Add(f);
 				}
 			return _fields[type] = list.ToArray();
 		}
+
+		/// <summary>A built-in engine type (namespace UnityEngine of this assembly).</summary>
+		internal static bool IsEngine(Type t) { return t.Namespace == "UnityEngine" && t.Assembly == typeof(Object).Assembly; }
 
 		internal static bool IsSerializable(Type t)
 		{
@@ -52,7 +55,7 @@ namespace UnityEngine
 			if (depth > 7) return;
 			foreach (var f in Fields(obj.GetType()))
 			{
-				if (f.DeclaringType.Namespace == "UnityEngine" && f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+				if (IsEngine(f.DeclaringType)) continue;
 				if (f.GetValue(obj) != null) continue;
 				var v = DefaultValue(f.FieldType, depth);
 				if (v != null) f.SetValue(obj, v);
@@ -192,7 +195,7 @@ namespace UnityEngine
 					var t = f.FieldType;
 					if (!typeof(Object).IsAssignableFrom(t) || t.IsAbstract || t == typeof(Object) || t == typeof(Component) || f.GetValue(component) != null)
 						continue;
-					if (f.DeclaringType.Namespace == "UnityEngine" && f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+					if (Serializer.IsEngine(f.DeclaringType)) continue;
 					object value;
 					if (t == typeof(GameObject) || t == typeof(Transform) || typeof(Component).IsAssignableFrom(t))
 					{

@@ -1,19 +1,16 @@
-// Stand-in for UnityEngine.Social (Unity engine): the Google Play sign-in service; signs in a local user at once, records achievements.
+// Stand-in for UnityEngine.Social (Unity engine): the Google Play sign-in service; signs in a local user at once, accepts achievement progress.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public static class Social
 	{
 		static readonly LocalUser _localUser = new LocalUser();
-		internal static readonly Dictionary<string, double> Progress = new Dictionary<string, double>();
 
 		public static SocialPlatforms.ILocalUser localUser { get { return _localUser; } }
 
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
-			Progress[achievementID] = Math.Max(progress, Progress.TryGetValue(achievementID, out var p) ? p : 0);
 			callback?.Invoke(true);
 		}
 		/// <summary>No UI is drawn.</summary>

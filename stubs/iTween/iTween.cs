@@ -8,6 +8,7 @@ public class iTween : MonoBehaviour
 {
     public enum EaseType { linear, easeInQuad, easeOutQuad, easeInOutSine, easeOutExpo }
 
+    /// <summary>Used by the game's own tweens (TweenMaterialProperty); no caller hands a loop type to iTween, so every tween here runs once.</summary>
     public enum LoopType { none, loop, pingPong }
 
     private string _kind;
@@ -15,7 +16,6 @@ public class iTween : MonoBehaviour
     private float _time, _delay, _elapsed, _lastRealTime;
     private bool _begun, _stopped, _isLocal, _ignoreTimeScale;
     private EaseType _ease;
-    private LoopType _loop;
     private object _from, _to;
 
     #region Static API
@@ -85,7 +85,6 @@ public class iTween : MonoBehaviour
         _isLocal = _args["islocal"] is bool local && local;
         _ignoreTimeScale = _args["ignoretimescale"] is bool ignore && ignore;
         _ease = _args["easetype"] is EaseType ease ? ease : EaseType.easeOutExpo;
-        _loop = _args["looptype"] is LoopType loop ? loop : LoopType.none;
         _lastRealTime = Time.realtimeSinceStartup;
     }
 
@@ -121,30 +120,15 @@ public class iTween : MonoBehaviour
         _elapsed += dt;
         float t = _time > 0f ? Mathf.Clamp01(_elapsed / _time) : 1f;
         Apply(t);
-        Message("onupdate", _kind == "valueto" ? Value(t) : _args["onupdateparams"]);
+        Message("onupdate", _kind == "valueto" ? Value(t) : null);
         if (t < 1f)
             return;
 
-        Message("oncomplete", _args["oncompleteparams"]);
+        Message("oncomplete", null);
         if (_stopped)
             return;
-        switch (_loop)
-        {
-            case LoopType.none:
-                _stopped = true;
-                Destroy(this);
-                break;
-            case LoopType.loop:
-                _elapsed = 0f;
-                Apply(0f);
-                break;
-            case LoopType.pingPong:
-                _elapsed = 0f;
-                var swap = _from;
-                _from = _to;
-                _to = swap;
-                break;
-        }
+        _stopped = true;
+        Destroy(this);
     }
 
     /// <summary>Reads the start value when the tween really starts (after its delay) and the time from "speed".</summary>

@@ -11,17 +11,13 @@ namespace GameTests
 	/// </summary>
 	public class BattleEndJobTests
 	{
-		static NavNode Node(int x, int y) { return NavGrid.Instance.GetNode(x, y); }
-
 		static GUIGameRoot GameRoot { get { return Object.FindObjectOfType<GUIGameRoot>(); } }
-
-		static CreatureInstance Wizard { get { return Boot.MyCreatures.Single(); } }
 
 		/// <summary>Taps the node and runs until the wizard has stopped (a group move outside an arena).</summary>
 		static void Walk(int x, int y)
 		{
-			Boot.Tap(Node(x, y));
-			Engine.RunUntil(() => Wizard.State != UnitState.Moving && !GameInstance.Current.IsCommandsRunning, 3000);
+			Boot.Tap(Boot.Node(x, y));
+			Engine.RunUntil(() => Boot.Wizard.State != UnitState.Moving && !GameInstance.Current.IsCommandsRunning, 3000);
 			Boot.Settle();
 		}
 
@@ -39,13 +35,6 @@ namespace GameTests
 			Engine.RunFrames(10);
 		}
 
-		/// <summary>Runs until the main menu is open and its routine is done (loot removed, game saved).</summary>
-		static void RunUntilMainMenu()
-		{
-			Engine.RunUntil(() => Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 3000);
-			Engine.RunFrames(30);
-		}
-
 		[Fact]
 		public void J15_ArenaTriggerSpawnsTheAIAndKillingItCompletesTheArena()
 		{
@@ -56,14 +45,14 @@ namespace GameTests
 			Arena.ArenaCompleted += onCompleted;
 			try
 			{
-				Boot.Tap(Node(1, 17));
+				Boot.Tap(Boot.Node(1, 17));
 				Engine.RunUntil(() => arena.State == Arena.ArenaState.Active && !GameInstance.Current.IsCommandsRunning, 3000);
 
 				var ai = GameInstance.Current.Player2.ActiveCreatures;
 				Assert.Same(arena, Arena.Active);
 				Assert.Equal(arena.Spawns.Count(s => s.Type == SpawnInfo.SpawnInfoType.Player2Creature), ai.Count);
 				Assert.All(ai, c => Assert.True(arena.IsInArena(c.Node)));
-				Assert.True(arena.IsInArena(Wizard.Node));
+				Assert.True(arena.IsInArena(Boot.Wizard.Node));
 				Assert.False(arena.Activate()); // already active
 
 				// The AI's creatures fall (the actions that do it are J12's).
@@ -77,7 +66,7 @@ namespace GameTests
 				Assert.Empty(GameInstance.Current.Player2.ActiveCreatures);
 				Assert.Equal(1, GameInstance.Current.CurrentPlayerID);
 				Assert.Equal(GameState.Running, GameInstance.Current.State);
-				Assert.False(Node(1, 17).IsArenaTrigger);
+				Assert.False(Boot.Node(1, 17).IsArenaTrigger);
 			}
 			finally
 			{
@@ -98,9 +87,9 @@ namespace GameTests
 			Assert.False(trigger.IsTriggered); // applied: its reinforcements stand around where the wizard stopped
 			var reinforcements = GameInstance.Current.Player2.ActiveCreatures.Where(c => c.TriggerID == trigger.ID).ToList();
 			Assert.Equal(trigger.Groups.Count, reinforcements.Count);
-			Assert.All(reinforcements, c => Assert.InRange(c.Node.DistanceTo(Node(15, 2)), 1, Wizard.Speed));
+			Assert.All(reinforcements, c => Assert.InRange(c.Node.DistanceTo(Boot.Node(15, 2)), 1, Boot.Wizard.Speed));
 
-			Assert.False(trigger.Trigger(Wizard, trigger.Nodes)); // triggered once: not again
+			Assert.False(trigger.Trigger(Boot.Wizard, trigger.Nodes)); // triggered once: not again
 			Assert.Equal(1, trigger.TriggerCount);
 		}
 
@@ -120,7 +109,7 @@ namespace GameTests
 			player.PowerChanged -= seed;
 			var drop = GameInstance.Current.DropItems.Single();
 			Assert.Equal(DropItemType.PlunderPack, drop.Type);
-			Assert.InRange(drop.Node.DistanceTo(Wizard.Node), 1, 3);
+			Assert.InRange(drop.Node.DistanceTo(Boot.Wizard.Node), 1, 3);
 
 			Walk(drop.Node.IdX, drop.Node.IdY);
 			Assert.Empty(GameInstance.Current.DropItems);
@@ -160,7 +149,7 @@ namespace GameTests
 			GameRoot.BTN_OnSettingsClicked();
 			GUIPauseMenu.Instance.BTN_ExitToMenu();
 			GUIInfoBox.Instance.BTN_Yes();
-			RunUntilMainMenu();
+			Boot.RunUntilMainMenu();
 
 			Assert.Equal(cards, Game.Inventory.Cards.Count);
 			Assert.DoesNotContain(Game.Inventory.Cards, c => c.IsLoot);
@@ -170,7 +159,7 @@ namespace GameTests
 		public void J18_WarpstonesHealAndReviveTheWizardAndWithoutThemTheShopOpens()
 		{
 			Boot.Battle(inventory => inventory.Warpstones = 2);
-			var wizard = Wizard;
+			var wizard = Boot.Wizard;
 			int full = wizard.Hitpoints;
 			wizard.ApplyDamage(3, DamageType.Other, true, true);
 
@@ -214,7 +203,7 @@ namespace GameTests
 			Assert.Same(GameInstance.Current.Player1, GameInstance.Current.Winner);
 			Assert.True(scenario.IsCompleted);
 			Assert.True(scenario.HasCompletedScenario(191));
-			int bonus = Wizard.Stats.LevelCompletedBonusGold;
+			int bonus = Boot.Wizard.Stats.LevelCompletedBonusGold;
 			Assert.InRange(bonus, 40, 80);
 			Assert.True(Game.Inventory.HasReceivedReward(scenario));
 			Assert.Equal(gold + scenario.Data.Reward.Items.Single(i => i.Type == RewardItemType.Gold).Amount + bonus, Game.Inventory.Gold);
@@ -224,7 +213,7 @@ namespace GameTests
 			Assert.Equal(Game.Inventory.Gold, saved.Inventory.Gold);
 
 			root.BTN_Continue();
-			RunUntilMainMenu();
+			Boot.RunUntilMainMenu();
 			Assert.Same(next, CampaignScenarioInstance.Current);
 		}
 
@@ -235,7 +224,7 @@ namespace GameTests
 			var scenario = CampaignScenarioInstance.Current;
 			int gold = Game.Inventory.Gold;
 
-			Wizard.ApplyDamage(Wizard.Hitpoints, DamageType.Other, true, true);
+			Boot.Wizard.ApplyDamage(Boot.Wizard.Hitpoints, DamageType.Other, true, true);
 			RunUntilGameEnd();
 
 			Assert.Same(GameInstance.Current.Player2, GameInstance.Current.Winner);
@@ -244,7 +233,7 @@ namespace GameTests
 			var root = Object.FindObjectOfType<GUIGameEndedRoot>();
 			Assert.Equal(Localization.Get("LABEL_DEFEATED_HEADER"), root.VictoryOrDefeatLabel.text);
 			root.BTN_Continue();
-			RunUntilMainMenu();
+			Boot.RunUntilMainMenu();
 			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
 		}
 
@@ -252,7 +241,7 @@ namespace GameTests
 		public void J20_SaveAndQuitThenLoadResumesTheBattleAsItWas()
 		{
 			Boot.Battle();
-			Boot.Tap(Node(1, 17));
+			Boot.Tap(Boot.Node(1, 17));
 			Engine.RunUntil(() => Arena.IsActive && Arena.Active.State == Arena.ArenaState.Active && !GameInstance.Current.IsCommandsRunning, 3000);
 			var harpy = GameInstance.Current.Player2.ActiveCreatures.First();
 			harpy.ApplyDamage(1, DamageType.Other, true, true);
@@ -302,7 +291,7 @@ namespace GameTests
 			GUIPauseMenu.Instance.BTN_ExitToMenu();
 			Assert.True(GUIInfoBox.IsVisible);
 			GUIInfoBox.Instance.BTN_Yes();
-			RunUntilMainMenu();
+			Boot.RunUntilMainMenu();
 
 			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
 			Assert.Null(GameInstance.Current);

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
 
 namespace GameTests
 {
@@ -12,13 +14,26 @@ namespace GameTests
 	/// </summary>
 	static class Boot
 	{
-		public static string Fresh()
+		public static string FreshSaveFolder()
 		{
-			Engine.Reset();
 			var folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		/// <summary>Behind the licence check: a clean engine, a fresh save folder, the scenes of the host.</summary>
+		public static string BehindTheCheck()
+		{
+			Engine.Reset();
+			var folder = FreshSaveFolder();
 			Application.persistentDataPath = folder;
 			Scenes.RegisterAll();
+			return folder;
+		}
+
+		public static string Fresh()
+		{
+			var folder = BehindTheCheck();
 			Game.Init(true);
 			Engine.RunUntil(() => Game.IsInitialized, 600);
 			return folder;
@@ -41,11 +56,45 @@ namespace GameTests
 			inventory.HasCompletedTutorial = true;
 			if (setup != null)
 				setup(inventory);
-			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
-			IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, campaigns, null)));
+			WriteSave(inventory);
 			Game.Load(true, false);
+			RunUntilMainMenu();
+		}
+
+		/// <summary>Runs until the main menu is open and its routine is done (loot removed, game saved).</summary>
+		public static void RunUntilMainMenu()
+		{
 			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 3000);
 			Engine.RunFrames(30);
+		}
+
+		/// <summary>Writes the inventory and its campaigns as the save; false if the file could not be written.</summary>
+		public static bool WriteSave(PlayerInventory inventory)
+		{
+			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
+			return IOFile.Write(Game.SAVE_FILE, new IOSavegame(new Savegame(inventory, campaigns, null)));
+		}
+
+		/// <summary>The inventory as the save file holds it.</summary>
+		public static PlayerInventory Saved
+		{
+			get { return new PlayerInventory(IOFile.Read<IOSavegame>(Game.SAVE_FILE).Inventory); }
+		}
+
+		public static T View<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+		/// <summary>A tap on a tab of the main menu; runs until the view shown has started.</summary>
+		public static T OpenTab<T>(string tab) where T : MonoBehaviour
+		{
+			UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == "Toggle - " + tab).value = true;
+			Engine.RunFrames(10);
+			return View<T>();
+		}
+
+		/// <summary>The text of the label with the name under the view.</summary>
+		public static string Label(Component view, string field)
+		{
+			return view.GetComponentsInChildren<UILabel>(true).First(l => l.name == field).text;
 		}
 
 		/// <summary>
@@ -77,6 +126,11 @@ namespace GameTests
 				GameInstance.Current.CurrentPlayerID == 1 && GameController.Current.InputEnabled && !global::Game.IsLoading, 6000);
 		}
 
+		public static NavNode Node(int x, int y) { return NavGrid.Instance.GetNode(x, y); }
+
+		/// <summary>The local player's one creature: the wizard.</summary>
+		public static CreatureInstance Wizard { get { return MyCreatures.Single(); } }
+
 		/// <summary>The creatures of the local player (player 1) in the running battle.</summary>
 		public static System.Collections.Generic.List<CreatureInstance> MyCreatures
 		{
@@ -101,6 +155,27 @@ namespace GameTests
 		{
 			Engine.RunUntil(() => GameInstance.Current == null || !GameInstance.Current.IsCommandsRunning, 6000);
 			Engine.RunFrames(2);
+		}
+	}
+
+	/// <summary>A test that fails when the game logged an exception on the way (the stand-in catches them in Update and coroutines).</summary>
+	public abstract class LoggedTests : IDisposable
+	{
+		readonly StringWriter _console = new StringWriter();
+		readonly TextWriter _error = Console.Error;
+		readonly ITestOutputHelper _out;
+
+		protected LoggedTests(ITestOutputHelper output)
+		{
+			_out = output;
+			Console.SetError(_console);
+		}
+
+		public void Dispose()
+		{
+			Console.SetError(_error);
+			_out.WriteLine(_console.ToString());
+			Assert.DoesNotContain("Exception: ", _console.ToString());
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using GameAnalyticsSDK;
@@ -14,34 +13,10 @@ namespace GameTests
 	/// its views' BTN_/TGL_ handlers called as a click on the wired button does (UIButton/UIToggle.current set).
 	/// A test fails when the game logged an exception on the way (the stand-in catches them in Update and coroutines).
 	/// </summary>
-	public class FrontendJobTests : IDisposable
+	public class FrontendJobTests : LoggedTests
 	{
-		readonly StringWriter _console = new StringWriter();
-		readonly TextWriter _error = Console.Error;
-		readonly ITestOutputHelper _out;
-
-		public FrontendJobTests(ITestOutputHelper output)
+		public FrontendJobTests(ITestOutputHelper output) : base(output)
 		{
-			_out = output;
-			Console.SetError(_console);
-		}
-
-		public void Dispose()
-		{
-			Console.SetError(_error);
-			_out.WriteLine(_console.ToString());
-			Assert.DoesNotContain("Exception: ", _console.ToString());
-		}
-
-		static T View<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-		/// <summary>A tap on a tab of the main menu; runs until the view shown has started.</summary>
-		static T OpenTab<T>(string tab) where T : MonoBehaviour
-		{
-			var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == "Toggle - " + tab);
-			toggle.value = true;
-			Engine.RunFrames(10);
-			return UnityEngine.Object.FindObjectOfType<T>();
 		}
 
 		/// <summary>What a click does: the handler runs with UIButton.current set to the clicked object's button.</summary>
@@ -70,19 +45,6 @@ namespace GameTests
 			get { return GUIInfoBox.IsVisible ? GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(true).First(l => l.name == "_titleLabel").text : null; }
 		}
 
-		static string Label(Component view, string field)
-		{
-			return view.GetComponentsInChildren<UILabel>(true).First(l => l.name == field).text;
-		}
-
-		static void WriteSave(PlayerInventory inventory)
-		{
-			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
-			Assert.True(IOFile.Write(Game.SAVE_FILE, new IOSavegame(new Savegame(inventory, campaigns, null))));
-		}
-
-		static PlayerInventory Saved { get { return new PlayerInventory(IOFile.Read<IOSavegame>(Game.SAVE_FILE).Inventory); } }
-
 		[Fact]
 		public void J1_BootInitialisesTheServicesOnceAndASecondInitIsANoOp()
 		{
@@ -110,7 +72,7 @@ namespace GameTests
 			inventory.HasCompletedTutorial = true;
 			inventory.HasReceivedIAPBonus = true;
 			inventory.DailyRewardDay = 1;
-			WriteSave(inventory);
+			Assert.True(Boot.WriteSave(inventory));
 			var yesterday = DateTime.UtcNow.AddDays(-1);
 			PlayerPrefs.SetInt("bonusReward104", 1);
 			PlayerPrefs.SetString("dailyDate", string.Format("{0}-{1}-{2}", yesterday.Day, yesterday.Month, yesterday.Year));
@@ -124,8 +86,8 @@ namespace GameTests
 			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 600);
 
 			Assert.Equal(2, Game.Inventory.DailyRewardDay);
-			Assert.Equal(2, Saved.DailyRewardDay);
-			Assert.Equal(500, Saved.Gold);
+			Assert.Equal(2, Boot.Saved.DailyRewardDay);
+			Assert.Equal(500, Boot.Saved.Gold);
 			Assert.Equal(2, PlayerPrefs.GetInt("days"));
 
 			// A gap of more than a day starts the week again: no reward, day 0.
@@ -135,7 +97,7 @@ namespace GameTests
 			Engine.RunFrames(60);
 			Assert.False(GUIDailyRewardPopup.IsVisible);
 			Assert.Equal(0, Game.Inventory.DailyRewardDay);
-			Assert.Equal(0, Saved.DailyRewardDay);
+			Assert.Equal(0, Boot.Saved.DailyRewardDay);
 			Assert.Equal(500, Game.Inventory.Gold);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<GUIFrontend>());
 		}
@@ -152,7 +114,7 @@ namespace GameTests
 			});
 
 			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
-			Assert.True(View<GUIPlayView>().IsStarted);
+			Assert.True(Boot.View<GUIPlayView>().IsStarted);
 			Assert.True(Game.Inventory.HasScroll(scrolls[0]));
 			Assert.False(Game.Inventory.HasScroll(scrolls[1]));
 		}
@@ -161,7 +123,7 @@ namespace GameTests
 		public void J5_AChapterToggledInThePlayViewBecomesTheCurrentScenario()
 		{
 			Boot.MainMenu();
-			var view = View<GUIPlayView>();
+			var view = Boot.View<GUIPlayView>();
 			var scenario = Game.GetCampaign(195).Scenarios[1];
 			Assert.NotSame(scenario, CampaignScenarioInstance.Current);
 
@@ -177,7 +139,7 @@ namespace GameTests
 		public void J6_ACampaignForSaleIsAnsweredUnpaidAndOneWithoutAProductIsClaimed()
 		{
 			Boot.MainMenu(inventory => inventory.RemoveCampaign(196));
-			var view = View<GUIPlayView>();
+			var view = Boot.View<GUIPlayView>();
 			Assert.Null(Game.GetCampaign(196));
 
 			var act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 198);
@@ -197,7 +159,7 @@ namespace GameTests
 			Engine.RunFrames(10);
 			Assert.True(Game.Inventory.HasCampaign(196));
 			Assert.NotNull(Game.GetCampaign(196));
-			Assert.True(Saved.HasCampaign(196));
+			Assert.True(Boot.Saved.HasCampaign(196));
 		}
 
 		[Fact]
@@ -205,7 +167,7 @@ namespace GameTests
 		{
 			var scroll = GameResources.GetScrolls()[0];
 			Boot.MainMenu(inventory => { inventory.AddWizard(133); inventory.AddScroll(scroll); });
-			var view = OpenTab<GUITeamSetupView>("Team Setup");
+			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			Func<int, GUICharacterListItem> item = id => view.GetCharacterItem(id);
 
 			view.BTN_Slot1();
@@ -236,20 +198,20 @@ namespace GameTests
 		public void J8_WizardsBrowserShowsAWizardForSaleAndClaimsIt()
 		{
 			Boot.MainMenu(inventory => inventory.UnlockedAssets.Add(133));
-			var view = OpenTab<GUIWizardsAndSpellsView>("My Collection");
+			var view = Boot.OpenTab<GUIWizardsAndSpellsView>("My Collection");
 			var wizard = GameResources.GetWizard(133);
 
 			Toggle(view.GetCharacterListItem(133), view.TGL_CharacterItemChanged);
-			Assert.Equal(wizard.Name, Label(view, "_nameLabel"));
-			Assert.Equal(wizard.StartHitpoints.ToString(), Label(view, "_hitpointsValueLabel"));
-			Assert.Equal(Localization.Get("LABEL_CLAIM"), Label(view, "_buyLabel"));
+			Assert.Equal(wizard.Name, Boot.Label(view, "_nameLabel"));
+			Assert.Equal(wizard.StartHitpoints.ToString(), Boot.Label(view, "_hitpointsValueLabel"));
+			Assert.Equal(Localization.Get("LABEL_CLAIM"), Boot.Label(view, "_buyLabel"));
 			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
 
 			view.BTN_BuyWizard();
 			GUIConfirmPurhcasePopup.Current.BTN_Buy();
 			Engine.RunFrames(10);
 			Assert.True(Game.Inventory.HasWizard(133));
-			Assert.True(Saved.HasWizard(133));
+			Assert.True(Boot.Saved.HasWizard(133));
 			Assert.False(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
 		}
 
@@ -259,7 +221,7 @@ namespace GameTests
 			var scroll = GameResources.GetScrolls().First(s => s.ID != 189);
 			var container = GameResources.GetContainerItems()[0];
 			Boot.MainMenu(inventory => inventory.AddContainerItem(container.Create()));
-			var view = OpenTab<GUICraftingView>("Crafting");
+			var view = Boot.OpenTab<GUICraftingView>("Crafting");
 			var card = view.GetComponentsInChildren<GUIContainerCard>().Single();
 
 			card.BTN_Select();
@@ -269,10 +231,10 @@ namespace GameTests
 			Game.Inventory.AddScroll(scroll);
 			Game.Inventory.AddScroll(scroll);
 			card.BTN_Select();
-			Assert.Equal("1/2", Label(view, "_numberOfScrollsLabel"));
+			Assert.Equal("1/2", Boot.Label(view, "_numberOfScrollsLabel"));
 			view.BTN_AddScroll();
 			view.BTN_AddScroll();
-			Assert.Equal("2/2", Label(view, "_numberOfScrollsLabel"));
+			Assert.Equal("2/2", Boot.Label(view, "_numberOfScrollsLabel"));
 			view.BTN_Craft();
 			Engine.RunFrames(150);
 
@@ -280,7 +242,7 @@ namespace GameTests
 			Assert.Equal(scroll.ID, item.Action.ID);
 			Assert.Same(item, Game.Inventory.ContainerItems.Single().MagicItem);
 			Assert.False(Game.Inventory.HasScroll(scroll));
-			Assert.Single(Saved.MagicItemCards);
+			Assert.Single(Boot.Saved.MagicItemCards);
 		}
 
 		[Fact]
@@ -288,7 +250,7 @@ namespace GameTests
 		{
 			var scroll = GameResources.GetScrolls()[2];
 			Boot.MainMenu(inventory => { inventory.AddScroll(scroll); inventory.AddScroll(scroll); });
-			var view = OpenTab<GUIScrollsView>("Scrolls");
+			var view = Boot.OpenTab<GUIScrollsView>("Scrolls");
 
 			var items = view.GetComponentsInChildren<GUIScroll>();
 			Assert.Equal(GameResources.GetScrolls().Count, items.Length);
@@ -309,9 +271,9 @@ namespace GameTests
 					inventory.AddCard(container.Craft(GameResources.GetScrolls()[0], 3));
 				}
 			});
-			var collection = OpenTab<GUIWizardsAndSpellsView>("My Collection");
+			var collection = Boot.OpenTab<GUIWizardsAndSpellsView>("My Collection");
 			Toggle(collection.GetCharacterListItem(191), collection.TGL_CharacterItemChanged);
-			var view = OpenTab<GUIMagicItemsView>("Magic Items");
+			var view = Boot.OpenTab<GUIMagicItemsView>("Magic Items");
 
 			var card = view.GetComponentsInChildren<GUICard>().Single();
 			Assert.Same(Game.Inventory.ContainerItems.Single(c => c.Data.ID == 221).MagicItem, card.Card);
@@ -325,11 +287,11 @@ namespace GameTests
 				inventory.AddWizard(133);
 				GamePrefs.SetSelectedWizard(1, 2, GameResources.GetWizard(133));
 			});
-			var icons = View<GUIPlayView>().GetComponentsInChildren<GUICharacterSlot>().Select(s => s.GetComponentsInChildren<UI2DSprite>(true).First(i => i.name == "_characterImage")).ToList();
+			var icons = Boot.View<GUIPlayView>().GetComponentsInChildren<GUICharacterSlot>().Select(s => s.GetComponentsInChildren<UI2DSprite>(true).First(i => i.name == "_characterImage")).ToList();
 			Assert.Equal(new[] { true, false, true }, icons.Select(i => i.enabled));
 			Assert.Equal(GameResources.GetWizard(133).StatusIcon.name, icons[2].sprite2D.name);
 
-			var view = OpenTab<GUITeamSetupView>("Team Setup");
+			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			var models = view.GetComponentsInChildren<GUICharacter3DSlot>().Select(s => s.GetComponentsInChildren<Transform>().Single(t => t.parent == s.transform && t.name.EndsWith("(Clone)")).name);
 			Assert.Equal(new[] { "Frontend(Clone)", "Ghost(Clone)", "Frontend(Clone)" }, models);
 		}
@@ -343,10 +305,10 @@ namespace GameTests
 			Assert.False(Game.Inventory.HasWizard(72));
 			Assert.False(Game.Inventory.HasCampaign(198));
 			Assert.Null(Game.GetCampaign(198));
-			Assert.False(Saved.HasWizard(72));
+			Assert.False(Boot.Saved.HasWizard(72));
 			Assert.True(Game.Inventory.HasWizard(191));
 
-			var options = OpenTab<GUIOptionsView>("Options");
+			var options = Boot.OpenTab<GUIOptionsView>("Options");
 			options.BTN_RestorePurchases();
 			Engine.RunFrames(5);
 			Assert.Equal(Localization.Get("SHOP_RESTORE_TRANSACTIONS_SUCCESS_HEADER"), InfoBoxTitle);
@@ -360,7 +322,7 @@ namespace GameTests
 			var inventory = new PlayerInventory();
 			inventory.LoadDefault();
 			inventory.HasCompletedTutorial = true;
-			WriteSave(inventory);
+			Assert.True(Boot.WriteSave(inventory));
 			// Behind the licence check and the fade: SplashScreen's OnFadeOutComplete.
 			var splash = new GameObject("Splash");
 			splash.SetActive(false);
@@ -374,8 +336,8 @@ namespace GameTests
 			Assert.False(Audio.MusicEnabled);
 			Assert.True(Audio.SoundFXEnabled);
 			Assert.Equal(1, PlayerPrefs.GetInt("OPTIONS_SET_CLOUD"));
-			var view = OpenTab<GUIOptionsView>("Options");
-			Assert.Equal(BuildInfo.Version, Label(view, "_versionLabel"));
+			var view = Boot.OpenTab<GUIOptionsView>("Options");
+			Assert.Equal(BuildInfo.Version, Boot.Label(view, "_versionLabel"));
 
 			view.BTN_Exit();
 			Assert.Equal(Localization.Get("LABEL_EXIT_DESKTOP_HEADER"), InfoBoxTitle);
@@ -388,7 +350,7 @@ namespace GameTests
 		{
 			Boot.MainMenu();
 			GameAnalytics.Events.Clear();
-			var view = OpenTab<GUIOptionsView>("Options");
+			var view = Boot.OpenTab<GUIOptionsView>("Options");
 
 			view.BTN_Credits();
 			var credits = UnityEngine.Object.FindObjectOfType<GUICredits>();

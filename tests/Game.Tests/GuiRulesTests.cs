@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,23 +11,10 @@ namespace GameTests
 	/// (TUIList, TUIGrid), the card list's selection (GUICardList), the message box's buttons (GUIInfoBox).
 	/// A test fails when the game logged an exception on the way.
 	/// </summary>
-	public class GuiRulesTests : IDisposable
+	public class GuiRulesTests : LoggedTests
 	{
-		readonly StringWriter _console = new StringWriter();
-		readonly TextWriter _error = Console.Error;
-		readonly ITestOutputHelper _out;
-
-		public GuiRulesTests(ITestOutputHelper output)
+		public GuiRulesTests(ITestOutputHelper output) : base(output)
 		{
-			_out = output;
-			Console.SetError(_console);
-		}
-
-		public void Dispose()
-		{
-			Console.SetError(_error);
-			_out.WriteLine(_console.ToString());
-			Assert.DoesNotContain("Exception: ", _console.ToString());
 		}
 
 		static TUIList List(Component view, string field)
@@ -43,16 +29,6 @@ namespace GameTests
 			Assert.Equal(list.Items.Select((item, i) => new Vector3(cell * i, 0, 0)), list.Items.Select(item => item.transform.localPosition));
 		}
 
-		static T View<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-		/// <summary>A tap on the main menu's tab; runs a few frames for the view shown to start.</summary>
-		static T OpenTab<T>(string tab) where T : MonoBehaviour
-		{
-			UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == "Toggle - " + tab).value = true;
-			Engine.RunFrames(10);
-			return View<T>();
-		}
-
 		/// <summary>A tap on a card: NGUI's press and release on it (GUICard.OnPress toggles its selection).</summary>
 		static void Tap(GUICard card)
 		{
@@ -60,11 +36,6 @@ namespace GameTests
 			Engine.RunFrames(1);
 			card.OnPress(false);
 			Engine.RunFrames(5);
-		}
-
-		static string Label(Component view, string field)
-		{
-			return view.GetComponentsInChildren<UILabel>(true).First(l => l.name == field).text;
 		}
 
 		static bool Shown(Component view, string field)
@@ -76,7 +47,7 @@ namespace GameTests
 		public void PlayViewListsAreRefilledInPlaceAndLaidOutInCellsWhenACampaignIsClaimed()
 		{
 			Boot.MainMenu(inventory => inventory.RemoveCampaign(196));
-			var view = View<GUIPlayView>();
+			var view = Boot.View<GUIPlayView>();
 			var acts = List(view, "_campaignsList");
 			var chapters = List(view, "_scenariosList");
 			var actItems = acts.Items.ToList();
@@ -168,7 +139,7 @@ namespace GameTests
 				inventory.AddWizard(133);
 				GamePrefs.SetSelectedWizard(1, 1, GameResources.GetWizard(133));
 			});
-			var view = OpenTab<GUITeamSetupView>("Team Setup");
+			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			var list = view.GetComponentsInChildren<GUICardList>(true).Single();
 			Func<int?[]> shown = () => list.Items.Cast<GUICard>().Select(c => c.Card == null ? (int?)null : c.ActionData.ID).ToArray();
 			Assert.Equal(new int?[] { 26, 30, 49, null, null }, shown()); // Ea's lore, then its two item slots
@@ -207,24 +178,24 @@ namespace GameTests
 
 			// The first-time artefacts message: Next shows its second page; Close hides it without Craft's callback.
 			Assert.True(GUIInfoBox.IsVisible);
-			Assert.Equal(Localization.Get("LABEL_NEXT"), Label(box, "_okLabel"));
+			Assert.Equal(Localization.Get("LABEL_NEXT"), Boot.Label(box, "_okLabel"));
 			Assert.False(Shown(box, "_yesButton"));
 			box.BTN_Ok();
 			Assert.True(GUIInfoBox.IsVisible);
-			Assert.Equal(Localization.Get("ARTEFACTS_INFO_BODY_2"), Label(box, "_messageLabel"));
-			Assert.Equal((Localization.Get("LABEL_CRAFT"), Localization.Get("LABEL_CLOSE")), (Label(box, "_yesLabel"), Label(box, "_noLabel")));
+			Assert.Equal(Localization.Get("ARTEFACTS_INFO_BODY_2"), Boot.Label(box, "_messageLabel"));
+			Assert.Equal((Localization.Get("LABEL_CRAFT"), Localization.Get("LABEL_CLOSE")), (Boot.Label(box, "_yesLabel"), Boot.Label(box, "_noLabel")));
 			Assert.False(Shown(box, "_okButton"));
 			box.BTN_No();
 			Engine.RunFrames(5);
 			Assert.False(GUIInfoBox.IsVisible);
-			Assert.True(View<GUIPlayView>().isActiveAndEnabled);
+			Assert.True(Boot.View<GUIPlayView>().isActiveAndEnabled);
 
 			// Re-crafting a container asks first: No keeps the container list, Yes opens the crafting.
-			var view = OpenTab<GUICraftingView>("Crafting");
+			var view = Boot.OpenTab<GUICraftingView>("Crafting");
 			var crafting = view.GetComponentsInChildren<Transform>(true).First(t => t.name == "_craftingView").gameObject;
 			var card = view.GetComponentsInChildren<GUIContainerCard>().Single();
 			card.BTN_Select();
-			Assert.Equal(Localization.Get("LABEL_CLEAR") + " " + Game.Inventory.ContainerItems[0].MagicItem.Name, Label(box, "_titleLabel"));
+			Assert.Equal(Localization.Get("LABEL_CLEAR") + " " + Game.Inventory.ContainerItems[0].MagicItem.Name, Boot.Label(box, "_titleLabel"));
 			box.BTN_No();
 			Assert.False(GUIInfoBox.IsVisible);
 			Assert.False(crafting.activeSelf);
@@ -232,7 +203,7 @@ namespace GameTests
 			box.BTN_Yes();
 			Assert.False(GUIInfoBox.IsVisible);
 			Assert.True(crafting.activeSelf);
-			Assert.Equal(Localization.Get("LABEL_CRAFTING_SCROLLS_INFO"), Label(view, "_message"));
+			Assert.Equal(Localization.Get("LABEL_CRAFTING_SCROLLS_INFO"), Boot.Label(view, "_message"));
 		}
 	}
 }

@@ -7,10 +7,6 @@ namespace GameTests
 	/// <summary>The slips a job's run shows (issue 10 §2, ../shared/flow.md §6), each with the run that shows it.</summary>
 	public class SlipTests
 	{
-		static NavNode Node(int x, int y) { return NavGrid.Instance.GetNode(x, y); }
-
-		static CreatureInstance Wizard { get { return Boot.MyCreatures.Single(); } }
-
 		/// <summary>
 		/// S6: the wizard kills the arena's last creature with its Fireball, then reaches the exit. The gold the battle
 		/// pays must be the end screen's total (kill, first-kill and level bonuses) and the scenario's reward, no more.
@@ -23,7 +19,7 @@ namespace GameTests
 			var game = GameInstance.Current;
 			var controller = GameController.Current;
 			int gold = Game.Inventory.Gold;
-			Boot.Tap(Node(1, 17));
+			Boot.Tap(Boot.Node(1, 17));
 			Engine.RunUntil(() => Arena.IsActive && Arena.Active.State == Arena.ArenaState.Active && !game.IsCommandsRunning, 3000);
 			var harpy = game.Player2.ActiveCreatures.First(c => c.Data.ID == 68);
 			foreach (var other in game.Player2.ActiveCreatures.Where(c => c != harpy).ToList())
@@ -31,19 +27,19 @@ namespace GameTests
 			Boot.Settle();
 
 			// Out of range this turn: step towards the harpy and let the AI (the harpy flies at the wizard) play.
-			var fireball = Wizard.Actions.Single(a => a.Data.ID == 26);
-			controller.Move(Wizard, Wizard.MoveNodes.OrderBy(n => n.DistanceTo(harpy.Node)).First());
+			var fireball = Boot.Wizard.Actions.Single(a => a.Data.ID == 26);
+			controller.Move(Boot.Wizard, Boot.Wizard.MoveNodes.OrderBy(n => n.DistanceTo(harpy.Node)).First());
 			Boot.Settle();
 			controller.EndTurn();
 			Engine.RunUntil(() => game.CurrentPlayerID == 1 && controller.InputEnabled && !game.IsCommandsRunning, 6000);
-			var from = Wizard.MoveNodes.Concat(new[] { Wizard.Node }).First(n => fireball.GetTargetNodes(n).Contains(harpy.Node));
+			var from = Boot.Wizard.MoveNodes.Concat(new[] { Boot.Wizard.Node }).First(n => fireball.GetTargetNodes(n).Contains(harpy.Node));
 			Dice.NextD6Roll = () => 6;
-			Assert.True(controller.PerformAction(Wizard, fireball, from, harpy.Node));
+			Assert.True(controller.PerformAction(Boot.Wizard, fireball, from, harpy.Node));
 			Boot.Settle();
-			Engine.RunUntil(() => !Arena.IsActive && Wizard.State != UnitState.PerformingAction, 600);
-			Assert.True(Wizard.Stats.TotalKillBonusGold > 0);
+			Engine.RunUntil(() => !Arena.IsActive && Boot.Wizard.State != UnitState.PerformingAction, 600);
+			Assert.True(Boot.Wizard.Stats.TotalKillBonusGold > 0);
 
-			Boot.Tap(Node(15, 4));
+			Boot.Tap(Boot.Node(15, 4));
 			Engine.RunUntil(() => Object.FindObjectOfType<GUIGameEndedRoot>() != null, 3000);
 
 			var stats = game.Winner.Stats;

@@ -7,23 +7,6 @@ namespace GameTests
 {
 	public class StartTests
 	{
-		static string FreshSaveFolder()
-		{
-			var path = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(path);
-			return path;
-		}
-
-		/// <summary>Behind the licence check: a clean engine, a fresh save folder, the scenes of the host.</summary>
-		static string BehindTheCheck()
-		{
-			Engine.Reset();
-			var folder = FreshSaveFolder();
-			Application.persistentDataPath = folder;
-			Scenes.RegisterAll();
-			return folder;
-		}
-
 		[Fact]
 		public void StartShowsTheLicenceRefusalAndQuitsOnOk()
 		{
@@ -31,7 +14,7 @@ namespace GameTests
 			var output = new StringWriter();
 			var input = new StringReader("look\nGUI-InfoBox(Clone) BTN_Ok\nlook\n");
 
-			Program.Run(new[] { FreshSaveFolder() }, input, output);
+			Program.Run(new[] { Boot.FreshSaveFolder() }, input, output);
 
 			var lines = output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
 			Assert.Contains("label _titleLabel: " + Localization.Get("ANDROID_LVL_CHECK_FAIL_HEADER"), lines);
@@ -51,7 +34,7 @@ namespace GameTests
 			Engine.Reset();
 			var output = new StringWriter();
 
-			Program.Run(new[] { FreshSaveFolder() }, new StringReader("Splash Start\nGUI-InfoBox(Clone) BTN_Nothing\n"), output);
+			Program.Run(new[] { Boot.FreshSaveFolder() }, new StringReader("Splash Start\nGUI-InfoBox(Clone) BTN_Nothing\n"), output);
 
 			Assert.Contains("? expected 'look' or 'OBJECT BTN_Handler'", output.ToString());
 			Assert.Contains("? no active object 'GUI-InfoBox(Clone)' with BTN_Nothing", output.ToString());
@@ -63,7 +46,7 @@ namespace GameTests
 		[Fact]
 		public void NewSaveStartsTheTutorial()
 		{
-			BehindTheCheck();
+			Boot.BehindTheCheck();
 
 			Game.Init(true);
 			Game.Load(true, false);
@@ -90,17 +73,15 @@ namespace GameTests
 		[Fact]
 		public void SaveWithTheTutorialDoneOpensTheMainMenu()
 		{
-			BehindTheCheck();
+			Boot.BehindTheCheck();
 			var inventory = new PlayerInventory();
 			inventory.LoadDefault();
 			inventory.HasCompletedTutorial = true;
-			var campaigns = inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList();
-			Assert.True(IOFile.Write(Game.SAVE_FILE, new IOSavegame(new Savegame(inventory, campaigns, null))));
+			Assert.True(Boot.WriteSave(inventory));
 
 			Game.Init(true);
 			Game.Load(true, false);
-			Engine.RunUntil(() => Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 3000);
-			Engine.RunFrames(30);
+			Boot.RunUntilMainMenu();
 
 			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
 			Assert.NotNull(Object.FindObjectOfType<GUIFrontend>());

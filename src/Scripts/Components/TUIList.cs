@@ -81,7 +81,6 @@ public class TUIList : MonoBehaviour
         // item at its place if that one is free, else an item that never showed one, else a spare item of plain data
         // (rebuilt on each refresh) or of a destroyed object, or a new one: the item of a live scene object (a
         // creature's action) stays its own. Items of entries no longer shown stay inactive after the rest.
-        int count = 0;
         List<object> entries = new List<object>();
         if (data != null)
         {
@@ -97,25 +96,23 @@ public class TUIList : MonoBehaviour
             kept.Add(item);
         }
         List<TUIListItem> shown = new List<TUIListItem>();
-        foreach (object entry in entries)
+        for (int n = 0; n < entries.Count; n++)
         {
-            System.Predicate<TUIListItem> free = i => !(i.Data is Object) || (Object)i.Data == null;
-            TUIListItem place = count < ItemTemplates.Count && spare.Contains(ItemTemplates[count]) && free(ItemTemplates[count]) ? ItemTemplates[count] : null;
-            TUIListItem item = kept[count] ?? place ?? spare.Find(i => i.Data == null) ?? spare.Find(free) ?? CreateItem();
+            TUIListItem place = n < ItemTemplates.Count && spare.Contains(ItemTemplates[n]) && IsFree(ItemTemplates[n]) ? ItemTemplates[n] : null;
+            TUIListItem item = kept[n] ?? place ?? spare.Find(i => i.Data == null) ?? spare.Find(IsFree) ?? CreateItem();
             if (item == null)
                 break;
 
             spare.Remove(item);
             shown.Add(item);
             item.gameObject.SetActive(true);
-            item.Data = entry;
-            count++;
+            item.Data = entries[n];
         }
 
+        _count = shown.Count;
         shown.AddRange(spare);
         ItemTemplates = shown;
-        _count = count;
-        for (int i = count; i < ItemTemplates.Count; i++)
+        for (int i = _count; i < ItemTemplates.Count; i++)
             ItemTemplates[i].gameObject.SetActive(false);
 
         IsUpdatingItemList = false;
@@ -139,6 +136,12 @@ public class TUIList : MonoBehaviour
 
         foreach (TUIListItem item in Items)
             item.OnLayoutChanged();
+    }
+
+    // An item may show another entry unless it shows a live scene object.
+    private static bool IsFree(TUIListItem item)
+    {
+        return !(item.Data is Object) || (Object)item.Data == null;
     }
 
     private TUIListItem CreateItem()

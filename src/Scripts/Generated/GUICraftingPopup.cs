@@ -9,8 +9,6 @@ public class GUICraftingPopup : MonoBehaviour
 
 	private static GUICraftingPopup _instance;
 
-	public static bool IsVisible { get { return _instance != null && _instance.gameObject.activeInHierarchy; } }
-
 	public static void Show()
 	{
 		if (_instance == null)

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static int Range(int min, int max) { return max <= min ? min : _rng.Next(min, max); }
 		/// <summary>A float in [min, max], both ends included.</summary>
 		public static float Range(float min, float max) { return min + (max - min) * (float)(_rng.Next(0, 16777217) / 16777216.0); }
-		public static float value { get { return Range(0f, 1f); } }
 		public static Vector3 onUnitSphere
 		{
 			get

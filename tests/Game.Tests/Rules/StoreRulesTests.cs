@@ -12,7 +12,6 @@ namespace GameTests
 			get { return GUIInfoBox.IsVisible ? GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(true).First(l => l.name == "_titleLabel").text : null; }
 		}
 
-		static PlayerInventory Saved { get { return new PlayerInventory(IOFile.Read<IOSavegame>(Game.SAVE_FILE).Inventory); } }
 
 		static GameObject OptionBuyButton { get { return GUIConfirmPurhcasePopup.Current.GetComponentInChildren<GUIPurchaseOption>(true).BuyButton; } }
 
@@ -39,8 +38,8 @@ namespace GameTests
 			Engine.RunFrames(3);
 			Assert.Equal(5, inventory.Gold);
 			Assert.True(inventory.HasSpell(49));
-			Assert.True(Saved.HasSpell(49));
-			Assert.Equal(5, Saved.Gold);
+			Assert.True(Boot.Saved.HasSpell(49));
+			Assert.Equal(5, Boot.Saved.Gold);
 		}
 
 		[Fact]
@@ -66,7 +65,7 @@ namespace GameTests
 			int amount = buyFirstPack();
 			Assert.Equal(10, amount);
 			Assert.Equal(warpstones + amount, inventory.Warpstones);
-			Assert.Equal(warpstones + amount, Saved.Warpstones);
+			Assert.Equal(warpstones + amount, Boot.Saved.Warpstones);
 			Assert.DoesNotContain(Prime31.IAP.androidPurchasedItems, p => p.productId == "warpstones_10"); // consumed, not owned
 		}
 

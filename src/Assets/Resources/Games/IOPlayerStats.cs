@@ -16,18 +16,6 @@ public class IOPlayerStats
     NrOfDropsFound = stats.NrOfDropsFound;
     NrOfDropsCollected = stats.NrOfDropsCollected;
   }
-  public IOPlayerStats(IOPlayerStats other)
-  {
-    PlayerID = other.PlayerID;
-    IsLocalHuman = other.IsLocalHuman;
-    CreatureStats = new List<IOCreatureStats>();
-    foreach(IOCreatureStats creatureStats in other.CreatureStats)
-    {
-      CreatureStats.Add(new IOCreatureStats(creatureStats));
-    }
-    NrOfDropsFound = other.NrOfDropsFound;
-    NrOfDropsCollected = other.NrOfDropsCollected;
-  }
   public IOPlayerStats(BinaryReader reader)
   {
     ushort version = reader.ReadUInt16();

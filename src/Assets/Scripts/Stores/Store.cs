@@ -30,14 +30,6 @@ public abstract class Store
     }
 
     /// <summary>
-    /// Starts the purchase of the product with the ID. Returns false if it could not be started.
-    /// </summary>
-    public static bool Purchase(string id)
-    {
-        return _instance != null && _instance.IsReady && _instance._Purchase(id);
-    }
-
-    /// <summary>
     /// Starts the purchase of the product. Returns false if it could not be started.
     /// </summary>
     public static bool Purchase(StoreProduct product)

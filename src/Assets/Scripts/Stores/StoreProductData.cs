@@ -7,17 +7,11 @@ public class StoreProductData
 {
     public StoreProductData(IAPProduct product)
     {
-        ProductID = product.productId;
-        Title = product.title;
         Description = product.description;
         Price = product.price;
         CurrencyCode = product.currencyCode;
         FormattedPricing = string.Format("{0}{1}", product.currencySymbol, product.price);
     }
-
-    public string ProductID { get; private set; }
-
-    public string Title { get; private set; }
 
     public string Description { get; private set; }
 

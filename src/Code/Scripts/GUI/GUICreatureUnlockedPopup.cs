@@ -17,8 +17,6 @@ public class GUICreatureUnlockedPopup : MonoBehaviour
     private static GUICreatureUnlockedPopup _instance;
     private CreatureData _creature;
 
-    public static bool IsVisible { get { return _instance != null && _instance.gameObject.activeInHierarchy; } }
-
     public static void Show(CreatureData creature)
     {
         if (creature == null)

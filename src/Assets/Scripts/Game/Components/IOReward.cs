@@ -17,15 +17,6 @@ public class IOReward
 		}
 	}
 
-	public IOReward(IOReward other)
-	{
-		Items = new List<IORewardItem>();
-		foreach (IORewardItem item in other.Items)
-		{
-			Items.Add(new IORewardItem(item));
-		}
-	}
-
 	public IOReward(BinaryReader reader)
 	{
 		ushort version = reader.ReadUInt16();

@@ -12,14 +12,6 @@ public class IORewardItem
 		Rarity = (byte) item.Rarity;
 	}
 
-	public IORewardItem(IORewardItem other)
-	{
-		Type = other.Type;
-		Amount = other.Amount;
-		AssetID = other.AssetID;
-		Rarity = other.Rarity;
-	}
-
 	public IORewardItem(BinaryReader reader)
 	{
 		ushort version = reader.ReadUInt16();

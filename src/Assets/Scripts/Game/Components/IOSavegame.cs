@@ -30,12 +30,6 @@ public class IOSavegame : IReadable, IWritable
 		GameInstance = savegame.GameInstance != null ? new IOGameInstance(savegame.GameInstance) : savegame.IOGameInstance;
 	}
 
-	public IOSavegame(BinaryReader reader)
-		: this()
-	{
-		Read(reader);
-	}
-
 	public int GameVersionID { get; private set; }
 
 	public string GameVersion { get; private set; }
