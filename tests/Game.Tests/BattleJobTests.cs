@@ -33,12 +33,10 @@ namespace GameTests
 			Boot.Settle();
 		}
 
-		/// <summary>A click on the action's card in the HUD.</summary>
+		/// <summary>A tap on the action's card in the HUD.</summary>
 		static void SelectAction(ActionInstance action)
 		{
-			UIButton.current = Object.FindObjectsOfType<GUICard>().Single(c => c.ActionInstance == action).GetComponent<UIButton>();
-			Hud.BTN_SelectAction();
-			UIButton.current = null;
+			Boot.Click(Object.FindObjectsOfType<GUICard>().Single(c => c.ActionInstance == action));
 		}
 
 		[Fact]
@@ -93,28 +91,36 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void J10_TapNextCreatureAndLongPressOnACreature()
+		public void J10_TapNextCreatureTargetIconAndLongPressOnACreature()
 		{
 			Boot.Battle(inventory =>
 			{
-				inventory.AddWizard(133);
-				GamePrefs.SetSelectedWizard(1, 1, GameResources.GetWizard(133));
+				inventory.AddWizard(72);
+				GamePrefs.SetSelectedWizard(1, 1, GameResources.GetWizard(72));
 			});
 			var ea = Boot.MyCreatures.Single(c => c.Data.ID == 191);
-			var tarien = Boot.MyCreatures.Single(c => c.Data.ID == 133);
+			var celestine = Boot.MyCreatures.Single(c => c.Data.ID == 72);
 			Assert.Same(ea, Controller.SelectedCreature);
 
-			Boot.Tap(tarien.Node);
-			Assert.Same(tarien, Controller.SelectedCreature);
+			Boot.Tap(celestine.Node);
+			Assert.Same(celestine, Controller.SelectedCreature);
 
-			Hud.BTN_NextCreature();
+			Boot.Click(Hud.WizardWidget.NextButton);
 			Assert.Same(ea, Controller.SelectedCreature);
 
 			Assert.False(GUIInfoBox.IsVisible);
-			Controller.OnLongPress(new LongPressGesture { Selection = tarien.Node.gameObject, Position = Boot.Finger });
+			Controller.OnLongPress(new LongPressGesture { Selection = celestine.Node.gameObject, Position = Boot.Finger });
 			Assert.True(GUIInfoBox.IsVisible);
-			Assert.Contains(GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(), l => l.text == tarien.Data.Name);
+			Assert.Contains(GUIInfoBox.Instance.GetComponentsInChildren<UILabel>(), l => l.text == celestine.Data.Name);
 			Assert.Same(ea, Controller.SelectedCreature);
+			Boot.Click(GUIInfoBox.Instance.OkButton);
+
+			// In the arena, a tap on an enemy's target icon with no action selected inspects that enemy.
+			EnterTheArena();
+			var icon = Hud.TargetList.Items.OfType<GUITarget>().First(t => t.gameObject.activeInHierarchy);
+			Boot.Click(icon);
+			Assert.Same(icon.Creature, Controller.SelectedCreature);
+			Assert.Same(TheGame.Player2, icon.Creature.Player);
 		}
 
 		[Fact]
@@ -171,9 +177,10 @@ namespace GameTests
 			Assert.Equal(fireball.Cost - 1, TheGame.Player1.Power);
 			Assert.Equal(ActionState.Ready, fireball.State);
 
+			// The enemy's target icon picks it as the target of the selected action.
 			TheGame.Player1.SetPower(power);
 			SelectAction(fireball);
-			Boot.Tap(enemy.Node);
+			Boot.Click(Hud.TargetList.Items.OfType<GUITarget>().Single(t => t.Creature == enemy));
 			Assert.Same(enemy.Node, Controller.SelectedActionNode);
 			Dice.NextD6Roll = () => 6;
 			Hud.BTN_OnOkButtonClicked();

@@ -91,6 +91,32 @@ namespace GameTests
 			return View<T>();
 		}
 
+		/// <summary>
+		/// A tap on an object as NGUI delivers it, only on one that is shown and whose collider is on: its toggle, when
+		/// enabled, flips (a radio toggle only turns on) and runs its onChange; its button, when enabled, runs its onClick.
+		/// </summary>
+		public static void Click(Component tapped)
+		{
+			var go = tapped.gameObject;
+			Assert.True(go.activeInHierarchy, go.name + " is not shown");
+			var collider = go.GetComponent<Collider>();
+			Assert.True(collider == null || collider.enabled, go.name + " is not tappable");
+			var toggle = go.GetComponent<UIToggle>();
+			var button = go.GetComponent<UIButton>();
+			Assert.True(toggle != null && toggle.enabled || button != null && button.isEnabled, go.name + " has no enabled toggle or button");
+			if (toggle != null && toggle.enabled)
+				toggle.value = !toggle.value;
+			if (button != null && button.isEnabled)
+				button.OnClick();
+			Engine.RunFrames(5);
+		}
+
+		/// <summary>The shown button with the name under the object.</summary>
+		public static UIButton Button(Component under, string name)
+		{
+			return under.GetComponentsInChildren<UIButton>().First(b => b.name == name);
+		}
+
 		/// <summary>The text of the label with the name under the view.</summary>
 		public static string Label(Component view, string field)
 		{
@@ -115,12 +141,7 @@ namespace GameTests
 			var playView = UnityEngine.Object.FindObjectOfType<GUIPlayView>();
 			Engine.RunUntil(() => playView.IsStarted, 600);
 			var scenario = global::Game.Campaigns.OrderBy(c => c.Data.ID).First().Scenarios.First();
-			var chapter = UnityEngine.Object.FindObjectsOfType<GUIChapterListItem>().First(i => i.Scenario == scenario);
-			var toggle = chapter.GetComponent<UIToggle>();
-			toggle.value = true;
-			UIToggle.current = toggle;
-			playView.OnChapterToggled();
-			UIToggle.current = null;
+			Click(UnityEngine.Object.FindObjectsOfType<GUIChapterListItem>().First(i => i.Scenario == scenario));
 			playView.BTN_Play();
 			Engine.RunUntil(() => GameController.Current != null && GameController.Current.State == GameState.Running &&
 				GameInstance.Current.CurrentPlayerID == 1 && GameController.Current.InputEnabled && !global::Game.IsLoading, 6000);

@@ -10,34 +10,13 @@ namespace GameTests
 {
 	/// <summary>
 	/// The jobs of the front end (J1, J3-J8, J22-J28), behind the licence check: the main menu the host builds,
-	/// its views' BTN_/TGL_ handlers called as a click on the wired button does (UIButton/UIToggle.current set).
+	/// taps on its list items' own toggles and buttons (Boot.Click), its views' other BTN_ handlers called as their buttons do.
 	/// A test fails when the game logged an exception on the way (the stand-in catches them in Update and coroutines).
 	/// </summary>
 	public class FrontendJobTests : LoggedTests
 	{
 		public FrontendJobTests(ITestOutputHelper output) : base(output)
 		{
-		}
-
-		/// <summary>What a click does: the handler runs with UIButton.current set to the clicked object's button.</summary>
-		static void Click(Component clicked, Action handler)
-		{
-			UIButton.current = clicked.GetComponent<UIButton>();
-			Assert.NotNull(UIButton.current);
-			try { handler(); }
-			finally { UIButton.current = null; }
-			Engine.RunFrames(5);
-		}
-
-		/// <summary>What a toggle does: its value set, then the wired handler with UIToggle.current set.</summary>
-		static void Toggle(Component item, Action handler)
-		{
-			var toggle = item.GetComponent<UIToggle>();
-			toggle.value = true;
-			UIToggle.current = toggle;
-			try { handler(); }
-			finally { UIToggle.current = null; }
-			Engine.RunFrames(5);
 		}
 
 		static string InfoBoxTitle
@@ -53,7 +32,7 @@ namespace GameTests
 			Assert.True(Game.IsInitialized);
 			Assert.True(Social.localUser.authenticated);
 			Assert.True(Achievements.IsInitialized);
-			Assert.NotNull(Store.GetProduct("wizard_72"));
+			Assert.NotNull(Store.GetProduct("wizard_133"));
 			Assert.NotNull(GameVars.GetDailyReward(1));
 
 			Screen.sleepTimeout = SleepTimeout.SystemSetting;
@@ -128,11 +107,17 @@ namespace GameTests
 			Assert.NotSame(scenario, CampaignScenarioInstance.Current);
 
 			var chapter = UnityEngine.Object.FindObjectsOfType<GUIChapterListItem>().First(c => c.Scenario == scenario);
-			Toggle(chapter, view.OnChapterToggled);
+			Boot.Click(chapter);
 
 			Assert.Same(scenario, CampaignScenarioInstance.Current);
-			Assert.True(chapter.GetComponent<UIToggle>().value);
+			Assert.Same(chapter.GetComponent<UIToggle>(), UIToggle.list.Single(t => t.value && t.GetComponent<GUIChapterListItem>() != null));
 			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_playButton").gameObject.activeSelf);
+
+			// An act for sale: its toggle turns the chapter's off and shows the buy button instead of play.
+			Boot.Click(UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 198));
+			Assert.False(chapter.GetComponent<UIToggle>().value);
+			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+			Assert.Same(scenario, CampaignScenarioInstance.Current);
 		}
 
 		[Fact]
@@ -143,7 +128,7 @@ namespace GameTests
 			Assert.Null(Game.GetCampaign(196));
 
 			var act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 198);
-			Toggle(act, view.OnActToggled);
+			Boot.Click(act);
 			view.BTN_Buy();
 			Engine.RunFrames(2);
 			Assert.True(GUIConfirmPurhcasePopup.IsVisible);
@@ -153,7 +138,7 @@ namespace GameTests
 			Assert.Equal(Localization.Get("SHOP_PURCHASE_FAILED_HEADER"), InfoBoxTitle);
 
 			act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 196);
-			Toggle(act, view.OnActToggled);
+			Boot.Click(act);
 			view.BTN_Buy();
 			GUIConfirmPurhcasePopup.Current.BTN_Buy();
 			Engine.RunFrames(10);
@@ -166,53 +151,61 @@ namespace GameTests
 		public void J7_TeamSetupPutsAWizardInASlotAndAScrollInItsItemSlotButKeepsTheLastWizard()
 		{
 			var scroll = GameResources.GetScrolls()[0];
-			Boot.MainMenu(inventory => { inventory.AddWizard(133); inventory.AddScroll(scroll); });
+			Boot.MainMenu(inventory => { inventory.AddWizard(72); inventory.AddScroll(scroll); });
 			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			Func<int, GUICharacterListItem> item = id => view.GetCharacterItem(id);
 
-			view.BTN_Slot1();
-			Click(item(133), view.BTN_CharacterItem);
-			Assert.Equal(133, GamePrefs.GetSelectedWizard(1, 1).ID);
+			Boot.Click(Boot.Button(view, "Slot 1"));
+			Boot.Click(item(72));
+			Assert.Equal(72, GamePrefs.GetSelectedWizard(1, 1).ID);
 			Assert.Equal(191, GamePrefs.GetSelectedWizard(1, 0).ID);
 
 			var emptySlot = view.GetComponentsInChildren<GUICard>().First(c => c.Data == null && c.IsInDeck);
-			Click(emptySlot, view.BTN_SelectCard);
+			Boot.Click(emptySlot);
 			var overlay = view.GetComponentsInChildren<Transform>(true).First(t => t.name == "_itemSelectionOverlay").gameObject;
 			Assert.True(overlay.activeSelf);
 			var scrollCard = overlay.GetComponentsInChildren<GUIScroll>().First(s => s.Scroll != null && s.Scroll.Action.ID == scroll.ID).Card;
-			Click(scrollCard, view.BTN_SelectScroll);
+			Boot.Click(scrollCard);
 			Assert.False(overlay.activeSelf);
-			Assert.Equal(scroll.ID, WizardSetup.Load(GameResources.GetWizard(133)).ItemCards.First(c => c != null).Action.ID);
-			Assert.True(IOFile.Exists("wizard_133.setup"));
+			Assert.Equal(scroll.ID, WizardSetup.Load(GameResources.GetWizard(72)).ItemCards.First(c => c != null).Action.ID);
+			Assert.True(IOFile.Exists("wizard_72.setup"));
 
-			// Deselecting: 133 leaves slot 1; 191, then the last wizard, stays.
-			Click(item(133), view.BTN_CharacterItem);
+			// Deselecting: 72 leaves slot 1; 191, then the last wizard, stays.
+			Boot.Click(item(72));
 			Assert.Null(GamePrefs.GetSelectedWizard(1, 1));
-			view.BTN_Slot0();
-			Click(item(191), view.BTN_CharacterItem);
+			Boot.Click(Boot.Button(view, "Slot 0"));
+			Boot.Click(item(191));
 			Assert.Equal(191, GamePrefs.GetSelectedWizard(1, 0).ID);
 			Assert.True(item(191).GetComponent<UIToggle>().value);
 		}
 
 		[Fact]
-		public void J8_WizardsBrowserShowsAWizardForSaleAndClaimsIt()
+		public void J8_WizardsBrowserClaimsAWizardWithoutAProductAndOneForRealMoneyIsAnsweredUnpaid()
 		{
-			Boot.MainMenu(inventory => inventory.UnlockedAssets.Add(133));
+			Boot.MainMenu();
 			var view = Boot.OpenTab<GUIWizardsAndSpellsView>("My Collection");
-			var wizard = GameResources.GetWizard(133);
+			var celestine = GameResources.GetWizard(72);
 
-			Toggle(view.GetCharacterListItem(133), view.TGL_CharacterItemChanged);
-			Assert.Equal(wizard.Name, Boot.Label(view, "_nameLabel"));
-			Assert.Equal(wizard.StartHitpoints.ToString(), Boot.Label(view, "_hitpointsValueLabel"));
+			// A wizard for sale picked with its toggle: its name and values show, and it alone is highlighted.
+			Boot.Click(view.GetCharacterListItem(72));
+			Assert.Equal(celestine.Name, Boot.Label(view, "_nameLabel"));
+			Assert.Equal(celestine.StartHitpoints.ToString(), Boot.Label(view, "_hitpointsValueLabel"));
 			Assert.Equal(Localization.Get("LABEL_CLAIM"), Boot.Label(view, "_buyLabel"));
-			Assert.True(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+			Assert.Same(view.GetCharacterListItem(72).GetComponent<UIToggle>(), UIToggle.list.Single(t => t.value && t.GetComponent<GUICharacterListItem>() != null));
 
-			view.BTN_BuyWizard();
-			GUIConfirmPurhcasePopup.Current.BTN_Buy();
-			Engine.RunFrames(10);
-			Assert.True(Game.Inventory.HasWizard(133));
-			Assert.True(Boot.Saved.HasWizard(133));
-			Assert.False(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
+			// Its buy button: no product, so it is claimed.
+			Boot.Click(Boot.Button(view.GetCharacterListItem(72), "Button - Buy"));
+			Boot.Click(GUIConfirmPurhcasePopup.BuyButton);
+			Assert.True(Game.Inventory.HasWizard(72));
+			Assert.True(Boot.Saved.HasWizard(72));
+			Assert.False(view.GetCharacterListItem(72).BuyButton.activeSelf);
+
+			// Tarien is sold for real money: the billing service answers unpaid.
+			Boot.Click(view.GetCharacterListItem(133));
+			Boot.Click(Boot.Button(view.GetCharacterListItem(133), "Button - Buy"));
+			Boot.Click(GUIConfirmPurhcasePopup.BuyButton);
+			Assert.False(Game.Inventory.HasWizard(133));
+			Assert.Equal(Localization.Get("SHOP_PURCHASE_FAILED_HEADER"), InfoBoxTitle);
 		}
 
 		[Fact]
@@ -272,7 +265,7 @@ namespace GameTests
 				}
 			});
 			var collection = Boot.OpenTab<GUIWizardsAndSpellsView>("My Collection");
-			Toggle(collection.GetCharacterListItem(191), collection.TGL_CharacterItemChanged);
+			Boot.Click(collection.GetCharacterListItem(191));
 			var view = Boot.OpenTab<GUIMagicItemsView>("Magic Items");
 
 			var card = view.GetComponentsInChildren<GUICard>().Single();
@@ -284,12 +277,12 @@ namespace GameTests
 		{
 			Boot.MainMenu(inventory =>
 			{
-				inventory.AddWizard(133);
-				GamePrefs.SetSelectedWizard(1, 2, GameResources.GetWizard(133));
+				inventory.AddWizard(72);
+				GamePrefs.SetSelectedWizard(1, 2, GameResources.GetWizard(72));
 			});
 			var icons = Boot.View<GUIPlayView>().GetComponentsInChildren<GUICharacterSlot>().Select(s => s.GetComponentsInChildren<UI2DSprite>(true).First(i => i.name == "_characterImage")).ToList();
 			Assert.Equal(new[] { true, false, true }, icons.Select(i => i.enabled));
-			Assert.Equal(GameResources.GetWizard(133).StatusIcon.name, icons[2].sprite2D.name);
+			Assert.Equal(GameResources.GetWizard(72).StatusIcon.name, icons[2].sprite2D.name);
 
 			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			var models = view.GetComponentsInChildren<GUICharacter3DSlot>().Select(s => s.GetComponentsInChildren<Transform>().Single(t => t.parent == s.transform && t.name.EndsWith("(Clone)")).name);
@@ -299,20 +292,20 @@ namespace GameTests
 		[Fact]
 		public void J26_LaunchRemovesUnpaidProductsAndRestoreReportsSuccess()
 		{
-			Boot.MainMenu(inventory => { inventory.AddWizard(72); inventory.AddCampaign(198); });
+			Boot.MainMenu(inventory => { inventory.AddWizard(133); inventory.AddCampaign(198); });
 			Engine.RunFrames(10);
 
-			Assert.False(Game.Inventory.HasWizard(72));
+			Assert.False(Game.Inventory.HasWizard(133));
 			Assert.False(Game.Inventory.HasCampaign(198));
 			Assert.Null(Game.GetCampaign(198));
-			Assert.False(Boot.Saved.HasWizard(72));
+			Assert.False(Boot.Saved.HasWizard(133));
 			Assert.True(Game.Inventory.HasWizard(191));
 
 			var options = Boot.OpenTab<GUIOptionsView>("Options");
 			options.BTN_RestorePurchases();
 			Engine.RunFrames(5);
 			Assert.Equal(Localization.Get("SHOP_RESTORE_TRANSACTIONS_SUCCESS_HEADER"), InfoBoxTitle);
-			Assert.False(Game.Inventory.HasWizard(72));
+			Assert.False(Game.Inventory.HasWizard(133));
 		}
 
 		[Fact]

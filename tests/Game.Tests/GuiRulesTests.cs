@@ -59,10 +59,7 @@ namespace GameTests
 
 			// Claiming 196 (no product: free) moves it from the acts for sale to the chapters.
 			var act = (GUIActListItem)actItems[0];
-			act.GetComponent<UIToggle>().value = true;
-			UIToggle.current = act.GetComponent<UIToggle>();
-			view.OnActToggled();
-			UIToggle.current = null;
+			Boot.Click(act);
 			view.BTN_Buy();
 			GUIConfirmPurhcasePopup.Current.BTN_Buy();
 			Engine.RunFrames(10);
@@ -136,8 +133,8 @@ namespace GameTests
 		{
 			Boot.MainMenu(inventory =>
 			{
-				inventory.AddWizard(133);
-				GamePrefs.SetSelectedWizard(1, 1, GameResources.GetWizard(133));
+				inventory.AddWizard(72);
+				GamePrefs.SetSelectedWizard(1, 1, GameResources.GetWizard(72));
 			});
 			var view = Boot.OpenTab<GUITeamSetupView>("Team Setup");
 			var list = view.GetComponentsInChildren<GUICardList>(true).Single();
@@ -149,17 +146,17 @@ namespace GameTests
 			Assert.Same(ea[0], list.SelectedCard);
 			Assert.Same(ea[0], list.GetCards()[2]); // moved to the middle of the hand
 
-			view.BTN_Slot1();
+			Boot.Click(Boot.Button(view, "Slot 1"));
 			Assert.Null(list.SelectedCard);
 			Assert.False(((GUICard)ea[0]).IsSelected);
-			Assert.Equal(new int?[] { 142, 155, 174, 175, 177, null, null }, shown()); // Tarien's
-			Assert.Subset(list.Items.ToHashSet(), ea.ToHashSet()); // Ea's five items reused, two more made
-			Assert.Equal(7, list.ItemTemplates.Count);
+			Assert.Equal(new int?[] { 34, 32, null, null }, shown()); // Celestine's
+			Assert.Subset(ea.ToHashSet(), list.Items.ToHashSet()); // four of Ea's five items reused, one kept aside
+			Assert.Equal(1, list.ItemTemplates.Count(t => !t.gameObject.activeSelf));
 
-			view.BTN_Slot0();
+			Boot.Click(Boot.Button(view, "Slot 0"));
 			Assert.Equal(new int?[] { 26, 30, 49, null, null }, shown());
-			Assert.Equal(7, list.ItemTemplates.Count);
-			Assert.Equal(2, list.ItemTemplates.Count(t => !t.gameObject.activeSelf));
+			Assert.Equal(5, list.ItemTemplates.Count);
+			Assert.Equal(0, list.ItemTemplates.Count(t => !t.gameObject.activeSelf));
 			Assert.Equal(5, list.GetCards().Count);
 		}
 
