@@ -1,5 +1,4 @@
-// Stand-in for Fabric (audio middleware): no sound here; the manager knows which posted events play now.
-using System.Collections.Generic;
+// Stand-in for Fabric (audio middleware): no sound here; posted events play nothing.
 using UnityEngine;
 
 namespace Fabric
@@ -43,23 +42,14 @@ namespace Fabric
 
     public class EventManager : MonoBehaviour
     {
-        private readonly List<string> _playing = new List<string>();
-
         public static EventManager Instance { get; private set; }
-
-        /// <summary>The events played and not yet stopped, oldest first.</summary>
-        public IList<string> Playing { get { return _playing.AsReadOnly(); } }
 
         public void PostEvent(string eventName, EventAction action)
         {
-            PostEvent(eventName, action, null);
         }
 
         public void PostEvent(string eventName, EventAction action, GameObject parent)
         {
-            _playing.Remove(eventName);
-            if (action == EventAction.PlaySound)
-                _playing.Add(eventName);
         }
 
         private void Awake()

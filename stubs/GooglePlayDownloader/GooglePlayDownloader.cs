@@ -1,6 +1,4 @@
 // Stand-in for the Google Play APK-expansion (OBB) downloader plug-in: this machine has no external storage and no download service.
-using System.IO;
-using System.Linq;
 using UnityEngine;
 
 public static class GooglePlayDownloader
@@ -11,12 +9,10 @@ public static class GooglePlayDownloader
         return null;
     }
 
-    /// <summary>The main expansion file ("main.*.obb") in that folder, or null when it is not there.</summary>
+    /// <summary>The main expansion file in that folder: there is none here.</summary>
     public static string GetMainOBBPath(string expansionFilePath)
     {
-        if (string.IsNullOrEmpty(expansionFilePath) || !Directory.Exists(expansionFilePath))
-            return null;
-        return Directory.GetFiles(expansionFilePath, "main.*.obb").FirstOrDefault();
+        return null;
     }
 
     public static void FetchOBB()

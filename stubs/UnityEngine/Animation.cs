@@ -1,29 +1,22 @@
-// Stand-in for UnityEngine.Animator and AnimationCurve (Unity engine): the animator keeps its parameters and state; curves evaluate.
+// Stand-in for UnityEngine.Animator and AnimationCurve (Unity engine): no animator controller plays here; curves evaluate.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<string, object> _params = new Dictionary<string, object>();
-		string _state = "";
+		public void SetFloat(string name, float value) { }
 
-		public void SetFloat(string name, float value) { _params[name] = value; }
-		public void Play(string stateName) { _state = stateName; }
-
-		/// <summary>The state last played (no controller asset: nothing plays by itself).</summary>
+		/// <summary>No controller asset: no state plays.</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo(_state);
+			return new AnimatorStateInfo();
 		}
 	}
 
 	public struct AnimatorStateInfo
 	{
-		readonly string _name;
-		internal AnimatorStateInfo(string name) { _name = name; }
-		public bool IsName(string name) { return _name == name || (_name != "" && name.EndsWith("." + _name)); }
+		public bool IsName(string name) { return false; }
 	}
 
 	[Serializable]

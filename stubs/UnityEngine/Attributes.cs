@@ -47,14 +47,3 @@ namespace UnityEngine
 		void OnAfterDeserialize();
 	}
 }
-
-namespace UnityEngine.Serialization
-{
-	/// <summary>An older serialized name of a field; asset files may still use it.</summary>
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class FormerlySerializedAsAttribute : Attribute
-	{
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-	}
-}

@@ -11,7 +11,6 @@ namespace UnityEngine
 		public Transform transform { get { return _go?.transform; } }
 
 		public T GetComponent<T>() { return _go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _go.GetComponent(type); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return _go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _go.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _go.GetComponentsInChildren(type, includeInactive); }

@@ -10,8 +10,8 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Assets under <c>Resources/</c> beside the binaries (AppContext.BaseDirectory); paths without extension, any case.
-	/// <c>.json</c>: one asset; <c>"$type"</c> names the class (any loaded assembly), the other members set serialized fields by name
-	/// (or [FormerlySerializedAs] name); a UnityEngine.Object field holds another asset's path (in a prefab, "./a/b" names the
+	/// <c>.json</c>: one asset; <c>"$type"</c> names the class (any loaded assembly), the other members set serialized fields by name;
+	/// a UnityEngine.Object field holds another asset's path (in a prefab, "./a/b" names the
 	/// object at that path inside the same prefab); lists are arrays; [Serializable] values are objects (a "$type" member may name a
 	/// subclass); vectors/colours are objects or arrays. A GameObject asset: "name", "layer" (number or name), "active",
 	/// "localPosition", "localEulerAngles", "localScale", "components" (each with "$type" and fields) and "children" (GameObjects).
@@ -250,13 +250,7 @@ namespace UnityEngine
 
 		static FieldInfo FindField(Type type, string name)
 		{
-			foreach (var f in Serializer.Fields(type))
-			{
-				if (f.Name == name) return f;
-				foreach (Serialization.FormerlySerializedAsAttribute a in f.GetCustomAttributes(typeof(Serialization.FormerlySerializedAsAttribute), true))
-					if (a.oldName == name) return f;
-			}
-			return null;
+			return Serializer.Fields(type).FirstOrDefault(f => f.Name == name);
 		}
 
 		static object Convert(JsonElement v, Type t, GameObject prefab, int depth)

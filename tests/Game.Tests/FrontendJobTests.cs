@@ -327,7 +327,7 @@ namespace GameTests
 			var splash = new GameObject("Splash");
 			splash.SetActive(false);
 			typeof(SplashScreen).GetMethod("OnFadeOutComplete", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash.AddComponent<SplashScreen>(), null);
-			Assert.True(GUIOptions.IsVisible);
+			Assert.True(GUIOptions.Instance.gameObject.activeInHierarchy);
 
 			GUIOptions.Instance.GetComponentsInChildren<UIToggle>(true).First(t => t.name == "_musicToggle").value = false;
 			GUIOptions.Instance.BTN_Close();

@@ -6,7 +6,7 @@ using UnityEngine;
 /// The FoWPlayerUnit viewers of a player's units make the tiles within their view radius visible and explored; tiles a
 /// viewer no longer sees become invisible again. Tiles set directly (SetVisible/SetExplored, as arenas do) keep their
 /// state until a viewer's sight changes them. While an arena is active, the arena alone decides (no automatic update).
-/// The texture side keeps its values (one colour per tile) but draws nothing.
+/// Nothing is drawn: the texture side (InitializeColors, RefreshTexture) does nothing.
 /// </summary>
 public class FoWManager : MonoBehaviour
 {
@@ -27,11 +27,6 @@ public class FoWManager : MonoBehaviour
 	// Per player ID: the tiles its viewers saw at the last update, and where the viewers stood then.
 	private readonly Dictionary<int, HashSet<FoWTileInfo>> _seenTiles = new Dictionary<int, HashSet<FoWTileInfo>>();
 	private readonly Dictionary<FoWPlayerUnit, string> _viewerKeys = new Dictionary<FoWPlayerUnit, string>();
-
-	private Color _visibleColor;
-	private Color _exploredColor;
-	private Color _hiddenColor;
-	private readonly Dictionary<FoWTileInfo, Color> _tileColors = new Dictionary<FoWTileInfo, Color>();
 
 	#endregion // Members
 
@@ -89,8 +84,6 @@ public class FoWManager : MonoBehaviour
 		}
 
 		_viewerKeys.Clear();
-		InitializeColors();
-		RefreshTexture();
 	}
 
 	/// <summary>
@@ -128,18 +121,14 @@ public class FoWManager : MonoBehaviour
 	{
 		viewer.GetOrAddComponent<FoWPlayerUnit>();
 		UpdateVisibility();
-		RefreshTexture();
 	}
 
 	/// <summary>
-	/// The players, their units or the display parameters changed: update the sight of every player and the texture
-	/// (immediately: without fading).
+	/// The players, their units or the display parameters changed: update the sight of every player.
 	/// </summary>
 	public void OnParameterChanges(bool immediate)
 	{
 		UpdateVisibility();
-		InitializeColors();
-		RefreshTexture();
 	}
 
 	public bool IsVisibleToVisualPlayer(FoWTileInfo tile)
@@ -147,38 +136,12 @@ public class FoWManager : MonoBehaviour
 		return tile.IsVisible(VisualPlayerID);
 	}
 
-	/// <summary>
-	/// The colours of a visible, an explored and a hidden tile (explored tiles look hidden unless ShowExplored).
-	/// </summary>
 	public void InitializeColors()
 	{
-		float hidden = Mathf.Clamp01(HiddenLightStrength);
-		_visibleColor = Color.white;
-		_hiddenColor = new Color(hidden, hidden, hidden, 1f);
-		_exploredColor = ShowExplored ? Color.Lerp(_hiddenColor, _visibleColor, 0.5f) : _hiddenColor;
 	}
 
-	/// <summary>
-	/// Computes the colour of every tile as the visual player sees it.
-	/// </summary>
 	public void RefreshTexture()
 	{
-		int playerID = VisualPlayerID;
-		foreach (FoWTileInfo tile in _tiles.Values)
-		{
-			switch (tile.GetTileState(playerID))
-			{
-				case FoWTileState.Visible:
-					_tileColors[tile] = _visibleColor;
-					break;
-				case FoWTileState.Explored:
-					_tileColors[tile] = _exploredColor;
-					break;
-				default:
-					_tileColors[tile] = _hiddenColor;
-					break;
-			}
-		}
 	}
 
 	#endregion // Public
@@ -191,7 +154,6 @@ public class FoWManager : MonoBehaviour
 	public void Awake()
 	{
 		_instance = this;
-		InitializeColors();
 	}
 
 	public void OnDestroy()
@@ -218,10 +180,7 @@ public class FoWManager : MonoBehaviour
 		}
 
 		if (changed)
-		{
 			UpdateVisibility();
-			RefreshTexture();
-		}
 	}
 
 	#endregion // MonoBehaviour

@@ -19,7 +19,6 @@ public class GUIOptions : MonoBehaviour
 	private Action _onClosed;
 
 	public static GUIOptions Instance { get; private set; }
-	public static bool IsVisible { get { return Instance != null && Instance.gameObject.activeInHierarchy; } }
 
 	public static void Show(Action onClosed)
 	{

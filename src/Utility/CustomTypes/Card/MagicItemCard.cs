@@ -53,6 +53,6 @@ public class MagicItemCard : ActionCard
     /// </summary>
     public bool IsValidLore(LoresOfMagic lore)
     {
-        return AllowedWind == WindsOfMagic.None || (LoresOfMagic)AllowedWind == lore;
+        return AllowedWind == WindsOfMagic.None || lore.IsPartOfWind(AllowedWind);
     }
 }

@@ -40,24 +40,17 @@ public static class IOFile
 		}
 	}
 
-	// Writes the object to the file (through a temporary file, so a failed write leaves the old file). Returns true on success.
+	// Writes the object to the file. Returns true on success.
 	public static bool Write<T>(string filename, T io) where T : IWritable
 	{
 		string path = GetPath(filename);
-		string tempPath = path + ".tmp";
 
 		try
 		{
-			string folder = Path.GetDirectoryName(path);
-			if (!string.IsNullOrEmpty(folder))
-			{
-				Directory.CreateDirectory(folder);
-			}
-			using (BinaryWriter writer = new BinaryWriter(File.Create(tempPath)))
+			using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
 			{
 				io.Write(writer);
 			}
-			File.Move(tempPath, path, true);
 			return true;
 		}
 		catch (Exception e)
