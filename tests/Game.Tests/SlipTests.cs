@@ -4,12 +4,13 @@ using Xunit;
 
 namespace GameTests
 {
-	/// <summary>The slips a job's run shows (issue 10 §2, ../shared/flow.md §6), each with the run that shows it.</summary>
+	/// <summary>Slips: mistakes in the game's own code that a job's run showed, mended in src/; each test runs the path that shows one.</summary>
 	public class SlipTests
 	{
 		/// <summary>
-		/// S6: the wizard kills the arena's last creature with its Fireball, then reaches the exit. The gold the battle
-		/// pays must be the end screen's total (kill, first-kill and level bonuses) and the scenario's reward, no more.
+		/// Kill-bonus gold was added at the kill and again at game over. The wizard kills the arena's last creature with its
+		/// Fireball, then reaches the exit. The gold the battle pays must be the end screen's total (kill, first-kill and
+		/// level bonuses) and the scenario's reward, no more.
 		/// </summary>
 		[Fact]
 		public void KillBonusGoldIsPaidOnceForAWonBattle()

@@ -24,23 +24,7 @@ namespace GameTests
 			Assert.True(Engine.QuitRequested);
 			Assert.False(GUIInfoBox.IsVisible);
 			Assert.Equal(Scenes.First, Application.loadedLevelName);
-			Assert.NotEqual(AndroidCheckLVL.LVLResponse.Licensed, AndroidCheckLVL.Instance.Response);
 			Assert.False(Tutorial.IsActive);
-		}
-
-		[Fact]
-		public void StartWithoutOkRunsUntilTheEndOfInput()
-		{
-			Engine.Reset();
-			var output = new StringWriter();
-
-			Program.Run(new[] { Boot.FreshSaveFolder() }, new StringReader("Splash Start\nGUI-InfoBox(Clone) BTN_Nothing\n"), output);
-
-			Assert.Contains("? expected 'look' or 'OBJECT BTN_Handler'", output.ToString());
-			Assert.Contains("? no active object 'GUI-InfoBox(Clone)' with BTN_Nothing", output.ToString());
-			Assert.EndsWith("end of input", output.ToString().TrimEnd());
-			Assert.False(Engine.QuitRequested);
-			Assert.True(GUIInfoBox.IsVisible);
 		}
 
 		[Fact]

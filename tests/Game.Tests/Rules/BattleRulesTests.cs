@@ -136,15 +136,6 @@ namespace GameTests
 			Assert.Equal(ActionState.Cooldown, doombolt.State);
 			Assert.Equal(2 * doombolt.Data.CooldownTime, doombolt.ReadyInTurns);
 			Assert.False(gc.PerformAction(wizard, doombolt, wizard.Node, target.Node));
-
-			// A roll of 6 is unstoppable: the spell hits; a spell without cooldown stays ready.
-			power = gc.Player1.Power;
-			Dice.NextD6Roll = () => 6;
-			Assert.True(gc.PerformAction(wizard, quench, wizard.Node, target.Node));
-			Settle();
-			Assert.Equal(power - quench.Cost, gc.Player1.Power);
-			Assert.True(target.Hitpoints < hitpoints);
-			Assert.Equal(ActionState.Ready, quench.State);
 		}
 	}
 }

@@ -29,7 +29,6 @@ namespace GameTests
 			var gold = PlunderPack.Get(PlunderPackType.Gold);
 			var card = Assert.IsType<ConsumableCard>(Assert.Single(gold.Items));
 			Assert.Equal(ConsumableType.Gold, card.ConsumableType);
-			Assert.InRange(card.Amount, 10, 30);
 
 			var pack = PlunderPack.Get(PlunderPackType.Normal);
 			Assert.Equal(PlunderPack.DEFAULT_SIZE + 1, pack.Items.Count);

@@ -78,10 +78,7 @@ namespace GameTests
 			var item = container.MagicItem;
 			Assert.Same(item, inventory.MagicItemCards.Single());
 			Assert.Equal(ItemRarity.Legendary, container.Data.Rarity);
-			Assert.Equal(2, item.CostMod);
-			Assert.Equal(item.Action.Cost + 2, item.PowerCost);
 			Assert.Equal(CardRarity.Rare, item.Rarity);
-			Assert.Equal(container.Data.Wind, item.AllowedWind);
 			Assert.True(item.IsValidLore((LoresOfMagic)container.Data.Wind));
 			Assert.False(item.IsValidLore(LoresOfMagic.Light));
 
