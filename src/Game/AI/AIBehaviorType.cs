@@ -3,8 +3,8 @@
 /// </summary>
 public enum AIBehaviorType
 {
-	Behavior,
-	Attack,
-	Move,
-	Augment,
+    Behavior,
+    Attack,
+    Move,
+    Augment,
 }

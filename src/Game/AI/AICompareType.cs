@@ -3,9 +3,9 @@
 /// </summary>
 public enum AICompareType
 {
-	Less,
-	LessEqual,
-	Equal,
-	GreaterEqual,
-	Greater,
+    Less,
+    LessEqual,
+    Equal,
+    GreaterEqual,
+    Greater,
 }

@@ -3,16 +3,16 @@
 /// </summary>
 public enum AIConditionType
 {
-	Invalid,
-	Group,
-	Creature,
-	Power,
-	Random,
-	Hitpoint,
-	KillChance,
-	Victory,
-	ArcaneFulcrum,
-	Weight,
-	Action,
-	Modifier,
+    Invalid,
+    Group,
+    Creature,
+    Power,
+    Random,
+    Hitpoint,
+    KillChance,
+    Victory,
+    ArcaneFulcrum,
+    Weight,
+    Action,
+    Modifier,
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public enum AIPlayerCompare
 {
-	Player,
-	Enemy,
-	PlayerAndEnemy,
+    Player,
+    Enemy,
+    PlayerAndEnemy,
 }

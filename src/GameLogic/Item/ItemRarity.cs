@@ -3,7 +3,7 @@
 /// </summary>
 public enum ItemRarity
 {
-	Common,
-	Legendary,
-	Mythic,
+    Common,
+    Legendary,
+    Mythic,
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public enum DropItemRate
 {
-	Low,
-	Medium,
-	High,
+    Low,
+    Medium,
+    High,
 }

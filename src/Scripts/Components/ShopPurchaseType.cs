@@ -3,6 +3,6 @@
 /// </summary>
 public enum ShopPurchaseType
 {
-	Currencies,
-	PlunderPack,
+    Currencies,
+    PlunderPack,
 }

@@ -3,6 +3,6 @@
 /// </summary>
 public enum eCardTypes
 {
-	Monster = (int)CardType.Monster,
-	MagicItem = (int)CardType.MagicItem,
+  Monster = (int)CardType.Monster,
+  MagicItem = (int)CardType.MagicItem,
 }

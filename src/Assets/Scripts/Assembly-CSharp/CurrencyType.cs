@@ -3,9 +3,9 @@
 /// </summary>
 public enum CurrencyType
 {
-	None,
-	Gold,
-	Warpstone,
-	Power,
-	RealMoney,
+    None,
+    Gold,
+    Warpstone,
+    Power,
+    RealMoney,
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public enum ActionStatus
 {
-	Available,
-	Ready,
-	Cooldown,
+    Available,
+    Ready,
+    Cooldown,
 }

@@ -3,11 +3,11 @@
 /// </summary>
 public enum CreatureAttribute
 {
-	Skill,
-	Hitpoints,
-	Speed,
-	Dexterity,
-	Toughness,
-	Willpower,
-	Shield,
+    Skill,
+    Hitpoints,
+    Speed,
+    Dexterity,
+    Toughness,
+    Willpower,
+    Shield,
 }

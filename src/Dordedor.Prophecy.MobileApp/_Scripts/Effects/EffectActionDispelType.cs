@@ -3,7 +3,7 @@
 /// </summary>
 public enum EffectActionDispelType
 {
-	Augment,
-	Hex,
-	SummonSpell,
+    Augment,
+    Hex,
+    SummonSpell,
 }

@@ -3,9 +3,9 @@
 /// </summary>
 public enum EffectActionMod
 {
-	Add,
-	Remove,
-	Set,
-	Double,
-	Half,
+    Add,
+    Remove,
+    Set,
+    Double,
+    Half,
 }

@@ -3,6 +3,6 @@
 /// </summary>
 public enum Platform
 {
-	Urban,
-	Android,
+    Urban,
+    Android,
 }

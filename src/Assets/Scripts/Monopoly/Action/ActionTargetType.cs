@@ -3,6 +3,6 @@
 /// </summary>
 public enum ActionTargetType
 {
-	Unit,
-	Node,
+    Unit,
+    Node,
 }

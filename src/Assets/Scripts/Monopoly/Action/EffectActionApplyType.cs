@@ -3,8 +3,8 @@
 /// </summary>
 public enum EffectActionApplyType
 {
-	Single,
-	Continuous,
-	OnAdd,
-	OnRemove,
+    Single,
+    Continuous,
+    OnAdd,
+    OnRemove,
 }

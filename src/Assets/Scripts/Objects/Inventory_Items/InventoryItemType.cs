@@ -3,7 +3,7 @@
 /// </summary>
 public enum InventoryItemType
 {
-	Card,
-	ContainerItem,
-	PlunderPack,
+    Card,
+    ContainerItem,
+    PlunderPack,
 }

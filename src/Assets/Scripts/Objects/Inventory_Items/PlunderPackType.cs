@@ -3,6 +3,6 @@
 /// </summary>
 public enum PlunderPackType
 {
-	Normal,
-	Gold,
+    Normal,
+    Gold,
 }

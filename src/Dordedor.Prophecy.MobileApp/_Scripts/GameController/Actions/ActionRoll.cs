@@ -3,7 +3,7 @@
 /// </summary>
 public enum ActionRoll
 {
-	Normal,
-	Fumble,
-	Unstoppable,
+    Normal,
+    Fumble,
+    Unstoppable,
 }

@@ -3,10 +3,10 @@
 /// </summary>
 public enum EffectTargetOverride
 {
-	Owner,
-	RandomAlliedMonster,
-	AllEnemyMonsters,
-	RandomEmptyTile,
-	AllAlliedCreatures,
-	SelfAndTarget,
+    Owner,
+    RandomAlliedMonster,
+    AllEnemyMonsters,
+    RandomEmptyTile,
+    AllAlliedCreatures,
+    SelfAndTarget,
 }

@@ -6,28 +6,28 @@ using UnityEngine;
 [System.Serializable]
 public class GUIAnimationSequence
 {
-	[SerializeField]
-	[Resource(typeof(Texture2D))]
-	private Resource _image;
+    [SerializeField]
+    [Resource(typeof(Texture2D))]
+    private Resource _image;
 
-	[SerializeField]
-	private string _textKey;
+    [SerializeField]
+    private string _textKey;
 
-	[SerializeField]
-	private float _duration = 5f;
+    [SerializeField]
+    private float _duration = 5f;
 
-	public Texture2D Image
-	{
-		get { return _image == null ? null : _image.Asset as Texture2D; }
-	}
+    public Texture2D Image
+    {
+        get { return _image == null ? null : _image.Asset as Texture2D; }
+    }
 
-	public string Text
-	{
-		get { return string.IsNullOrEmpty(_textKey) ? string.Empty : Localization.Get(_textKey); }
-	}
+    public string Text
+    {
+        get { return string.IsNullOrEmpty(_textKey) ? string.Empty : Localization.Get(_textKey); }
+    }
 
-	public float Duration
-	{
-		get { return _duration; }
-	}
+    public float Duration
+    {
+        get { return _duration; }
+    }
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public enum ActionAttribute
 {
-	Range,
-	Strength,
-	SplashRange,
+    Range,
+    Strength,
+    SplashRange,
 }

@@ -3,6 +3,6 @@
 /// </summary>
 public enum AuraType
 {
-	Harm,
-	Hex,
+    Harm,
+    Hex,
 }

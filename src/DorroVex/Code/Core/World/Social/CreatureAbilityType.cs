@@ -3,7 +3,7 @@
 /// </summary>
 public enum CreatureAbilityType
 {
-	Unknown,
-	Default,
-	Generic,
+    Unknown,
+    Default,
+    Generic,
 }
