@@ -7,7 +7,7 @@ namespace GameTests
 	/// <summary>
 	/// J15-J21 in a campaign battle started from the main menu (Boot.Battle): the host's level holds player 1's
 	/// wizard at (0,17), arena 1 (x 1-14, y 13-24, trigger nodes on x = 1) with six AI spawns, an arcane fulcrum
-	/// at (8,14), spawn trigger 100 on (15,0-3) and player 1's exit tile (15,4).
+	/// at (8,14), a plunder chest at (6,14), spawn trigger 100 on (15,0-3) and player 1's exit tile (15,4).
 	/// </summary>
 	public class BattleEndJobTests
 	{
@@ -126,6 +126,12 @@ namespace GameTests
 			int cards = Game.Inventory.Cards.Count;
 
 			PickUpAPlunderPackDrop();
+			// The level's plunder chest (spawn 41 at (6,14)) gives its pack to the wizard walking onto it.
+			int dropped = Game.Inventory.Cards.Count;
+			Walk(6, 14);
+			Assert.True(GUIPlunderPopup.IsVisible);
+			GUIPlunderPopup.Instance.BTN_Accept();
+			Assert.True(Game.Inventory.Cards.Count > dropped);
 
 			var loot = Game.Inventory.Cards.Where(c => c.IsLoot).ToList();
 			Assert.NotEmpty(loot);

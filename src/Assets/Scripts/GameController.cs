@@ -488,6 +488,14 @@ public partial class GameController : MonoBehaviour
 				spawn.ArcaneFulcrum.CreateInstance(spawn);
 			}
 
+			foreach (SpawnInfo spawn in Level.GetLevelObjectSpawns(gameData.GameMode))
+			{
+				if (spawn.LevelObject == null)
+					continue;
+
+				spawn.LevelObject.CreateInstance(spawn);
+			}
+
 			SpawnTrigger[] spawnTriggers = Level.SpawnTriggers;
 			foreach (SpawnTrigger spawnTrigger in spawnTriggers)
 			{
