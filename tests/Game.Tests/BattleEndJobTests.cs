@@ -80,10 +80,13 @@ namespace GameTests
 			Boot.Battle();
 			var trigger = GameInstance.Current.SpawnTriggers.Single();
 			WalkAroundTheArena();
+			int whileWalking = 0; // reinforcements seen while the wizard walks
+			Boot.Wizard.MovedToNode += (unit, from, to) => whileWalking += GameInstance.Current.Player2.ActiveCreatures.Count(c => c.TriggerID == trigger.ID);
 
 			Walk(15, 2);
 
 			Assert.Equal(1, trigger.TriggerCount);
+			Assert.Equal(0, whileWalking);
 			Assert.False(trigger.IsTriggered); // applied: its reinforcements stand around where the wizard stopped
 			var reinforcements = GameInstance.Current.Player2.ActiveCreatures.Where(c => c.TriggerID == trigger.ID).ToList();
 			Assert.Equal(trigger.Groups.Count, reinforcements.Count);

@@ -819,8 +819,7 @@ public partial class GameController : MonoBehaviour
 
 		foreach (SpawnTrigger trigger in GameInstance.SpawnTriggers)
 		{
-			if (trigger.Trigger(creature, path))
-				SpawnReinforcements(trigger);
+			trigger.Trigger(creature, path);
 		}
 	}
 
@@ -2453,6 +2452,9 @@ public partial class GameController : MonoBehaviour
 		// All creatures must have finished moving.
 		if (_game.Creatures.All(c => { return c.State != UnitState.Moving && !c.Node.IsArenaTrigger; }))
 		{
+			foreach (SpawnTrigger trigger in _game.SpawnTriggers.Where(t => t.IsTriggered))
+				SpawnReinforcements(trigger);
+
 			HighlightWinConditions();
 		}
 	}
