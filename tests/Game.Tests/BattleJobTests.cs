@@ -211,7 +211,7 @@ namespace GameTests
 			WaitForTheAI();
 			Assert.Same(TheGame.Player1, TheGame.CurrentPlayer);
 			Assert.Equal(3, TheGame.CurrentTurn);
-			Assert.Contains(enemies, c => c.Node != places[enemies.IndexOf(c)]);
+			Assert.Contains(enemies, c => c.Data.ID == 64 && c.Node != places[enemies.IndexOf(c)]); // a Bloodthirster moved
 			Assert.True(lowestAIPower < ai.MaxPower);
 			Assert.Equal(ai.MaxPower, ai.Power);
 			Assert.NotEmpty(performed);
