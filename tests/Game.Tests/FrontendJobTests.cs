@@ -338,6 +338,11 @@ namespace GameTests
 			Assert.Equal(1, PlayerPrefs.GetInt("OPTIONS_SET_CLOUD"));
 			var view = Boot.OpenTab<GUIOptionsView>("Options");
 			Assert.Equal(BuildInfo.Version, Boot.Label(view, "_versionLabel"));
+			view.BTN_Credits();
+			var credits = UnityEngine.Object.FindObjectOfType<GUICredits>();
+			Assert.Equal(2, credits.GetComponentsInChildren<Transform>().Length); // itself and its first slide
+			credits.BTN_Next();
+			Assert.True(credits.isActiveAndEnabled); // the next slide, not the end
 
 			view.BTN_Exit();
 			Assert.Equal(Localization.Get("LABEL_EXIT_DESKTOP_HEADER"), InfoBoxTitle);
