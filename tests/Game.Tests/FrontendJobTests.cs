@@ -100,6 +100,18 @@ namespace GameTests
 			Assert.Equal(0, Boot.Saved.DailyRewardDay);
 			Assert.Equal(500, Game.Inventory.Gold);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<GUIFrontend>());
+
+			// Past day 7 the popup pays day 7's reward and the day counts on.
+			Game.Inventory.DailyRewardDay = 7;
+			Assert.True(Boot.WriteSave(Game.Inventory));
+			PlayerPrefs.SetString("dailyDate", string.Format("{0}-{1}-{2}", yesterday.Day, yesterday.Month, yesterday.Year));
+			PlayerPrefs.SetInt("days", 7);
+			Game.Load(true, false);
+			Engine.RunUntil(() => GUIDailyRewardPopup.IsVisible, 600);
+			GUIDailyRewardPopup.Instance.BTN_Collect();
+			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 600);
+			Assert.Equal(8, Boot.Saved.DailyRewardDay);
+			Assert.Equal(500 + 300, Boot.Saved.Gold);
 		}
 
 		[Fact]

@@ -887,10 +887,8 @@ public static class Game
 
         if (rewardDay > Inventory.DailyRewardDay)
         {
-            rewardDay = Mathf.Clamp(rewardDay, 1, 7);
-
             Application.LoadLevel("GUI-Blank");
-            GUIDailyRewardPopup.Show(rewardDay);
+            GUIDailyRewardPopup.Show(Mathf.Clamp(rewardDay, 1, 7));
             yield return null;
             while (GUIDailyRewardPopup.IsVisible)
                 yield return null;
