@@ -79,6 +79,18 @@ namespace GameTests
 			Assert.Equal(0, Boot.Saved.DailyRewardDay);
 			Assert.Equal(500, Game.Inventory.Gold);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<GUIFrontend>());
+
+			// Past day 7 the popup pays day 7's reward and the day counts on.
+			Game.Inventory.DailyRewardDay = 7;
+			Assert.True(Boot.WriteSave(Game.Inventory));
+			PlayerPrefs.SetString("dailyDate", string.Format("{0}-{1}-{2}", yesterday.Day, yesterday.Month, yesterday.Year));
+			PlayerPrefs.SetInt("days", 7);
+			Game.Load(true, false);
+			Engine.RunUntil(() => GUIDailyRewardPopup.IsVisible, 600);
+			GUIDailyRewardPopup.Instance.BTN_Collect();
+			Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<GUIFrontend>() != null && !Game.IsLoading, 600);
+			Assert.Equal(8, Boot.Saved.DailyRewardDay);
+			Assert.Equal(500 + 300, Boot.Saved.Gold);
 		}
 
 		[Fact]
@@ -331,6 +343,11 @@ namespace GameTests
 			Assert.Equal(1, PlayerPrefs.GetInt("OPTIONS_SET_CLOUD"));
 			var view = Boot.OpenTab<GUIOptionsView>("Options");
 			Assert.Equal(BuildInfo.Version, Boot.Label(view, "_versionLabel"));
+			view.BTN_Credits();
+			var credits = UnityEngine.Object.FindObjectOfType<GUICredits>();
+			Assert.Equal(2, credits.GetComponentsInChildren<Transform>().Length); // itself and its first slide
+			credits.BTN_Next();
+			Assert.True(credits.isActiveAndEnabled); // the next slide, not the end
 
 			view.BTN_Exit();
 			Assert.Equal(Localization.Get("LABEL_EXIT_DESKTOP_HEADER"), InfoBoxTitle);

@@ -488,6 +488,14 @@ public partial class GameController : MonoBehaviour
 				spawn.ArcaneFulcrum.CreateInstance(spawn);
 			}
 
+			foreach (SpawnInfo spawn in Level.GetLevelObjectSpawns(gameData.GameMode))
+			{
+				if (spawn.LevelObject == null)
+					continue;
+
+				spawn.LevelObject.CreateInstance(spawn);
+			}
+
 			SpawnTrigger[] spawnTriggers = Level.SpawnTriggers;
 			foreach (SpawnTrigger spawnTrigger in spawnTriggers)
 			{
@@ -811,8 +819,7 @@ public partial class GameController : MonoBehaviour
 
 		foreach (SpawnTrigger trigger in GameInstance.SpawnTriggers)
 		{
-			if (trigger.Trigger(creature, path))
-				SpawnReinforcements(trigger);
+			trigger.Trigger(creature, path);
 		}
 	}
 
@@ -2445,6 +2452,9 @@ public partial class GameController : MonoBehaviour
 		// All creatures must have finished moving.
 		if (_game.Creatures.All(c => { return c.State != UnitState.Moving && !c.Node.IsArenaTrigger; }))
 		{
+			foreach (SpawnTrigger trigger in _game.SpawnTriggers.Where(t => t.IsTriggered))
+				SpawnReinforcements(trigger);
+
 			HighlightWinConditions();
 		}
 	}
