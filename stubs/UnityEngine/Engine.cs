@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -40,6 +41,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo[]> _methods = new Dictionary<(Type, string), MethodInfo[]>();
 		static readonly Dictionary<(Type, string), MethodInfo> _plain = new Dictionary<(Type, string), MethodInfo>();
 		static int _frame;
+		static long _yields;
 		static bool _quitSent, _inStep;
 
 		/// <summary>&gt; 0 while asset objects (Resources) are built: they get no messages and are not in the scene.</summary>
@@ -306,7 +308,13 @@ namespace UnityEngine
 		{
 			while (!co.Done)
 			{
-				if (co.Stack.Count == 0) { co.Done = true; return; }
+				if (co.Stack.Count == 0)
+				{
+					co.Done = true;
+					// A coroutine waiting for this one goes on at once.
+					foreach (var parent in _coroutines.ToArray()) if (parent.Waiting == co && !parent.Done) { parent.Waiting = null; Advance(parent); }
+					return;
+				}
 				var top = co.Stack.Peek();
 				bool moved;
 				try { moved = top.MoveNext(); }
@@ -318,14 +326,16 @@ namespace UnityEngine
 				if (y is IEnumerator nested) { co.Stack.Push(nested); continue; }
 				co.Waiting = y;
 				co.YieldFrame = _frame;
-				if (y is WaitForSeconds w) co.WaitUntil = Time.time + w.Seconds;
+				co.Order = ++_yields;
+				co.WaitUntil = y is WaitForSeconds w ? Time.time + w.Seconds : Time.time;
 				return;
 			}
 		}
 
 		static void ResumeCoroutines(bool endOfFrame)
 		{
-			foreach (var co in _coroutines.ToArray())
+			// As Unity's scheduler: in the order they are due (a wait's end, else the time of the yield), then of their yields.
+			foreach (var co in _coroutines.OrderBy(c => c.WaitUntil).ThenBy(c => c.Order).ToArray())
 			{
 				if (co.Done) continue;
 				if (co.Owner._destroyed || !co.Owner._go.activeInHierarchy) { co.Done = true; continue; }

@@ -36,6 +36,7 @@ namespace UnityEngine
 		internal readonly System.Collections.Generic.Stack<IEnumerator> Stack = new System.Collections.Generic.Stack<IEnumerator>();
 		internal object Waiting;
 		internal float WaitUntil;
+		internal long Order;
 		internal bool Done;
 		internal int YieldFrame;
 	}

@@ -8,7 +8,7 @@ namespace GameTests
 	/// <summary>
 	/// J29, the tutorial, played as a new player plays it: its texts (GUINotifier) are read, "tap to continue" is a key
 	/// press (Input.Press), and what its finger (GUIFingerAnimation) points at is tapped on the object itself: cards
-	/// (NGUI's OnPress), buttons (their GUIGameRoot handler, UIButton.current set), nodes (a TapGesture to OnTap).
+	/// (NGUI's OnPress), buttons and toggles (their own onClick/onChange, Boot.Click), nodes (a TapGesture to OnTap).
 	/// </summary>
 	public class TutorialJobTests
 	{
@@ -56,7 +56,7 @@ namespace GameTests
 
 		static void Tap(GUICard card, bool hold = false)
 		{
-			Assert.True(card.collider.enabled, card.name + " is not tappable");
+			Assert.True(card.gameObject.activeInHierarchy && card.collider.enabled, card.name + " is not tappable");
 			Settle();
 			card.OnPress(true);
 			Engine.RunUntil(() => !hold || card.IsInspected, 100);
@@ -64,21 +64,18 @@ namespace GameTests
 			Engine.RunFrames(2);
 		}
 
-		static void Click(UIButton button, Action handler)
+		/// <summary>A tap on a shown, enabled button or toggle once the battle's commands are done.</summary>
+		static void Click(Component button)
 		{
-			Assert.True(button.enabled, button.name + " is disabled");
 			Settle();
-			UIButton.current = button;
-			handler();
-			UIButton.current = null;
-			Engine.RunFrames(2);
+			Boot.Click(button);
 		}
 
 		/// <summary>Clicks the button until the condition holds (a scrub through creatures or targets).</summary>
-		static void ClickUntil(UIButton button, Action handler, Func<bool> done)
+		static void ClickUntil(UIButton button, Func<bool> done)
 		{
 			for (int i = 0; i < 10 && !done(); i++)
-				Click(button, handler);
+				Click(button);
 			Assert.True(done());
 		}
 
@@ -92,7 +89,7 @@ namespace GameTests
 			Engine.RunFrames(2);
 		}
 
-		static void Ok(UIButton ok) { Finger(ok); Click(ok, Gui.BTN_OnOkButtonClicked); }
+		static void Ok(UIButton ok) { Finger(ok); Click(ok); }
 
 		/// <summary>Picks the card the finger shows, then confirms; a spell with one target picks it itself (the finger skips its node).</summary>
 		static void Cast(int actionID, NavNode target = null)
@@ -109,8 +106,6 @@ namespace GameTests
 		[Fact]
 		public void J29_TutorialPart1_FromANewSave_RunsToItsEndAndOpensPart2()
 		{
-			// The one roll the tutorial leaves to chance (the binding of step 7, a fumble on a 1) comes from a fixed seed.
-			UnityEngine.Random.seed = 29;
 			Boot.NewGame();
 			Says(0);
 			Assert.Equal(197, LevelInstance.Current.Data.ID);
@@ -128,7 +123,7 @@ namespace GameTests
 			Assert.Equal(4, player.Power);
 			// Step 2: Ea, picked with the wizard widget's next button, moves to the arcane fulcrum.
 			Continue(200);
-			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == bright);
+			ClickUntil(Gui.WizardWidget.NextButton, () => Controller.SelectedCreature == bright);
 			var fulcrum = GameInstance.Current.ArcaneFulcrums[0].Node;
 			Tap(fulcrum);
 			Ok(Gui.OKButton);
@@ -145,7 +140,7 @@ namespace GameTests
 			Says(15);
 			Tap(Card(26));
 			Says(16);
-			ClickUntil(Gui.InspectedCreatureWidget.NextButton, Gui.BTN_NextTarget, () => Controller.SelectedActionNode == cygor0.Node);
+			ClickUntil(Gui.InspectedCreatureWidget.NextButton, () => Controller.SelectedActionNode == cygor0.Node);
 			Says(17);
 			Ok(Gui.ActionOKButton);
 			Says(18);
@@ -153,7 +148,7 @@ namespace GameTests
 			Says(204);
 			// Step 5: Tarien moves and casts Apotheosis on Ea; step 6: Searing Doom on the Keeper; step 7: the Ghorgon bound.
 			Continue(19);
-			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == teclis);
+			ClickUntil(Gui.WizardWidget.NextButton, () => Controller.SelectedCreature == teclis);
 			Says(20);
 			Tap(Node(12, 22));
 			Says(21);
@@ -162,7 +157,7 @@ namespace GameTests
 			Continue(23);
 			Finger(Card(49));
 			Tap(Card(49));
-			ClickUntil(Gui.InspectedCreatureWidget.PreviousButton, Gui.BTN_PreviousTarget, () => Controller.SelectedActionNode == keeper.Node);
+			ClickUntil(Gui.InspectedCreatureWidget.PreviousButton, () => Controller.SelectedActionNode == keeper.Node);
 			Ok(Gui.ActionOKButton);
 			Says(24);
 			Continue(25);
@@ -172,10 +167,10 @@ namespace GameTests
 			Assert.Same(Node(12, 22), teclis.Node);
 			Assert.Same(player, ghorgon.Player);
 			Finger(Gui.EndTurnButton);
-			Click(Gui.EndTurnButton, Gui.BTN_EndTurn);
+			Click(Gui.EndTurnButton);
 			Says(27);
 			Continue(28);
-			ClickUntil(Gui.WizardWidget.PreviousButton, Gui.BTN_PreviousCreature, () => Controller.SelectedCreature == ghorgon);
+			ClickUntil(Gui.WizardWidget.PreviousButton, () => Controller.SelectedCreature == ghorgon);
 			Says(29);
 			Tap(Node(9, 16));
 			Ok(Gui.OKButton);
@@ -185,7 +180,7 @@ namespace GameTests
 			Says(30);
 			Assert.Equal(UnitState.Killed, Spawned(49).State);
 			Continue(31);
-			ClickUntil(Gui.WizardWidget.PreviousButton, Gui.BTN_PreviousCreature, () => Controller.SelectedCreature == bright);
+			ClickUntil(Gui.WizardWidget.PreviousButton, () => Controller.SelectedCreature == bright);
 			Cast(26);
 			Says(33);
 			Continue(205);
@@ -210,10 +205,10 @@ namespace GameTests
 			Says(41);
 			Assert.True(GUIInfoBox.IsVisible);
 			Finger(GUIInfoBox.Instance.CloseXButton);
-			Click(GUIInfoBox.Instance.CloseXButton, GUIInfoBox.Instance.BTN_Close);
+			Click(GUIInfoBox.Instance.CloseXButton);
 			// Step 17: Tarien walks onto the plunder pack and swaps its Gaze of Mork into his first scroll slot.
 			Says(207);
-			ClickUntil(Gui.WizardWidget.NextButton, Gui.BTN_NextCreature, () => Controller.SelectedCreature == teclis);
+			ClickUntil(Gui.WizardWidget.NextButton, () => Controller.SelectedCreature == teclis);
 			Tap(Node(12, 24));
 			Ok(Gui.OKButton);
 			Says(208);
@@ -223,12 +218,12 @@ namespace GameTests
 			Finger(GUIPlunderPopup.Cards[1]);
 			Tap(GUIPlunderPopup.Cards[1]);
 			Finger(GUIPlunderPopup.AcceptButtonIngame);
-			Click(GUIPlunderPopup.AcceptButtonIngame, GUIPlunderPopup.Instance.BTN_Accept);
+			Click(GUIPlunderPopup.AcceptButtonIngame);
 			Assert.Contains(teclis.Actions, a => a.IsScroll && a.Data.ID == 87);
 			// Step 18-20: end of turn; the Keeper lashes, closes in and strikes Ea (Tutorial.cs: "so that ward will trigger").
 			Says(43);
 			Finger(Gui.EndTurnButton);
-			Click(Gui.EndTurnButton, Gui.BTN_EndTurn);
+			Click(Gui.EndTurnButton);
 			Says(44);
 			Continue(46);
 			// Step 22: the strike has wounded Ea; a warpstone heals her 2 hitpoints.
@@ -236,7 +231,7 @@ namespace GameTests
 			var wounded = bright.Hitpoints;
 			Assert.InRange(wounded, 1, bright.MaxHitpoints - 2);
 			Finger(Gui.HealCreatureButton);
-			Click(Gui.HealCreatureButton, Gui.BTN_HealSelectedCreature);
+			Click(Gui.HealCreatureButton);
 			Assert.Equal(wounded + 2, bright.Hitpoints);
 			// Step 23: Ea steps forward and casts Magma Storm on the Keeper, the arena's last enemy: the arena is won.
 			Says(48);
@@ -271,7 +266,7 @@ namespace GameTests
 		{
 			Engine.RunUntil(() => GUIInfoBox.IsVisible, 600);
 			Assert.True(GUIInfoBox.IsVisible);
-			Click(GUIInfoBox.Instance.OkButton, GUIInfoBox.Instance.BTN_Ok);
+			Click(GUIInfoBox.Instance.OkButton);
 		}
 
 		static void Says2(int n) { Says(n, "TUTORIAL_TEXT_"); }
@@ -315,7 +310,7 @@ namespace GameTests
 			UIButton.current = null;
 			Finger(GUIConfirmPurhcasePopup.BuyButton);
 			var gold = global::Game.Inventory.Gold;
-			Click(GUIConfirmPurhcasePopup.BuyButton, GUIConfirmPurhcasePopup.Current.BTN_Buy);
+			Click(GUIConfirmPurhcasePopup.BuyButton);
 			Assert.True(global::Game.Inventory.HasSpell(30));
 			Assert.True(global::Game.Inventory.Gold < gold);
 			// Step 3: a plunder pack bought with gold.
@@ -328,7 +323,7 @@ namespace GameTests
 			Engine.RunUntil(() => GUIConsumablePurchasePopup.IsVisible, 100);
 			var one = GUIConsumablePurchasePopup.Instance.GetPurcahseItems().First(i => i.PurchaseOption.Amount == 1);
 			Finger(one.BuyButton);
-			Click(one.BuyButton, GUIConsumablePurchasePopup.Instance.BTN_Buy);
+			Click(one.BuyButton);
 			Engine.RunUntil(() => GUIPlunderPopup.IsVisible, 300);
 			Assert.True(GUIPlunderPopup.IsVisible);
 			GUIPlunderPopup.Instance.BTN_Accept();
