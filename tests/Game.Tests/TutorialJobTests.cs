@@ -271,18 +271,23 @@ namespace GameTests
 
 		static void Says2(int n) { Says(n, "TUTORIAL_TEXT_"); }
 
+		/// <summary>A tap on the main menu's toggle with the name, where the tutorial's finger points.</summary>
 		static void Toggle(string name)
 		{
 			var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().First(t => t.name == name);
 			Finger(toggle);
-			UIToggle.current = toggle;
-			toggle.value = true;
-			UIToggle.current = null;
-			Engine.RunFrames(2);
+			Click(toggle);
+		}
+
+		/// <summary>Taps what the finger points at.</summary>
+		static void TapFinger(Component target)
+		{
+			Finger(target);
+			Click(target);
 		}
 
 		[Fact]
-		public void J29_TutorialPart2_AfterPart1_RunsUntilItAsksToBuyALockedWizard()
+		public void J29_TutorialPart2_AfterPart1_RunsToItsEndAndOpensTheMainMenu()
 		{
 			// Part 1 ends saving TutorialStep 2; a player who leaves then comes back starts at part 2.
 			Boot.Fresh();
@@ -303,31 +308,22 @@ namespace GameTests
 			var view = UnityEngine.Object.FindObjectOfType<GUIWizardsAndSpellsView>();
 			// Step 2: an unowned spell of Ea bought with gold.
 			Says2(53);
-			var spell = view.GetCard(30);
-			Finger(spell);
-			UIButton.current = spell.GetComponent<UIButton>();
-			view.BTN_SelectCard();
-			UIButton.current = null;
-			Finger(GUIConfirmPurhcasePopup.BuyButton);
 			var gold = global::Game.Inventory.Gold;
-			Click(GUIConfirmPurhcasePopup.BuyButton);
+			TapFinger(view.GetCard(30));
+			TapFinger(GUIConfirmPurhcasePopup.BuyButton);
 			Assert.True(global::Game.Inventory.HasSpell(30));
 			Assert.True(global::Game.Inventory.Gold < gold);
 			// Step 3: a plunder pack bought with gold.
 			InfoOk();
 			InfoOk();
 			Says2(57);
-			var packButton = UnityEngine.Object.FindObjectsOfType<GUIButtonShopPurchase>().First(b => b.Type == ShopPurchaseType.PlunderPack);
-			Finger(packButton);
-			packButton.BTN_Purchase();
+			TapFinger(UnityEngine.Object.FindObjectsOfType<GUIButtonShopPurchase>().First(b => b.Type == ShopPurchaseType.PlunderPack));
 			Engine.RunUntil(() => GUIConsumablePurchasePopup.IsVisible, 100);
-			var one = GUIConsumablePurchasePopup.Instance.GetPurcahseItems().First(i => i.PurchaseOption.Amount == 1);
-			Finger(one.BuyButton);
-			Click(one.BuyButton);
+			TapFinger(GUIConsumablePurchasePopup.Instance.GetPurcahseItems().First(i => i.PurchaseOption.Amount == 1).BuyButton);
 			Engine.RunUntil(() => GUIPlunderPopup.IsVisible, 300);
 			Assert.True(GUIPlunderPopup.IsVisible);
-			GUIPlunderPopup.Instance.BTN_Accept();
-			// Step 4-5: mail, then the scrolls: Ea's scroll slots filled from the scrolls overlay.
+			Click(Boot.Button(GUIPlunderPopup.Instance, "_acceptButton"));
+			// Step 4-8: mail, then the scrolls: Ea's scroll slots filled from the scrolls overlay.
 			InfoOk();
 			InfoOk();
 			var scrollsView = view.GetComponentsInChildren<GUIScrollsView>(true).First(v => v.name == "Tab - Scrolls");
@@ -336,19 +332,12 @@ namespace GameTests
 			foreach (var (slot, text, scrollID) in new[] { (0, 60, 189), (1, 62, 21) })
 			{
 				Says2(text);
-				var slotCard = slots[slot];
-				Finger(slotCard);
-				UIButton.current = slotCard.GetComponent<UIButton>();
-				view.BTN_SelectCard();
-				UIButton.current = null;
+				TapFinger(slots[slot]);
 				Engine.RunUntil(() => scrollsView.gameObject.activeInHierarchy, 100);
 				Says2(text + 1);
 				var scroll = scrollsView.GetScroll(scrollID);
 				Finger(scroll);
-				UIButton.current = scroll.Card.GetComponent<UIButton>();
-				view.BTN_SelectScroll();
-				UIButton.current = null;
-				Engine.RunFrames(2);
+				Click(scroll.Card);
 				Assert.Equal(scrollID, view.SelectedWizardSetup.ItemCards[slot].Action.ID);
 			}
 			// Step 9-10: Celestine (wizard 72) picked in My Collection.
@@ -356,25 +345,36 @@ namespace GameTests
 			InfoOk();
 			Says2(66);
 			var celestine = view.GetCharacterListItem(72);
-			Finger(celestine);
-			var toggle = celestine.GetComponent<UIToggle>();
-			UIToggle.current = toggle;
-			toggle.value = true;
-			view.TGL_CharacterItemChanged();
-			UIToggle.current = null;
-			// Step 11 asks to buy her with My Collection's buy button, which shows only for an unlocked wizard
-			// (Inventory.HasUnlocked). Only a Creature reward unlocks one, and none reaches the tutorial: part 1 plays level 197
-			// without a campaign scenario (no level reward), LoadTutorialPart1/2 clear the unlocks, CheckRewards waits for its end.
-			// So the tutorial's look-up of the button fails (InvalidOperationException, logged) and it stays at step 11.
-			Says2(67);
+			TapFinger(celestine);
 			Assert.Equal(72, view.SelectedWizardSetup.Wizard.ID);
-			Engine.RunFrames(60);
-			Assert.False(view.GetComponentsInChildren<UIButton>(true).First(b => b.name == "_buyButton").gameObject.activeSelf);
-			Assert.False(global::Game.Inventory.HasUnlocked(view.SelectedWizardSetup.Wizard));
-			Assert.False(global::Game.Inventory.HasWizard(72));
-			Assert.Equal(Localization.Get("TUTORIAL_TEXT_67"), Notice);
-			Assert.Equal(2, global::Game.Inventory.TutorialStep);
-			Assert.False(global::Game.Inventory.HasCompletedTutorial);
+			// Step 11-12: her buy button, then the popup's: she has no product, so she is claimed.
+			Says2(67);
+			TapFinger(Boot.Button(celestine, "Button - Buy"));
+			Finger(GUIConfirmPurhcasePopup.BuyButton);
+			Click(GUIConfirmPurhcasePopup.BuyButton);
+			Engine.RunFrames(10);
+			Assert.True(global::Game.Inventory.HasWizard(72));
+			// Step 13-17: two pages, then team setup, its second slot and Celestine put in it.
+			InfoOk();
+			InfoOk();
+			Says2(70);
+			Toggle("Toggle - Team Setup");
+			var teamSetup = UnityEngine.Object.FindObjectOfType<GUITeamSetupView>();
+			Says2(71);
+			TapFinger(Boot.Button(teamSetup, "Slot 1"));
+			Says2(72);
+			TapFinger(teamSetup.GetCharacterItem(72));
+			Assert.Equal(72, GamePrefs.GetSelectedWizard(1, 1).ID);
+			// Step 18: a tap anywhere; step 19: back to the play view, the outro, and the tutorial is complete and saved.
+			Says2(73);
+			Input.Press();
+			Toggle("Toggle - Play");
+			InfoOk();
+			Engine.RunUntil(() => Tutorial.Current == null, 300);
+			Assert.True(Boot.Saved.HasCompletedTutorial);
+			Assert.True(Boot.Saved.HasWizard(72));
+			Assert.True(UnityEngine.Object.FindObjectOfType<GUIPlayView>().gameObject.activeInHierarchy);
+			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
 		}
 	}
 }
