@@ -144,15 +144,14 @@ namespace GameTests
 			view.BTN_Buy();
 			Engine.RunFrames(2);
 			Assert.True(GUIConfirmPurhcasePopup.IsVisible);
-			GUIConfirmPurhcasePopup.Current.BTN_Buy();
-			Engine.RunFrames(5);
+			Boot.Click(GUIConfirmPurhcasePopup.BuyButton);
 			Assert.False(Game.Inventory.HasCampaign(198));
 			Assert.Equal(Localization.Get("SHOP_PURCHASE_FAILED_HEADER"), InfoBoxTitle);
 
 			act = UnityEngine.Object.FindObjectsOfType<GUIActListItem>().First(a => a.Campaign.ID == 196);
 			Boot.Click(act);
 			view.BTN_Buy();
-			GUIConfirmPurhcasePopup.Current.BTN_Buy();
+			Boot.Click(GUIConfirmPurhcasePopup.BuyButton);
 			Engine.RunFrames(10);
 			Assert.True(Game.Inventory.HasCampaign(196));
 			Assert.NotNull(Game.GetCampaign(196));
