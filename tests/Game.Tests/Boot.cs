@@ -25,6 +25,8 @@ namespace GameTests
 		public static string BehindTheCheck()
 		{
 			Engine.Reset();
+			// The reset drops the loaded assets: the game's lists of them go too (what Game.Init does once per run).
+			GameResources.UnloadUnusedAssets();
 			var folder = FreshSaveFolder();
 			Application.persistentDataPath = folder;
 			Scenes.RegisterAll();
