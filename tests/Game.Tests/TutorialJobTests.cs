@@ -259,6 +259,11 @@ namespace GameTests
 			Assert.Equal(new[] { 191 }, saved.WizardIDs);
 			Assert.False(saved.HasCompletedTutorial);
 			Assert.True(Tutorial.IsActive);
+			// Part 2 goes on in the same run: the plunder pack's popup is accepted on a tap.
+			Part2ToThePlunderPack();
+			Engine.RunFrames(2);
+			Assert.False(GUIPlunderPopup.IsVisible);
+			InfoOk();
 		}
 
 		/// <summary>Closes the info box with its OK button once it shows (a tutorial page of part 2).</summary>
@@ -286,21 +291,9 @@ namespace GameTests
 			Click(target);
 		}
 
-		[Fact]
-		public void J29_TutorialPart2_AfterPart1_RunsToItsEndAndOpensTheMainMenu()
+		/// <summary>Part 2's steps 1-3, from its first page to the bought plunder pack's Accept; gives My Collection's view.</summary>
+		static GUIWizardsAndSpellsView Part2ToThePlunderPack()
 		{
-			// Part 1 ends saving TutorialStep 2; a player who leaves then comes back starts at part 2.
-			Boot.Fresh();
-			var inventory = new PlayerInventory();
-			inventory.LoadTutorialPart1();
-			inventory.RemoveWizard(133);
-			inventory.TutorialStep = 2;
-			IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList(), null)));
-			global::Game.Load(true, false);
-			Engine.RunUntil(() => Tutorial.IsInitialized && UnityEngine.Object.FindObjectOfType<GUIPlayView>() != null, 3000);
-			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
-			Assert.Equal(195, CampaignInstance.Current.Data.ID);
-
 			// Step 1: the currencies, then My Collection.
 			InfoOk();
 			Says2(52);
@@ -323,6 +316,25 @@ namespace GameTests
 			Engine.RunUntil(() => GUIPlunderPopup.IsVisible, 300);
 			Assert.True(GUIPlunderPopup.IsVisible);
 			Click(Boot.Button(GUIPlunderPopup.Instance, "_acceptButton"));
+			return view;
+		}
+
+		[Fact]
+		public void J29_TutorialPart2_AfterPart1_RunsToItsEndAndOpensTheMainMenu()
+		{
+			// Part 1 ends saving TutorialStep 2; a player who leaves then comes back starts at part 2.
+			Boot.Fresh();
+			var inventory = new PlayerInventory();
+			inventory.LoadTutorialPart1();
+			inventory.RemoveWizard(133);
+			inventory.TutorialStep = 2;
+			IOFile.Write("game.save", new IOSavegame(new Savegame(inventory, inventory.Campaigns.Select(c => new CampaignInstance(c)).ToList(), null)));
+			global::Game.Load(true, false);
+			Engine.RunUntil(() => Tutorial.IsInitialized && UnityEngine.Object.FindObjectOfType<GUIPlayView>() != null, 3000);
+			Assert.Equal("GUI-Frontend", Application.loadedLevelName);
+			Assert.Equal(195, CampaignInstance.Current.Data.ID);
+
+			var view = Part2ToThePlunderPack();
 			// Step 4-8: mail, then the scrolls: Ea's scroll slots filled from the scrolls overlay.
 			InfoOk();
 			InfoOk();

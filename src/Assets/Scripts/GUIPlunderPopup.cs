@@ -182,6 +182,8 @@ public class GUIPlunderPopup : MonoBehaviour
 
 		_wizard = null;
 		gameObject.SetActive(false);
+		// The next Show instantiates it anew, with the buttons a tutorial may have disabled enabled again.
+		Destroy(gameObject);
 	}
 
 	#endregion
