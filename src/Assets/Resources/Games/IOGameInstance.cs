@@ -405,8 +405,8 @@ public class IOGameInstance
     {
       aura.Write(writer);
     }
-    writer.Write((byte)PlaybackCommands.Count);
-    foreach(IOGameCommand command in PlaybackCommands)
+    writer.Write((byte)Math.Min(PlaybackCommands.Count, byte.MaxValue));
+    foreach(IOGameCommand command in PlaybackCommands.Take(byte.MaxValue))
     {
       command.Write(writer);
     }
