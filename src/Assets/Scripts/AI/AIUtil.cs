@@ -118,7 +118,7 @@ public static class AIUtil
                 HashSet<NavNode> actionNodes = new HashSet<NavNode>();
                 foreach (CreatureInstance target in creatures)
                 {
-                    if (CanTarget(action, target))
+                    if (target.Node != null && CanTarget(action, target))
                     {
                         int distance = creature.Node.DistanceTo(target.Node);
                         if (distance <= creature.MoveRange + action.CurrentRange)
@@ -607,7 +607,7 @@ public static class AIUtil
 
                 foreach (CreatureInstance target in targetCreatures)
                 {
-                    if (!targetNodes.Contains(creature.Node) || !action.CanTarget(target))
+                    if (!targetNodes.Contains(target.Node) || !action.CanTarget(target))
                         continue;
 
                     // Find moveNode for the target
