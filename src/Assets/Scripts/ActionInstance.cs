@@ -919,6 +919,14 @@ public partial class ActionInstance : ObjectInstance
 						_activeTargets.UnionWith(terminationTargets);
 						OnImpact(effect, fromNode, terminationTargets, projectile);
 					}
+					else
+					{
+						_activeTargets.Remove(target);
+						if (_activeTargets.Count == 0)
+						{
+							OnPerformComplete();
+						}
+					}
 				} break;
 			}
 		}
