@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GameTests
 {
-	// Daily rewards (J3), plunder packs (J17) and drop rates: GameVars' tables as the game reads them.
+	// Daily rewards (J3), reward items (J19), plunder packs (J17) and drop rates: GameVars' tables as the game reads them.
 	public class RewardRulesTests : RulesFixture
 	{
 		[Fact]
@@ -19,6 +19,14 @@ namespace GameTests
 				Assert.Equal(expected[day - 1], inventory.Gold - before);
 			}
 			Assert.Null(GameVars.GetDailyReward(0));
+		}
+
+		[Fact]
+		public void CreatureRewardOfAMonsterIsKeptAsItsMonsterCard()
+		{
+			var inventory = new PlayerInventory();
+			inventory.AddReward(new RewardItem { Type = RewardItemType.Creature, Asset = GameResources.GetCreature(68) });
+			Assert.Equal(68, Assert.Single(inventory.MonsterCards).Monster.ID);
 		}
 
 		[Fact]

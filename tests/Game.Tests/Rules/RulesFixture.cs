@@ -12,6 +12,7 @@ namespace GameTests
 		protected RulesFixture()
 		{
 			Engine.Reset();
+			GameResources.UnloadUnusedAssets(); // the reset drops the loaded assets: the game's lists of them go too
 			Application.persistentDataPath = Folder;
 			Scenes.RegisterAll();
 			Application.LoadLevel("GUI-Blank"); // Engine.Reset keeps loadedLevelName: nothing of the last test's level is loaded
@@ -41,6 +42,7 @@ namespace GameTests
 		{
 			Dice.NextD6Roll = null;
 			Engine.Reset();
+			GameResources.UnloadUnusedAssets(); // the reset drops the loaded assets: the game's lists of them go too
 			try { Directory.Delete(Folder, true); } catch (IOException) { }
 		}
 	}

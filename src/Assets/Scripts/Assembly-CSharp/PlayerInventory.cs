@@ -735,6 +735,9 @@ public class PlayerInventory
                     return false;
                 break;
 
+            case CardType.Monster:
+                break;
+
             default:
                 Debug.LogError("Can't add card type to inventory: " + card.Type);
                 return false;
