@@ -664,6 +664,12 @@ public class GUIUnitHUD : MonoBehaviour
     {
         if (_creature != null)
         {
+            _creature.Damaged -= OnCreatureDamaged;
+            _creature.Healed -= OnCreatureHealed;
+            _creature.Revived -= OnCreatureHealed;
+            _creature.ShieldChanged -= OnCreatureShieldChanged;
+            _creature.AttributeChanged -= OnCreatureAttributeChanged;
+            _creature.ModifierChanged -= OnCreatureModifierChanged;
             _creature.Killed -= OnUnitKilled;
             _creature.BecameVisibleFoW -= OnBecameVisibleFoW;
             _creature.StateChanged -= OnStateChanged;
@@ -686,6 +692,31 @@ public class GUIUnitHUD : MonoBehaviour
         }
 
         Arena.ArenaActivated -= OnArenaActivated;
+    }
+
+    void OnCreatureDamaged(CreatureInstance creature, int change)
+    {
+        UpdateHitpoints(change * -1);
+    }
+
+    void OnCreatureHealed(CreatureInstance creature, int change)
+    {
+        UpdateHitpoints(change);
+    }
+
+    void OnCreatureShieldChanged(CreatureInstance creature, int change)
+    {
+        UpdateShield(change);
+    }
+
+    void OnCreatureAttributeChanged(CreatureInstance creature, CreatureAttribute attribute, int change)
+    {
+        UpdateAttribute(attribute, change);
+    }
+
+    void OnCreatureModifierChanged(CreatureInstance creature, CreatureModifier modifier)
+    {
+        UpdateModifier(modifier);
     }
 
     void OnUnitKilled(UnitInstance unitInstance)
@@ -737,12 +768,12 @@ public class GUIUnitHUD : MonoBehaviour
 
         if (_creature != null)
         {
-            _creature.Damaged += (instance, i) => UpdateHitpoints(i * -1);
-            _creature.Healed += (instance, i) => UpdateHitpoints(i);
-            _creature.Revived += (instance, i) => UpdateHitpoints(i);
-            _creature.ShieldChanged += (instance, i) => UpdateShield(i);
-            _creature.AttributeChanged += (instance, attribute, change) => UpdateAttribute(attribute, change);
-            _creature.ModifierChanged += (instance, modifier) => UpdateModifier(modifier);
+            _creature.Damaged += OnCreatureDamaged;
+            _creature.Healed += OnCreatureHealed;
+            _creature.Revived += OnCreatureHealed;
+            _creature.ShieldChanged += OnCreatureShieldChanged;
+            _creature.AttributeChanged += OnCreatureAttributeChanged;
+            _creature.ModifierChanged += OnCreatureModifierChanged;
             _creature.Killed += OnUnitKilled;
             _creature.BecameVisibleFoW += OnBecameVisibleFoW;
             _creature.StateChanged += OnStateChanged;
