@@ -655,6 +655,8 @@ public class GUIGameRoot : MonoBehaviour
 				if (controller.Player1 == null || controller.Player2 == null)
 					return;
 
+				controller.Player1.PowerChanged -= OnPlayerPowerChanged;
+				controller.Player2.PowerChanged -= OnPlayerPowerChanged;
 				controller.Player1.PowerChanged += OnPlayerPowerChanged;
 				controller.Player2.PowerChanged += OnPlayerPowerChanged;
 				OnTurnStarted(GameController.Current);
