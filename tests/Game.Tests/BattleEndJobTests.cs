@@ -131,9 +131,21 @@ namespace GameTests
 			PickUpAPlunderPackDrop();
 			// The level's plunder chest (spawn 41 at (6,14)) gives its pack to the wizard walking onto it.
 			int dropped = Game.Inventory.Cards.Count;
+			Random.seed = 1; // the chest's pack then holds scrolls
 			Walk(6, 14);
 			Assert.True(GUIPlunderPopup.IsVisible);
+			// A scroll of the pack picked for both of the wizard's scroll slots (a second tap on it lets it go) is given once.
+			var scroll = GUIPlunderPopup.Cards.First(c => c.Card is ScrollCard);
+			foreach (var card in new[] { GUIPlunderPopup.Scrolls[0], scroll, GUIPlunderPopup.Scrolls[1], scroll, scroll })
+			{
+				card.OnPress(true);
+				Engine.RunFrames(1);
+				card.OnPress(false);
+				Engine.RunFrames(5);
+			}
 			GUIPlunderPopup.Instance.BTN_Accept();
+			Boot.Settle();
+			Assert.Single(Boot.Wizard.Actions, a => a.Card == scroll.Card);
 			Assert.True(Game.Inventory.Cards.Count > dropped);
 
 			var loot = Game.Inventory.Cards.Where(c => c.IsLoot).ToList();

@@ -150,7 +150,7 @@ public class GUIPlunderPopup : MonoBehaviour
 			return;
 
 		ScrollCard scroll = card.Card as ScrollCard;
-		if (scroll != null && _selectedScrollSlot >= 0 && _selectedScrollSlot < _slotScrolls.Length)
+		if (scroll != null && _selectedScrollSlot >= 0 && _selectedScrollSlot < _slotScrolls.Length && !_slotScrolls.Contains(scroll))
 		{
 			int slot = _selectedScrollSlot;
 			_slotScrolls[slot] = scroll;
