@@ -2084,7 +2084,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else
 		{
-			WinCondition exitTileCondition = winConditions.First(c => c.Type == WinCondition.WinConditionType.OccupyTile && !c.IsCompleted);
+			WinCondition exitTileCondition = winConditions.FirstOrDefault(c => c.Type == WinCondition.WinConditionType.OccupyTile && !c.IsCompleted);
 			if (exitTileCondition != null)
 			{
 				Camera.LookAt(exitTileCondition.OccupyNodes.First().transform);
@@ -2119,6 +2119,12 @@ public partial class GameController : MonoBehaviour
 			{
 				NavNode wizardNode = LocalHumanPlayer.ActiveWizards[0].Node;
 				freeNodes = freeNodes.Where(n => n.DistanceTo(wizardNode) <= 3).ToList();
+			}
+
+			if (freeNodes.Count == 0)
+			{
+				Debug.LogWarning("No free nodes for drop item");
+				return;
 			}
 
 			node = freeNodes[Random.Range(0, freeNodes.Count)];
