@@ -410,7 +410,7 @@ public class GroupMoveCommand : GameCommand
 						{
 							if (nodePaths[i][lastIndexI] == Group[j].Node)
 							{
-								nodePaths[i].RemoveAt(j);
+								nodePaths[i].RemoveAt(lastIndexI);
 							}
 
 							continue;
