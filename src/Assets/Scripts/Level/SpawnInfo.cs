@@ -243,7 +243,7 @@ public class SpawnInfo : MonoBehaviour, ISerializationCallbackReceiver
             return null;
         }
 
-        if (tier != 0 && !_wizardData[tier].HasSpells) {
+        if (tier != 0 && (tier >= _wizardData.Length || !_wizardData[tier].HasSpells)) {
             tier = 0;
         }
 
