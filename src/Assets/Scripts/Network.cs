@@ -4,12 +4,13 @@ using UnityEngine;
 public static class Network
 {
 	private static INetworkImpl _impl;
+	private static bool _isInitialized;
 
 	public static event Action<INetworkImpl, INetworkMatch> CurrentMatchUpdated;
 
 	public static bool IsInitialized
 	{
-		get { return !(_impl == null); }
+		get { return _isInitialized; }
 	}
 
 	public static bool IsSignedIn
@@ -43,7 +44,8 @@ public static class Network
 
 		_impl.CurrentMatchUpdated += OnCurrentMatchUpdated;
 
-		return _impl.Init();
+		_isInitialized = _impl.Init();
+		return _isInitialized;
 	}
 
 	public static void SignIn()
