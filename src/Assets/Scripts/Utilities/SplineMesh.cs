@@ -281,28 +281,28 @@ public class SplineMesh : MonoBehaviour
 				vertices[i] = p0 + (n0 * LineWidth * 0.5f);
 				normals[i] = normal;
 				tangents[i] = tangent4;
+				if(i >= 2)
+					u0 += Vector3.Distance(vertices[i - 2], vertices[i]);
 				uv[i++] = new Vector2(u0 / LineWidth, 1.0f);
 				vertices[i] = p0 - (n0 * LineWidth * 0.5f);
 				normals[i] = normal;
 				tangents[i] = tangent4;
+				if(i >= 3)
+					u1 += Vector3.Distance(vertices[i - 2], vertices[i]);
 				uv[i++] = new Vector2(u1 / LineWidth, 0.0f);
-
-				if(i >= 4)
-				{
-					u0 += Vector3.Distance(vertices[i - 4], vertices[i - 2]);
-					u1 += Vector3.Distance(vertices[i - 3], vertices[i - 1]);
-				}
 
 				if(i == vertexCount - 2)
 				{
 					vertices[i] = p1 + (n0 * LineWidth * 0.5f);
 					normals[i] = normal;
 					tangents[i] = tangent4;
+					u0 += Vector3.Distance(vertices[i - 2], vertices[i]);
 					uv[i++] = new Vector2(u0 / LineWidth, 1.0f);
 
 					vertices[i] = p1 - (n0 * LineWidth * 0.5f);
 					normals[i] = normal;
 					tangents[i] = tangent4;
+					u1 += Vector3.Distance(vertices[i - 2], vertices[i]);
 					uv[i++] = new Vector2(u1 / LineWidth, 0.0f);
 				}
 			}
