@@ -42,6 +42,7 @@ public class GUITooltipHandler : MonoBehaviour
             return;
         }
 
+        StopAllCoroutines();
         GUINotifier.Hide();
         _isVisible = false;
     }
