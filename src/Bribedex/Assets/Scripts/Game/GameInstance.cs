@@ -1321,7 +1321,7 @@ public class GameInstance : MonoBehaviour
 			}
 
 			// Game Over if all conditions for p are completed
-			bool allCompleted = winConditions.All(w => w.IsCompleted);
+			bool allCompleted = winConditions.Count > 0 && winConditions.All(w => w.IsCompleted);
 			if (allCompleted)
 			{
 				p.MatchOutcome = GameMatchOutcome.Won;
