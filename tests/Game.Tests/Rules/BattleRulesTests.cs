@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 namespace GameTests
 {
-	// A battle's rules (J10-J12): moves along NavGrid paths, actions' dice/cost/cooldown, fog of war, target suggestion.
+	// A battle's rules (J10-J12): moves along NavGrid paths, actions' dice/cost/cooldown, effects, fog of war, target suggestion.
 	public class BattleRulesTests : RulesFixture
 	{
 		// A skirmish on the host's level with Tarien (his spells and his magic item Doombolt), run until it is running (player 1 to move).
@@ -101,6 +102,24 @@ namespace GameTests
 			AssertStepsAlong(Node(1, 13), path, Node(4, 13), Node(3, 13));
 			Assert.Equal(path, Walk(gc, wizard, Node(4, 13)));
 			Assert.True(wizard.HasMoved);
+		}
+
+		[Fact]
+		public void DoubledOrHalvedAttributeIsItsOwnAgainWhenTheEffectIsRemoved()
+		{
+			var gc = StartSkirmish();
+			var wizard = gc.Player1.Creatures.Single();
+			var effect = Object.Instantiate(Resources.Load<EffectActionAttribute>("Effects/ToughnessDown"));
+			var args = new EffectActionArgs { Player = gc.Player2, Target = wizard.Node, ActionData = wizard.Actions.Single(a => a.Data.ID == 142).Data };
+			int toughness = wizard.Toughness;
+			foreach (var mod in new[] { EffectActionMod.Double, EffectActionMod.Half })
+			{
+				typeof(EffectActionAttribute).GetField("_mod", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(effect, mod);
+				Assert.True(effect.Apply(args));
+				Assert.NotEqual(toughness, wizard.Toughness);
+				effect.Remove(args);
+				Assert.Equal(toughness, wizard.Toughness);
+			}
 		}
 
 		[Fact]

@@ -226,10 +226,14 @@ public class EffectActionAttribute : EffectAction
                 attribute = attribute + _value;
                 break;
             case EffectActionMod.Set:
-            case EffectActionMod.Double:
-            case EffectActionMod.Half:
                 var removedValue = _originalValue - _value;
                 attribute = attribute + removedValue;
+                break;
+            case EffectActionMod.Double:
+                attribute = attribute - _originalValue;
+                break;
+            case EffectActionMod.Half:
+                attribute = attribute + (_originalValue - (_originalValue > 0 ? Mathf.CeilToInt(_originalValue / 2f) : _originalValue));
                 break;
 
         }
