@@ -213,9 +213,10 @@ public class ArcaneFulcrumInstance : ObjectInstance
     public override void OnDestroy()
     {
         // Remove node flag
-        Node.Type &= ~(NavNodeType.ArcaneFulcrum);
+        if (Node != null)
+            Node.Type &= ~(NavNodeType.ArcaneFulcrum);
 
-        if (Node.Unit != null)
+        if (Node != null && Node.Unit != null)
             OnUnitLeft(Node.Unit);
 
         base.OnDestroy();
