@@ -40,6 +40,12 @@ public class FoWTrigger : MonoBehaviour
         return go;
     }
 
+    private void OnDestroy()
+    {
+        if (GameController.Current != null)
+            GameController.Current.TurnStarted -= OnTurnStarted;
+    }
+
     private void OnTurnStarted(GameController controller)
     {
         switch (Type)
@@ -95,7 +101,7 @@ public class FoWTrigger : MonoBehaviour
 
     public void LateUpdate()
     {
-        if (Type != TriggerType.OnTileBecameVisible || _isTriggered == TriggerOnce || _fow == null)
+        if (Type != TriggerType.OnTileBecameVisible || (TriggerOnce && _isTriggered) || _fow == null)
             return;
 
         if (!Static)
