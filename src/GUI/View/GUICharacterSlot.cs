@@ -64,6 +64,7 @@ public class GUICharacterSlot : MonoBehaviour
     public void Start()
     {
         _isStarted = true;
+        Refresh();
     }
 
     public void LateUpdate()
