@@ -131,7 +131,7 @@ public class AIAugmentAction : AIAction
         if (Healer.Player.Power < Cost)
             return false;
 
-        if (!_action.CanPerform(_target.Node, _fromNode))
+        if (!_action.CanPerform(_target == Healer ? _fromNode : _target.Node, _fromNode))
             return false;
 
         return true;
