@@ -105,7 +105,7 @@ public class AICreatureCondition : AICondition
             case AICreatureType.Monster:
                 return player.ActiveMonsters.Count;
             case AICreatureType.SpellCaster:
-                return player.Creatures.Count(c => c.IsSpellcaster);
+                return player.ActiveCreatures.Count(c => c.IsSpellcaster);
             default:// all
                 return player.ActiveCreatures.Count;
         }
