@@ -112,6 +112,11 @@ public static class Game
             var e = InitRoutine();
             while (e.MoveNext())
             {
+                if (e.Current != null)
+                {
+                    TaskManager.StartTask(e);
+                    break;
+                }
             }
         }
         else
@@ -282,7 +287,7 @@ public static class Game
         });
 
         while (!isDone)
-            yield return null;
+            yield return new WaitForEndOfFrame();
 
         Cloud.EnabledChanged += OnCloudEnabledChanged;
         Cloud.AvailableChanged += OnCloudAvailableChanged;
