@@ -7,11 +7,14 @@ public class DropItemEffect : MonoBehaviour
 
 	private int _currentRound;
 
+	private bool _roundsSet;
+
 	[SerializeField]
 	private GameObject[] _effects = new GameObject[3];
 
 	public void SetRemainingRounds(int rounds)
 	{
+		_roundsSet = true;
 		_currentRound = Mathf.Clamp(rounds, 0, _effects.Length - 1);
 		for (int i = 0; i < _effects.Length; i++)
 		{
@@ -33,6 +36,10 @@ public class DropItemEffect : MonoBehaviour
 
 	public void Start()
 	{
+		if (_roundsSet)
+		{
+			return;
+		}
 		_currentRound = Mathf.Max(0, _effects.Length - 1);
 		SetRemainingRounds(_currentRound);
 	}
