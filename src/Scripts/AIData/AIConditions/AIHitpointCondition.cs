@@ -52,7 +52,7 @@ public class AIHitpointCondition : AICondition
 				break;
 
 			case AICreatureType.SpellCaster:
-				var spellCasters = Player.Creatures.Where(c => c.IsSpellcaster).ToList();
+				var spellCasters = Player.ActiveCreatures.Where(c => c.IsSpellcaster).ToList();
 
 				foreach (var creature in spellCasters)
 				{
