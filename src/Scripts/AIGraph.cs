@@ -303,7 +303,7 @@ public class AIGraph
 			while (LastAction != null && !LastAction.IsPerformed)
 				yield return null;
 
-			activeWaitTime = LastActionType == AIActionType.Move || !LastAction.IsSuccessful ? MOVEMENT_WAIT_TIME : ACTION_WAIT_TIME;
+			activeWaitTime = LastAction == null || LastActionType == AIActionType.Move || !LastAction.IsSuccessful ? MOVEMENT_WAIT_TIME : ACTION_WAIT_TIME;
 		}
 
 		GameInstance.Current.EndTurn();
