@@ -185,7 +185,8 @@ public class GUIPauseMenu : GUIModal
     public void BTN_SaveAndQuit()
     {
         Handheld.StartActivityIndicator();
-        UICamera.current.enabled = false;
+        var uiCamera = UICamera.current;
+        uiCamera.enabled = false;
         Game.Save(error =>
         {
             if (error == CloudDocumentError.None)
@@ -195,7 +196,7 @@ public class GUIPauseMenu : GUIModal
             else
             {
                 Handheld.StopActivityIndicator();
-                UICamera.current.enabled = true;
+                uiCamera.enabled = true;
                 GUIInfoBox.Show(Localization.Get("SAVE_ERROR_HEADER"), string.Format(Localization.Get("SAVE_ERROR_MESSAGE"), error));
             }
         });
