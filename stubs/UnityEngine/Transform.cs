@@ -84,6 +84,7 @@ namespace UnityEngine
 		public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount { get { return _children.Count; } }
 		public Transform GetChild(int index) { return _children[index]; }
+		public void SetAsLastSibling() { if (_parent != null && _parent._children.Remove(this)) _parent._children.Add(this); }
 
 		/// <summary>Finds a child by name, or a descendant by path "a/b/c"; inactive children too.</summary>
 		public Transform Find(string name)

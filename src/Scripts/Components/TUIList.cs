@@ -114,6 +114,8 @@ public class TUIList : MonoBehaviour
         ItemTemplates = shown;
         for (int i = _count; i < ItemTemplates.Count; i++)
             ItemTemplates[i].gameObject.SetActive(false);
+        foreach (TUIListItem listItem in ItemTemplates)
+            listItem.transform.SetAsLastSibling();
 
         IsUpdatingItemList = false;
         UpdateLayout();
