@@ -196,10 +196,10 @@ public class GUICardList : TUIList
                 switch (SortMode)
                 {
                     case ZSortMode.First:
-						NGUITools.AdjustDepth(gameObject, 100 * cards.Count - i);
+						NGUITools.AdjustDepth(card.gameObject, 100 * cards.Count - i);
                         break;
                     case ZSortMode.Last:
-						NGUITools.AdjustDepth(gameObject, 100 * i);
+						NGUITools.AdjustDepth(card.gameObject, 100 * i);
                         break;
                 }
             }
