@@ -20,6 +20,7 @@ public class GUICurrencyLabel : MonoBehaviour
     private UILabel _label;
 
     private bool _isUpdating;
+    private int _targetValue;
 
     #endregion
 
@@ -28,6 +29,7 @@ public class GUICurrencyLabel : MonoBehaviour
     private void Refresh(int to)
     {
         _isUpdating = true;
+        _targetValue = to;
         iTween.ValueTo(gameObject, iTween.Hash("from", _lastValue, "to", to, "time", Random.Range(MinTime, MaxTime), "easetype", EaseType, "onupdate", "UpdateValue", "oncomplete", "OnCompleted"));
     }
 
@@ -52,11 +54,7 @@ public class GUICurrencyLabel : MonoBehaviour
             return;
         }
 
-	    switch (CurrencyType)
-	    {
-            case CurrencyType.Gold: _lastValue = Game.Inventory.Gold; break;
-            case CurrencyType.Warpstone: _lastValue = Game.Inventory.Warpstones; break;
-	    }
+	    _lastValue = _targetValue;
 	}
 
 	#endregion
