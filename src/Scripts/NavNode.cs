@@ -30,6 +30,7 @@ public partial class NavNode : MonoBehaviour
 			}
 			set
 			{
+				this._node = value;
 				if (value == null)
 				{
 					this._nodeId = -1;
@@ -766,7 +767,7 @@ partial class NavNode
 	
 	public void MarkAsDirty()
 	{
-		this._grid.SetDirty(this);
+		this.Grid.SetDirty(this);
 	}
 
 	public bool HasWalkingPathTo(NavNode other)
