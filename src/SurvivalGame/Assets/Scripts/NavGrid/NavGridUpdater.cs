@@ -289,7 +289,7 @@ public class NavGridUpdater
 	}
 
 	private Node GetNode(int idX, int idY) {
-		return _nodes.FirstOrDefault(n => n.IdX == idX && n.IdY == idY);
+		return _nodes.FirstOrDefault(n => n != null && n.IdX == idX && n.IdY == idY);
 	}
 	private Node GetNode(NavNode navNode) {
 		return GetNode(navNode.IdX, navNode.IdY);
