@@ -242,7 +242,7 @@ public class CreatureInstance : UnitInstance
 			int clamped = Mathf.Clamp(value, 0, 30);
 			if (_maxHitpoints != clamped)
 			{
-				int delta = _maxHitpoints - clamped;
+				int delta = clamped - _maxHitpoints;
 				_maxHitpoints = clamped;
 				if (_hitpoints > _maxHitpoints)
 				{
@@ -858,7 +858,7 @@ public class CreatureInstance : UnitInstance
 		NavNode fromNode = Node;
 		LinkWithNode(toNode);
 		OnMovementStarted();
-		float distance = Vector3.Distance(Node.transform.position, toNode.transform.position);
+		float distance = Vector3.Distance(fromNode.transform.position, toNode.transform.position);
 		float time = Mathf.Abs(distance) / Speed;
 		Vector3 targetPos = toNode.transform.position;
 		if (base.transform.position.y > toNode.transform.position.y)
@@ -1913,11 +1913,12 @@ public class CreatureInstance : UnitInstance
 		{
 			if (passiveAction.Triggers.IsSet(trigger))
 			{
+				NavNode actionTarget = target;
 				if (passiveAction.Target == PassiveActionTarget.Self)
 				{
-					target = Node;
+					actionTarget = Node;
 				}
-				GameInstance.Current.RunCommand(passiveAction.Action.Perform(target));
+				GameInstance.Current.RunCommand(passiveAction.Action.Perform(actionTarget));
 			}
 		}
 	}
