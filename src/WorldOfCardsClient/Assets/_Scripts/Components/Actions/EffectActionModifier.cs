@@ -35,6 +35,8 @@ public class EffectActionModifier : EffectAction
 
 	private readonly List<CreatureInstance> _appliedTo = new List<CreatureInstance>();
 
+	private readonly Dictionary<CreatureInstance, int> _originalValues = new Dictionary<CreatureInstance, int>();
+
 	#endregion // Members
 
 
@@ -106,6 +108,7 @@ public class EffectActionModifier : EffectAction
 
 			case EffectActionMod.Set:
 				_originalValue = args.TargetCreature.GetModifierValue(_modifier);
+				_originalValues[args.TargetCreature] = _originalValue;
 				args.TargetCreature.SetModifier(_modifier, Value);
 				break;
 
@@ -141,7 +144,11 @@ public class EffectActionModifier : EffectAction
 				break;
 			
 			case EffectActionMod.Set:
-				int diffValue = _originalValue - args.TargetCreature.GetModifierValue(_modifier);
+				int original;
+				if (_originalValues.TryGetValue(args.TargetCreature, out original) == false)
+					original = _originalValue;
+				_originalValues.Remove(args.TargetCreature);
+				int diffValue = original - args.TargetCreature.GetModifierValue(_modifier);
 				args.TargetCreature.AddModifier(_modifier, diffValue);
 				break;
 		}
