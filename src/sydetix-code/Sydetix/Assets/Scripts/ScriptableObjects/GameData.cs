@@ -493,10 +493,11 @@ public class GameData
     {
       return;
     }
-    if (GetAction(action.ID) == null)
+    if (GetAction(action.ID) != null)
     {
-      _actions.Add(action);
+      return;
     }
+    _actions.Add(action);
     if (action.SummonCreature != null)
     {
       Add(action.SummonCreature);
