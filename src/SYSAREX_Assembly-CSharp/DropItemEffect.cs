@@ -26,9 +26,7 @@ public class DropItemEffect : MonoBehaviour
 	{
 		_projector.enabled = on;
 		_effects[_currentRound].SetActive(on);
-		MeshRenderer[] componentsInChildren = GetComponentsInChildren<MeshRenderer>();
-		MeshRenderer[] array = componentsInChildren;
-		foreach (MeshRenderer meshRenderer in array)
+		foreach (MeshRenderer meshRenderer in GetComponentsInChildren<MeshRenderer>())
 		{
 			meshRenderer.enabled = on;
 		}

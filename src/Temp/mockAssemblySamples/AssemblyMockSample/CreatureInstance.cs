@@ -851,7 +851,7 @@ public class CreatureInstance : UnitInstance
 		Elevator elevator = Node.Elevator;
 		if (elevator != null)
 		{
-			((Behaviour)elevator).enabled = false;
+			elevator.enabled = false;
 		}
 		yield return StartCoroutine(Node.OnUnitLeaving(this));
 		ChangeState(UnitState.Moving);
@@ -881,7 +881,7 @@ public class CreatureInstance : UnitInstance
 		Fall();
 		if (elevator != null)
 		{
-			((Behaviour)elevator).enabled = true;
+			elevator.enabled = true;
 			yield return StartCoroutine(elevator.MoveDown());
 		}
 		StopMoving();
