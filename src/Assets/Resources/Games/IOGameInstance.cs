@@ -576,29 +576,29 @@ public class IOGameInstance
       NavNodes.Add(IONavNode);
     }
     Players.Clear();
-    byte players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    byte count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOPlayerInstance IOPlayerInstance = new IOPlayerInstance(reader);
       Players.Add(IOPlayerInstance);
     }
     Creatures.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOCreatureInstance IOCreatureInstance = new IOCreatureInstance(reader);
       Creatures.Add(IOCreatureInstance);
     }
     Vortexes.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOVortexInstance IOVortexInstance = new IOVortexInstance(reader);
       Vortexes.Add(IOVortexInstance);
     }
     Actions.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOActionInstance IOActionInstance = new IOActionInstance(reader);
       if(GetCreature(IOActionInstance.OwnerInstanceID) == null)
@@ -609,8 +609,8 @@ public class IOGameInstance
       Actions.Add(IOActionInstance);
     }
     PassiveActions.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOPassiveActionInstance IOPassiveActionInstance = new IOPassiveActionInstance(reader);
       if(GetAction(IOPassiveActionInstance.ActionInstanceID) == null)
@@ -621,15 +621,15 @@ public class IOGameInstance
       PassiveActions.Add(IOPassiveActionInstance);
     }
     ActionEffects.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOActionEffectInstance IOActionEffectInstance = new IOActionEffectInstance(reader);
       ActionEffects.Add(IOActionEffectInstance);
     }
     ArcaneFulcrums.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOArcaneFulcrumInstance IOArcaneFulcrumInstance = new IOArcaneFulcrumInstance(reader);
       ArcaneFulcrums.Add(IOArcaneFulcrumInstance);
@@ -638,8 +638,8 @@ public class IOGameInstance
     LevelObjects.Clear();
     if(version >= 4)
     {
-      players = reader.ReadByte();
-      for(int i = 0; i < players; ++i)
+      count = reader.ReadByte();
+      for(int i = 0; i < count; ++i)
       {
         IOLevelObjectInstance IOLevelObjectInstance = new IOLevelObjectInstance(reader);
         LevelObjects.Add(IOLevelObjectInstance);
@@ -647,8 +647,8 @@ public class IOGameInstance
     }
 
     Auras.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOAuraInstance IOAuraInstance = new IOAuraInstance(reader);
       if(GetCreature(IOAuraInstance.OwnerInstanceID) == null)
@@ -659,8 +659,8 @@ public class IOGameInstance
       Auras.Add(IOAuraInstance);
     }
     PlaybackCommands.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOGameCommand command = IOGameCommand.Create(reader);
       if(command != null)
@@ -669,22 +669,22 @@ public class IOGameInstance
       }
     }
     WinConditions.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOWinCondition winCondition = new IOWinCondition(reader);
       WinConditions.Add(winCondition);
     }
     SpawnTriggers.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOSpawnTrigger spawnTrigger = new IOSpawnTrigger(reader);
       SpawnTriggers.Add(spawnTrigger);
     }
     Arenas.Clear();
-    players = reader.ReadByte();
-    for(int i = 0; i < players; ++i)
+    count = reader.ReadByte();
+    for(int i = 0; i < count; ++i)
     {
       IOArena arena = new IOArena(reader);
       Arenas.Add(arena);
@@ -693,8 +693,8 @@ public class IOGameInstance
     if(version >= 5)
     {
       DropItems.Clear();
-      players = reader.ReadByte();
-      for(int i = 0; i < players; ++i)
+      count = reader.ReadByte();
+      for(int i = 0; i < count; ++i)
       {
         IODropItemInstance dropItem = new IODropItemInstance(reader);
         DropItems.Add(dropItem);
