@@ -7,7 +7,7 @@ using Xunit.Abstractions;
 namespace GameTests
 {
 	/// <summary>
-	/// The GUI rules the jobs rest on (issue 4), through the screens the host builds: lists filled from data
+	/// The GUI rules the jobs rest on, through the screens the host builds: lists filled from data
 	/// (TUIList, TUIGrid), the card list's selection (GUICardList), the message box's buttons (GUIInfoBox).
 	/// A test fails when the game logged an exception on the way.
 	/// </summary>
