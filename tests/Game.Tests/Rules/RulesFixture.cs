@@ -42,7 +42,6 @@ namespace GameTests
 		{
 			Dice.NextD6Roll = null;
 			Engine.Reset();
-			GameResources.UnloadUnusedAssets(); // the reset drops the loaded assets: the game's lists of them go too
 			try { Directory.Delete(Folder, true); } catch (IOException) { }
 		}
 	}
