@@ -2105,12 +2105,6 @@ public partial class GameController : MonoBehaviour
 			List<NavNode> freeNodes = Level.NavNodes.Where(n => n.Type == NavNodeType.Walkable &&
 				n.Unit == null && n.DropItem == null && n.LevelObject == null).ToList();
 
-			if (freeNodes.Count == 0)
-			{
-				Debug.LogWarning("No free nodes for drop item");
-				return;
-			}
-
 			if (Arena.IsActive)
 			{
 				freeNodes = freeNodes.Where(n => Arena.Active.IsInArena(n)).ToList();
