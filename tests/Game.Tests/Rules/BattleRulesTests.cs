@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -120,6 +121,48 @@ namespace GameTests
 				effect.Remove(args);
 				Assert.Equal(toughness, wizard.Toughness);
 			}
+		}
+
+		[Fact]
+		public void ReplenishRefillsThePowerOnlyOfATargetItsActionMayHave()
+		{
+			var gc = StartSkirmish();
+			var wizard = gc.Player1.Creatures.Single();
+			var effect = ScriptableObject.CreateInstance<EffectActionReplenish>();
+			var quench = wizard.Actions.Single(a => a.Data.ID == 142).Data; // targets enemies
+			gc.Player1.SetPower(0);
+			Assert.False(effect.Apply(new EffectActionArgs { Player = gc.Player1, Target = wizard.Node, ActionData = quench }));
+			Assert.Equal(0, gc.Player1.Power);
+			Assert.True(effect.Apply(new EffectActionArgs { Player = gc.Player2, Target = wizard.Node, ActionData = quench }));
+			Assert.Equal(gc.Player1.MaxPower, gc.Player1.Power);
+		}
+
+		[Fact]
+		public void SaveFromBeforeTheStatsIsSavedAgainAndASaveWithAnArenaLessLoadsWithoutIt()
+		{
+			var gc = StartSkirmish();
+			var io = new IOGameInstance(GameInstance.Current);
+			// Format 2, of this battle's data with nothing on the board: no stats after the header, empty lists.
+			var old = new IOGameInstance(new BinaryReader(new MemoryStream(Bytes(w =>
+			{
+				w.Write((ushort)2);
+				io.Data.Write(w);
+				w.Write(io.State); w.Write(io.NextInstanceID); w.Write(io.CurrentTurn); w.Write(io.CurrentPlayerID); w.Write(io.CurrentWindDirection);
+				w.Write(0);
+				w.Write(new byte[12]);
+			}))));
+			Assert.Empty(new IOGameInstance(new BinaryReader(new MemoryStream(Bytes(new IOGameInstance(old).Write)))).Stats.PlayersStats);
+
+			io.Arenas.RemoveAt(0);
+			Assert.True(gc.Init(io));
+			Assert.Equal(io.Arenas.Select(a => a.ID), GameInstance.Current.Arenas.Select(a => (byte)a.ID));
+		}
+
+		static byte[] Bytes(System.Action<BinaryWriter> write)
+		{
+			var stream = new MemoryStream();
+			write(new BinaryWriter(stream));
+			return stream.ToArray();
 		}
 
 		[Fact]

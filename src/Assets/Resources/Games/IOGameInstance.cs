@@ -568,6 +568,10 @@ public class IOGameInstance
     {
       Stats = new IOGameStats(reader);
     }
+    else
+    {
+      Stats = new IOGameStats(new GameStats());
+    }
 
     NavNodes.Clear();
     for(int i = reader.ReadInt32(); i > 0; --i)

@@ -490,7 +490,7 @@ public static class AIUtil
             actions.Add(creature.GrandMagicAction);
         foreach (ActionInstance action in actions)
         {
-            if (!IsAttackAction(action))
+            if (action == null || !IsAttackAction(action))
                 continue;
             range = Mathf.Max(range, action.Range);
         }

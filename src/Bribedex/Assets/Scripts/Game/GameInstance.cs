@@ -812,6 +812,7 @@ public class GameInstance : MonoBehaviour
 				arenaList.RemoveAt(0);
 				Destroy(arena.gameObject);
 			}
+			Level.Arenas = arenaList.ToArray();
 		}
 
 		// DropItems

@@ -163,6 +163,7 @@ public class LevelInstance : MonoBehaviour
             }
             return _arenas;
         }
+        set { _arenas = value; }
     }
     public Transform SpawnsParent
     {

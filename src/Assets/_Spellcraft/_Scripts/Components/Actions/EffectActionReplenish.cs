@@ -16,7 +16,7 @@ public class EffectActionReplenish : EffectAction
 
     public override bool Apply(EffectActionArgs args)
 	{
-		if (args.TargetCreature == null)
+		if (args.TargetCreature == null || CanApply(args) == false)
 			return false;
 
 		var player = args.TargetCreature.Player;
